@@ -159,7 +159,7 @@ public class Balance : GimmickBase, IGimmickArrangement
 
             if (m_playSeDataId == -1)
             {
-                m_playSeDataId = SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SoundDefine.SE.SE_BALANCE_MOVE);
+                m_playSeDataId = SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SE_ID.SLOPE_SCALE);
             }
         }
         else

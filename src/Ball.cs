@@ -42,11 +42,6 @@ public class Ball : BallBase
     private const float MOVABLE_GROUND_ANGLE = 15f;
 
     /// <summary>
-    /// 初期の親
-    /// </summary>
-    private Transform m_parentInit;
-
-    /// <summary>
     /// 接点
     /// </summary>
     private Vector3 m_contactPoint;
@@ -200,9 +195,6 @@ public class Ball : BallBase
         //基幹処理
         base.Start();
 
-        //親を記録
-        this.m_parentInit = this.transform.parent;
-        
         //乗りOFF
         this.rideOff();
 
@@ -348,7 +340,7 @@ public class Ball : BallBase
     private void angleUpdate()
     {
         //地形との当たり判定がない
-        if (this.m_colliders.Count == (int)GameParameter.Collection.Empty)
+        if (this.m_colliders.Count == 0)
         {
             //地面分の角度に戻す
             if (this.m_groundRotation.eulerAngles.z < -Mathf.Epsilon || Mathf.Epsilon < this.m_groundRotation.eulerAngles.z)
@@ -506,7 +498,7 @@ public class Ball : BallBase
                     if (0 < hitNum)
                     {
                         //ヒットオブジェクト毎取得
-                        for (int i = (int)GameParameter.Collection.Head; i < hitNum; i++)
+                        for (int i = 0; i < hitNum; i++)
                         {
                             //ウマの頭のからヒットオブジェクトが地面だった場合の対処だけど
                             //地上、ギミック、乗れる移動しないタグだったら
@@ -602,7 +594,7 @@ public class Ball : BallBase
 						if (0 < hitNum)
 						{
 							//ヒットオブジェクト毎取得
-							for (int i = (int)GameParameter.Collection.Head; i < hitNum; i++)
+							for (int i = 0; i < hitNum; i++)
 							{
 								//ウマの頭のからヒットオブジェクトが地面だった場合の対処だけど
 								bool isOtherBall = hit[i].collider.CompareTag(BattleDefineManager.Instance.ControlBallTag) && hit[i].collider.attachedRigidbody != this.m_rigidbody;
@@ -650,7 +642,7 @@ public class Ball : BallBase
 							if (0 < hitNum)
 							{
 								//ヒットオブジェクト毎取得
-								for (int i = (int)GameParameter.Collection.Head; i < hitNum; i++)
+								for (int i = 0; i < hitNum; i++)
 								{
 									//ウマの頭のからヒットオブジェクトが球だった場合の対処だけど
 									bool isOtherBall = hit[i].collider.CompareTag(BattleDefineManager.Instance.ControlBallTag) && hit[i].collider.attachedRigidbody != this.m_rigidbody;
@@ -709,7 +701,7 @@ public class Ball : BallBase
                 if (0 < groundHitNum)
                 {
                     //ヒットオブジェクト毎取得
-                    for (int i = (int)GameParameter.Collection.Head; i < groundHitNum; i++)
+                    for (int i = 0; i < groundHitNum; i++)
                     {
                         //ウマの頭のからヒットオブジェクトが地面だった場合の対処だけど
                         bool isOtherBall = groundHit[i].collider.CompareTag(BattleDefineManager.Instance.ControlBallTag) && groundHit[i].collider.attachedRigidbody != this.m_rigidbody;
@@ -864,7 +856,7 @@ public class Ball : BallBase
             }
         }
         //押されていて且つ移動制限角度内にあるかどうか
-        else if (SingletonMonoBehaviour<PlayerController>.Instance.enableSlip() && this.m_movableGround && 0.01f <= this.m_slipPowerNow)
+        else if (PlayerController.Instance.enableSlip() && this.m_movableGround && 0.01f <= this.m_slipPowerNow)
         {
             //移動量計算
             this.transform.Translate(this.m_groundRotation * (Vector3.right * this.m_slipPowerNow * PlayerController.Instance.MovePosPowerRate * this.m_slipDir) * Time.deltaTime, Space.World);
@@ -907,7 +899,7 @@ public class Ball : BallBase
         SingletonMonoBehaviour<CameraManager>.Instance.AddCameraOffset = new Vector2(0f, -this.m_cicleCollider.radius * 2f * this.transform.lossyScale.y);
 
 		//ウマ移動音再生
-		this.m_seIndex = GameParameter.playSe((int)Se.Kind.MA_IDO, true);
+		this.m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
 	}
 
     /// <summary>
@@ -949,7 +941,7 @@ public class Ball : BallBase
         this.startControl(dir, movePower);
 
         //ウマ移動音再生
-        this.m_seIndex = GameParameter.playSe((int)Se.Kind.MA_IDO, true);
+        this.m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
     }
 
     /// <summary>
@@ -1018,20 +1010,5 @@ public class Ball : BallBase
     {
         // Riding and pushing are the only two control states. Neither one means the ball is free.
         return this.m_isRide || this.m_isPush;
-    }
-
-    /// <summary>
-    /// 親と自分の距離が離れている場合，親から自分を引きはがす処理
-    /// </summary>
-    public void resetParent()
-    {
-        //親が変わっていたら戻す
-        if (this.transform.parent != this.m_parentInit)
-        {
-            this.transform.SetParent(this.m_parentInit);
-            // m_posBefore is reset so the next movement delta is not measured against coordinates
-            // in the previous parent's space.
-            this.m_posBefore = this.m_parentInit.localPosition;
-        }
     }
 }

@@ -54,6 +54,11 @@ public class BallBase : GimmickBase,IGimmickArrangement
     private Quaternion m_rotInit;
 
     /// <summary>
+    /// 初期の親
+    /// </summary>
+    private Transform m_parentInit;
+
+    /// <summary>
     /// 自動移動フラグ
     /// </summary>
     private bool m_isAutoMove;
@@ -213,6 +218,9 @@ public class BallBase : GimmickBase,IGimmickArrangement
         // position with the placed position.
         this.m_posInit = this.transform.position;
         this.m_rotInit = this.transform.rotation;
+
+        //親を記録
+        this.m_parentInit = this.transform.parent;
     }
 
     /// <summary>
@@ -332,6 +340,21 @@ public class BallBase : GimmickBase,IGimmickArrangement
     }
 
     /// <summary>
+    /// 親と自分の距離が離れている場合，親から自分を引きはがす処理
+    /// </summary>
+    public void resetParent()
+    {
+        //親が変わっていたら戻す
+        if (this.transform.parent != this.m_parentInit)
+        {
+            this.transform.SetParent(this.m_parentInit);
+            // m_posBefore is reset so the next movement delta is not measured against coordinates
+            // in the previous parent's space.
+            this.m_posBefore = this.m_parentInit.localPosition;
+        }
+    }
+
+    /// <summary>
     /// 自動移動座標に触れたかどうか
     /// </summary>
     protected virtual void autoMoveStartAction()
@@ -369,7 +392,7 @@ public class BallBase : GimmickBase,IGimmickArrangement
 		this.m_posBefore = this.transform.position;
 
 		//自動移動あるかどうか
-		this.m_isAutoMove = param.m_sParam[(int)GimmickArrange.Parameter.ShortID.MOVING_WHETHER] == (int)GameParameter.Common.Use;
+		this.m_isAutoMove = param.m_sParam[(int)GimmickArrange.Parameter.ShortID.MOVING_WHETHER] == 1;
 
         //自動移動あるなら
         if (this.m_isAutoMove)
@@ -377,8 +400,8 @@ public class BallBase : GimmickBase,IGimmickArrangement
             //自動移動設定
             Vector2 autoMovePos = new Vector2(param.m_fParam[(int)GimmickArrange.Parameter.FloatID.MOVING_X], param.m_fParam[(int)GimmickArrange.Parameter.FloatID.MOVING_Y]);
 
-            // Only the RightKey value means right. Any other stored value rolls the ball left.
-            this.m_autoMoveDir = param.m_sParam[(int)GimmickArrange.Parameter.ShortID.MOVING_DIRECTION] == (int)GameParameter.Common.RightKey ? 1f : -1f;
+            // Only the value 1 means right. Any other stored value rolls the ball left.
+            this.m_autoMoveDir = param.m_sParam[(int)GimmickArrange.Parameter.ShortID.MOVING_DIRECTION] == 1 ? 1f : -1f;
             this.m_endAutoMove = false;
 
             //自動移動範囲設定

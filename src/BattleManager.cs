@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
-using UniRx.Triggers;
 using System;
 using GarraLix;
 using GarraLix.Audio;
@@ -266,7 +265,7 @@ public class BattleManager : SingletonMonoBehaviour<BattleManager>
             chara.applyRestartPoint();
         });
 
-        PlayerController.Instance.setInit(pos, dir);
+        PlayerController.Instance.setInit(pos, dir == 0 ? 1f : -1f);
         PlayerController.Instance.setHP(m_restartCacheHp, false);
         PlayerController.Instance.setMP(m_restartCacheMp, false);
     }

@@ -1,5 +1,3 @@
-using UniRx;
-
 /// <summary>
 /// Countdown for one battle; Init must run before SetTime or NowTime, which use the timer without a
 /// null check.

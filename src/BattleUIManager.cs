@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using GarraLix.AB;
-using UniRx;
 using GarraLix;
 
 public class BattleUIManager : SingletonMonoBehaviour<BattleUIManager> {
@@ -84,7 +83,7 @@ public class BattleUIManager : SingletonMonoBehaviour<BattleUIManager> {
 
     public void init() {
         this.WeaponFramesControl.InfoReset();
-        m_weaponFramesControl.setMainWeapon(SaveData.m_playSaveData.m_weapnType);
+        m_weaponFramesControl.setMainWeapon(0);
         m_charaCip.SetCharaCip(SaveData.m_playSaveData.m_sex, SaveData.m_playSaveData.m_colorType);
         m_stageNo.UpdateDisplayNumber(StageFloorDB.Instance.StageNo);
     }

@@ -652,7 +652,7 @@ public class BossEvent : EventActionBase
             Vector3 end = new Vector3(cameraPos.x, cameraPos.y + 1, 0);
             float effectWait = 5f;
             Rect rect = new Rect((end), (new Vector2(2, 2)));
-            EventEffect eventEffect = EventActionBase.CreateEventEffect(effectId, null, start);
+            EventEffect eventEffect = CreateEventEffect(effectId, null, start);
 
             EventInvoker.Instance.AddCoroutineParallel(eventEffect.TargetMove(start, end, effectWait));
             int orbSe = AudioManager.Instance.PlaySe(ORB_SE);

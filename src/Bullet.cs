@@ -487,7 +487,7 @@ public class Bullet : MonoBehaviour
         {
             // A gimmick blocks a bullet only when the bullet has an attribute and the gimmick
             // accepts that attribute's damage.
-            if (col.gameObject.tag == BattleDefineManager.Instance.GimmickTag && m_actionData.AattributeType != Constants.AttributeType.None)
+            if (col.gameObject.tag == BattleDefineManager.Instance.GimmickTag && m_actionData.AattributeType != Constants.AttributeType.Normal)
             {
                 GimmickDamage component = col.gameObject.GetComponent<GimmickDamage>();
                 if (component != null && component.damageMagicGimiick(m_actionData.AattributeType))

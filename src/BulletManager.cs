@@ -170,7 +170,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
 	/// <param name="posision">初期位置</param>
 	/// <param name="quaternion">初期角度</param>
 	/// <param name="target">追跡ターゲット</param>
-	public Bullet Create( int id, Data data, Vector3 posision, Quaternion quaternion, Transform target )
+	public Bullet Create( int id, Data data, Vector3 posision, Quaternion quaternion, Transform target = null )
 	{
 		Bullet bullet = this.GetBullet( id, data, posision, quaternion );
 		if( bullet == null ){

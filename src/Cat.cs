@@ -1,12 +1,8 @@
-using mAngleManager;
 using ixnoRia;
 using GarraLix.Audio;
 using GarraLix.CommonInput;
 using System;
 using UnityEngine;
-using Global = Constant.Global;
-using Randam = Constant.Random;
-using CatGimmick = Constant.CatGimmick;
 
 public class Cat : EnemyBase
 {
@@ -20,9 +16,17 @@ public class Cat : EnemyBase
         Hug
     }
 
-    [SerializeField]
-    private Type m_type;
-    public Type NowType { get { return m_type; } }
+    /// <summary>
+    /// Cat area mode: IGNITION waits for the player to press up, AWAKE has been woken by it,
+    /// Invalid leaves the cat inert.
+    /// </summary>
+    public enum CatAreaModeEnum : byte
+    {
+        NONE = 0,
+        IGNITION = 1,
+        AWAKE = 2,
+        Invalid = 99,
+    }
 
     [SerializeField]
     private Collider2D m_stageCollider;
@@ -36,8 +40,8 @@ public class Cat : EnemyBase
 
     private bool m_playerHit;
     private bool m_inArea;
-    private byte m_catAreaMode;
-    public byte CatAreaMode { get { return m_catAreaMode; } set { m_catAreaMode = value; } }
+    private CatAreaModeEnum m_catAreaMode;
+    public CatAreaModeEnum CatAreaMode { get { return m_catAreaMode; } set { m_catAreaMode = value; } }
     
 
     [SerializeField]
@@ -68,10 +72,10 @@ public class Cat : EnemyBase
         m_rigibody.velocity = Vector2.one;
         m_isAutoDisappear = false;
 
-        // Cats in a gimmick area start in area mode 1, waiting for the player to press up.
+        // Cats in a gimmick area start in area mode IGNITION, waiting for the player to press up.
         if(CatGimmickAreaId != 0)
         {
-            CatAreaMode = 1;
+            CatAreaMode = CatAreaModeEnum.IGNITION;
         }
     }
 
@@ -82,10 +86,10 @@ public class Cat : EnemyBase
         // Does nothing until first seen by the camera, and skips the frame on which that happens.
         if (!m_moveStart) { m_moveStart = InCamera(); return; }
 
-        if(CatAreaMode == 99) { return; }
+        if(CatAreaMode == CatAreaModeEnum.Invalid) { return; }
         CatAction();
 
-        if (m_catAreaMode == 1)
+        if (m_catAreaMode == CatAreaModeEnum.IGNITION)
         {
             if (m_playerHit)
             {
@@ -113,7 +117,7 @@ public class Cat : EnemyBase
                 EffectManager.Instance.IsStop = true;
                 BulletManager.Instance.IsStop = true;
                 ButtonHelp.Delete();
-                CatAreaMode = 2;
+                CatAreaMode = CatAreaModeEnum.AWAKE;
                 m_state.SetState(EnemyState.State.Action1);
             }
         }
@@ -267,13 +271,13 @@ public class Cat : EnemyBase
                 SetRotateModel(m_angle, 3.0f, 25);
             }else
             {
-                TurnBackWall();
+                TurnBackWall(1, 5);
             }
 
 
             // The pounce needs the player in range, ahead, with no wall between, and the cat no
             // more than 0.5 above the ground.
-            if (TargetRangeInWithIs(AttackRange) && IsWithForwardTarget() && !WallDuringPlayer() && GetStageDictance(Vector3.down) <= 0.5f)
+            if (TargetRangeInWithIs(AttackRange) && IsWithForwardTarget() && !WallDuringPlayer() && GetStageDictance(Vector3.down, 1f) <= 0.5f)
             {//  攻撃範囲  
                 m_speed.x = 0;
                 m_state.SetState(EnemyState.State.Action3);
@@ -319,7 +323,7 @@ public class Cat : EnemyBase
             {
                 m_state.SetState(EnemyState.State.Action6);
             }
-            else if(GetStageDictance(Vector3.down) <= 0.1f || CheckDestinationGround(Vector3.down, 0.1f) ||
+            else if(GetStageDictance(Vector3.down, 1f) <= 0.1f || CheckDestinationGround(Vector3.down, 0.1f) ||
                 CheckStage(new Vector3(m_transform.forward.x * 1.0f, 0, 0), Vector3.down, 0.1f, false)) {
                 m_state.NextStep();
                 m_anima.JumpEndAnime(true);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GameDataEditor;
 using System;
 
 /// <summary>
@@ -145,7 +144,7 @@ public class CharaArrangementDB : ScriptableObject
             color = 1;
         }
 
-        GarraLix.AB.AssetLoaderRequest rq = GarraLix.AB.AssetBundleUtility.AssetBundleLoadPlayerAsync(sex);
+        GarraLix.AB.AssetLoaderRequest rq = GarraLix.AB.AssetBundleUtility.AssetBundleLoadPlayerAsync(sex, color);
         while (!rq.m_isDone)
         {
             yield return null;
@@ -250,8 +249,8 @@ public class CharaArrangementDB : ScriptableObject
                 }
 
 
-                short floorX = db.m_floorX;
-                short floorY = db.m_floorY;
+                int floorX = db.m_floorX;
+                int floorY = db.m_floorY;
                 // Rooms are keyed row-major, e.g. floorX 3, floorY 2 gives 2 * FLOOR_WIDTH + 3.
                 int stageIndex = (floorY * StageFloorDB.FLOOR_WIDTH) + floorX;
                 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UniRx;
 
 [System.Serializable]
 public class Counter

@@ -1,4 +1,4 @@
-using GarraLix.SaveData;
+using static GarraLix.SaveData;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -618,7 +618,7 @@ public class DropItem : MonoBehaviour {
 
                 switch ((Constants.DifficultyType)GarraLix.SaveData.m_playSaveData.m_difficultyType)
                 {
-                    case Constants.DifficultyType.Easy:
+                    case Constants.DifficultyType.Casual:
                         PlayerController.Instance.recover(3);
                         PlayerController.Instance.recoverMP(3);
                         break;
@@ -626,7 +626,7 @@ public class DropItem : MonoBehaviour {
                         PlayerController.Instance.recover(2);
                         PlayerController.Instance.recoverMP(2);
                         break;
-                    case Constants.DifficultyType.Hard:
+                    case Constants.DifficultyType.Pharaoh:
 					break;
                 }
 

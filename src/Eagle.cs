@@ -225,7 +225,7 @@ public class Eagle : EnemyBase
             {
                 SetDistance = m_jumpHigh;
                 m_anima.StartAnime(true);
-                SingletonMonoBehaviour<EffectManager>.Instance.Create(EffectID.AttackEffectEagle, m_transform.position, Quaternion.identity, null, false, -1, true);
+                SingletonMonoBehaviour<EffectManager>.Instance.Create(Constants.EffectID.AttackEffectEagle, m_transform.position, Quaternion.identity, null, false, -1, true);
             }
             else
             {
@@ -323,7 +323,7 @@ public class Eagle : EnemyBase
         if (Right()) angle += 180;
 
         SingletonMonoBehaviour<EffectManager>.Instance.
-            Create(EffectID.AttackEffectEagle, m_transform.position, Quaternion.Euler(0, 0, angle), null);
+            Create(Constants.EffectID.AttackEffectEagle, m_transform.position, Quaternion.Euler(0, 0, angle), null);
     }
 
     protected virtual void Assault()

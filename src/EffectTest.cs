@@ -41,7 +41,7 @@ public class EffectTest : MonoBehaviour {
   private Text m_cameraZoomText = null;
 
   public static void Open() {
-    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("EffectTest", true, false, true);
+    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("EffectTest", true, false, false);
   }
 
   void Start() {

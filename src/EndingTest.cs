@@ -19,7 +19,7 @@ public class EndingTest : MonoBehaviour {
   private readonly int CANCEL_SE = 3;
 
   public static void Open() {
-    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("EndingTest");
+    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("EndingTest", false);
   }
 
   void Start() {
@@ -57,13 +57,13 @@ public class EndingTest : MonoBehaviour {
   public void Click() {
     switch (m_playType) {
     case 0:
-      Epilogue.Open((byte)Epilogue.PlayType.Bad, false);
+      Epilogue.Open(0, false);
       break;
     case 1:
-      Epilogue.Open((byte)Epilogue.PlayType.Normal, false);
+      Epilogue.Open(1, false);
       break;
     case 2:
-      Epilogue.Open((byte)Epilogue.PlayType.Happy, false);
+      Epilogue.Open(2, false);
       break;
     default:
       break;

@@ -106,6 +106,8 @@ public abstract class EnemyBase : BattleEnemy
 
     [SerializeField]
     protected float m_waitFrame;
+    // m_waitFrame as serialized, kept on the first Init so the level factor applies to it once.
+    private float? m_serializedWaitFrame;
 
     [SerializeField]
     protected float m_deadFlyPow = 6f;
@@ -382,8 +384,10 @@ public abstract class EnemyBase : BattleEnemy
 
         m_hitStop = new HitStop(m_anima.Controller, m_rigibody);
 
-        // m_waitFrame is rescaled in place on every Init, so a revived enemy has it converted
-        // again starting from its already converted value.
+        // The level factor is applied to the serialized value each time, so revivals do not
+        // compound it.
+        if (!m_serializedWaitFrame.HasValue) { m_serializedWaitFrame = m_waitFrame; }
+        m_waitFrame = m_serializedWaitFrame.Value;
         EnemyManager.ConvertWaitFrameByLevel(ref m_waitFrame);
     }
 
@@ -662,7 +666,7 @@ public abstract class EnemyBase : BattleEnemy
     /// </summary>
     public void LockAt(
         float tagX,
-        int frame)
+        int frame = 30)
     {
         Vector3 EulerAngle = m_transform.eulerAngles;
 
@@ -1028,6 +1032,33 @@ public abstract class EnemyBase : BattleEnemy
     }
 
     /// <summary>
+    /// 足場の傾きに合わせる
+    /// Casts from just above the feet along vec for distance (Stage tag, then Gimmick) and on a hit
+    /// writes the slope into the pitch angle.x, facing taken from angle.y: ground falling away ahead
+    /// pitches the nose down (positive). No hit leaves angle unchanged.
+    /// </summary>
+    protected void FollowToGround(
+        Vector3 vec,
+        float distance,
+        ref Vector3 angle)
+    {
+        Vector3 checkPosition = m_transform.position;
+        checkPosition.y += 0.1f; // 足場が欠けることがあるので少し持ち上げてから当たり判定をとっている
+        float slope = Collision.GetRayHitAngle(checkPosition, vec, distance, "Stage", "Stage");
+        if (slope == float.MaxValue)
+        {
+            slope = Collision.GetRayHitAngle(checkPosition, vec, distance, "Stage", "Gimmick");
+        }
+
+        if (slope != float.MaxValue)
+        {
+            // The slope is positive when the ground normal leans right, i.e. the ground falls to
+            // the right: nose down facing right (y 90), nose up facing left (y -90 or 270).
+            angle.x = Mathf.Sin(angle.y * Mathf.Deg2Rad) >= 0f ? slope : -slope;
+        }
+    }
+
+    /// <summary>
     /// 近くに足場がある地点を返す
     /// 移動させる予定地点チェックですが
     /// </summary>
@@ -1193,7 +1224,7 @@ public abstract class EnemyBase : BattleEnemy
     /// </summary>
     /// <param name="frame"></param>
     /// <returns></returns>
-    protected bool LockAtTarget(int frame)
+    protected bool LockAtTarget(int frame = 30)
     {
         Vector3 eularAngle = m_transform.eulerAngles;
         // With no m_target, Right() is false, so the enemy turns left.
@@ -1977,8 +2008,10 @@ public abstract class EnemyBase : BattleEnemy
             m_damagColliders.DisableDamageColision();
         }
 
-        // Unlike the other paths, which check m_weapon for null first, this goes through Weapon.
-        Weapon.DisableColision();
+        if (m_weapon != null)
+        {
+            m_weapon.DisableColision();
+        }
     }
 
     /// <summary>
@@ -2004,7 +2037,10 @@ public abstract class EnemyBase : BattleEnemy
             m_damagColliders.UndoDamageColision();
         }
 
-        Weapon.UndoColision();
+        if (m_weapon != null)
+        {
+            m_weapon.UndoColision();
+        }
     }
 
     /// <summary>

@@ -117,7 +117,7 @@ public class EnemyWeapon : WeaponBase
             if (player != null && player.damage(m_enemy.AttackInfo.AttackData))
             {
                 EffectManager.Instance.Create(
-                    (int)Effect.Param.GetData.ID.Damage, PlayerController.Instance.PlayerCenterPos, Quaternion.identity, null, false, 0, true);
+                    Constants.EffectID.Damage, PlayerController.Instance.PlayerCenterPos, Quaternion.identity, null, false, 0, true);
                 // The collider is recorded only when damage landed, so a blocked hit can retry on
                 // the next stay.
                 m_collisions2D.Add(collider);

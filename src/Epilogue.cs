@@ -147,7 +147,7 @@ public class Epilogue : MonoBehaviour
                         SceneManager.Instance.PopScene(null, nameof(DataWindow));
                         Title.Open();
                     }, null, 2f);
-                });
+                }, null);
             },true);
 
             Fade.Instance.PlayBlackOutAuto(()=> { }, 1f);

@@ -21,7 +21,7 @@ public class EventStatue : GimmickBase, IGimmickArrangement
     private SpriteRenderer m_sprite = null;
 
     [SerializeField]
-    private Constants.TalkEventType m_talkEventType = Constants.TalkEventType.None;
+    private Constants.TalkEventType m_talkEventType = Constants.TalkEventType.End;
 
 
     //見た目の種類

@@ -291,6 +291,6 @@ public class FallScales : GimmickBase, IGimmickArrangement {
 	{
 		// Stage data sets only the shake duration; the wait, fall and regrow timers stay as set in
 		// the inspector.
-		m_shakeTimer = Timer.create(param.m_fParam[0]);
+		m_shakeTimer = Timer.create(param.m_fParam[0], false);
 	}
 }

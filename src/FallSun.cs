@@ -38,12 +38,12 @@ public class FallSun : MonoBehaviour
             SingletonMonoBehaviour<CameraManager>.Instance.TargetCamara.transform.position.y,
             transform.position.z);
 
-        m_seIndex = GameParameter.playSe((int)SimpleSE.Sep.ID.E018, false);
+        m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
 
         SingletonMonoBehaviour<ScreenPostEffect>.Instance.Play(ScreenPostEffect.Type.Dim, false, 30);
 
         BattleManager.Instance.stopUnit();
-        m_eff = EffectManager.Instance.Create((int)Effect.Param.GetData.ID.StageTutorial3Up,
+        m_eff = EffectManager.Instance.Create(Constants.EffectID.StageTutorial3Up,
             SingletonMonoBehaviour<CameraManager>.Instance.TargetCamara.transform.position, Quaternion.identity, null, false, 0, false);
         gameObject.SetActive(true);
     }
@@ -60,9 +60,9 @@ public class FallSun : MonoBehaviour
             camera.transform.position.y,
             transform.position.z);
 
-        m_seIndex = GameParameter.playSe((int)SimpleSE.Sep.ID.E018, false);
+        m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
 
-        m_eff = EffectManager.Instance.Create((int)Effect.Param.GetData.ID.StageTutorial3Up, transform.position, Quaternion.identity, null, false, 0, false);
+        m_eff = EffectManager.Instance.Create(Constants.EffectID.StageTutorial3Up, transform.position, Quaternion.identity, null, false, 0, false);
         gameObject.SetActive(true);
         m_isTutorial = true;
     }
@@ -114,7 +114,7 @@ public class FallSun : MonoBehaviour
             bool isDamage = SingletonMonoBehaviour<EnemyManager>.Instance.DamageInCamera(m_attackInfo.AttackData);
             if (isDamage)
             {
-                GameParameter.playSe((int)SimpleSE.Sep.ID.E009, false);
+                GameParameter.playSe((int)GarraLix.Audio.SE_ID.HIT_2, false);
             }
 
             m_isFall = true;

@@ -133,7 +133,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
             m_isDamageFlag = true;
             if (m_animeControlDamage != null)
             {
-                m_animeControlDamage.Play(loop: true);
+                m_animeControlDamage.Play(true);
             }
         }
         return true;
@@ -174,7 +174,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
             m_isDamageFlag = true;
             if (m_animeControlDamage != null)
             {
-                m_animeControlDamage.Play(loop: true);
+                m_animeControlDamage.Play(true);
             }
         }
         return true;
@@ -255,7 +255,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
             {
                 // breakGimmick is called from the break animation's callback, so without a break
                 // animator that call is never made here.
-                m_animeControlBreak.Play(loop: true, () => breakGimmick());
+                m_animeControlBreak.Play(true, () => breakGimmick());
             }
 
         }
@@ -452,7 +452,7 @@ public class BurnableBlock : GimmickDamage, IGimmickArrangement
     {
         // A single fire effect is created once as a child and then stopped, and hits replay it
         // after that.
-        m_oneEffect = EffectManager.Instance.Create(GameDefine.EffectType.BurnableOnefire, Vector3.zero, Quaternion.identity, gameObject.transform);
+        m_oneEffect = EffectManager.Instance.Create(Constants.EffectID.BurnableOnefire, Vector3.zero, Quaternion.identity, gameObject.transform);
         m_oneEffect.SetLocalPosition(new Vector2(0.0f, 0.0f));
         m_oneEffect.SetSize(1.0f, ParticleSystemScalingMode.Local);
         m_oneEffect.Stop();
@@ -948,7 +948,7 @@ public class DamageFloor : GimmickBase, IGimmickArrangement
                 block.transform.Find("DamageFloorObj2").GetComponent<SpriteRenderer>().sprite = m_texs[3];
             }
 
-            var type = m_type == 0 ? GameDefine.EffectType.PoisonPool : GameDefine.EffectType.LavaPool;
+            var type = m_type == 0 ? Constants.EffectID.PoisonPool : Constants.EffectID.LavaPool;
             Effect loopEffect = EffectManager.Instance.Create(type, Vector3.zero, Quaternion.identity, block.gameObject.transform, true);
             if (loopEffect != null)
             {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using BlendModeEffect;
-
 public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
 {
 //----- param -----
@@ -618,15 +616,15 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
         List<WallScratch> datas = GetWallScratchs();
         for (int i = 0; i < datas.Count; i++)
         {
-            if (datas[i].IsColorType == (int)Constants.WallScratchColorTypeNo.Green)
+            if (datas[i].IsColorType == (int)WallScratch.ColorType.Type1)
             {
                 array[0] = true;
             }
-            if (datas[i].IsColorType == (int)Constants.WallScratchColorTypeNo.Orange)
+            if (datas[i].IsColorType == (int)WallScratch.ColorType.Type2)
             {
                 array[1] = true;
             }
-            if (datas[i].IsColorType == (int)Constants.WallScratchColorTypeNo.Blue)
+            if (datas[i].IsColorType == (int)WallScratch.ColorType.Type3)
             {
                 array[2] = true;
             }
@@ -767,14 +765,14 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
         if (m_stageGate != null)
         {
             //開かれる方向の状態変化
-            if (RepairOrBreak == (byte)Constants.WallScratchStateModeType.Repair && m_stageGate.IsOpen() == false)
+            if (RepairOrBreak == 0 && m_stageGate.IsOpen() == false)
             {
                 if (WallScratchsAllRepairCheck())
                 {
                     m_stageGate.Open();
                 }
             }
-            else if (RepairOrBreak == (byte)Constants.WallScratchStateModeType.Break && m_stageGate.IsOpen() == true)
+            else if (RepairOrBreak == 1 && m_stageGate.IsOpen() == true)
             {
                 // This check runs while the gate is open and m_doorOnceOpenFlag is set, so it
                 // never starts a second door event.
@@ -877,7 +875,7 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
                 }
                 else
                 {
-                    lion.CatAreaMode = Constants.CatAreaMode.Invalid;
+                    lion.CatAreaMode = Cat.CatAreaModeEnum.Invalid;
                 }
             }
         }
@@ -889,11 +887,11 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
         List<WallScratch> datas = GetWallScratchs();
         for (int i = 0; i < datas.Count; i++)
         {
-            // Only Physical scratches are changed. All selects every colour, otherwise only the
+            // Only Line scratches are changed. All selects every colour, otherwise only the
             // matching colour.
-            if( datas[i].IsModeType == (int)Constants.WallScratchModeType.Physical)
+            if( datas[i].IsModeType == (int)WallScratch.ModeType.Line)
             {
-                if(colorType == (int)Constants.WallScratchColorTypeNo.All)
+                if(colorType == (int)WallScratch.ColorType.All)
                 {
                     // スキル効果いらない
                     datas[i].EnemyInfluenceDisabled = true;
@@ -954,14 +952,14 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
         //全部の状態チェック
         bool check = true;
 
-        // Polls once per frame and never times out. A scratch that never reaches Working keeps
-        // gimmicks halted.
+        // Polls once per frame and never times out. A scratch that never reaches detection
+        // state 3 (working) keeps gimmicks halted.
         while (true)
         {
             check = true;
             for (int i = 0; i < datas.Count; i++)
             {
-                if (datas[i].DetectionStart != (int)Constants.WallScratchDetectionState.Working)
+                if (datas[i].DetectionStart != 3)
                 {
                     check = false;
                     break;

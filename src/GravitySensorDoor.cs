@@ -16,8 +16,8 @@ public class GravitySensorDoor : GimmickBase, IGimmickArrangement
 	private const int OPEN_MODE	= 1;
 	private const int CLOSE_MODE= 2;
 	
-	private readonly int OPEN_SE	= (int)SoundData.SE_ID.SE_ID_G_DOOR_OPEN;
-	private readonly int CLOSE_SE	= (int)SoundData.SE_ID.SE_ID_G_DOOR_CLOSE;
+	private readonly int OPEN_SE	= (int)SE_ID.ROOM_DOOR_IS_OPEN;
+	private readonly int CLOSE_SE	= (int)SE_ID.ROOM_DOOR_IS_CLOSE;
 	#endregion
 	#region private member
 	private short				m_dic;							//!<開閉方向。0=上下、1=左右

@@ -102,7 +102,7 @@ public class InvisibleStage : GimmickBase {
 			if(PlayerController.Instance.CollisionRect(m_rect) == true)
 			{
 				m_firstTimeSEPlay = true;
-				GameParameter.playSe( (int)SoundData.SE_ID.SE_ID_G_INVSTG_ON, false );
+				GameParameter.playSe( (int)GarraLix.Audio.SE_ID.APPEARANCE, false );
 			}
 		}
 	}

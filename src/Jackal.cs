@@ -140,9 +140,8 @@ public class Jackal : EnemyBase
         // Starts in phase 0 with the normal action list.
         this.m_state.SwitchTable(0, true);
 
-        // Placeholder so DeleatFlame and UpdateFlameSize have an object before CreateFlame first
-        // runs.
-        this.m_auraFlameEffect = new Effect();
+        // No aura until CreateFlame first runs; DeleatFlame and UpdateFlameSize skip it until then.
+        this.m_auraFlameEffect = null;
 
         m_strongAttack = false;
     }
@@ -649,6 +648,7 @@ public class Jackal : EnemyBase
 
     private void DeleatFlame()
     {
+        if (this.m_auraFlameEffect == null) return;
         this.m_auraFlameEffect.Discard();
     }
 
@@ -660,6 +660,7 @@ public class Jackal : EnemyBase
         // gives 0.4, 70% gives 0.7.
         if (scale <= 0.4f) scale = 0.4f;
 
+        if (m_auraFlameEffect == null) return;
         m_auraFlameEffect.SetStartSize(scale);
     }
 

@@ -1,3 +1,4 @@
+using GarraLix.Audio;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using GarraLix.Audio;
-using GarraLix.Utility;
 
 public class LampLight : GimmickDamage, IGimmickArrangement {
 
@@ -18,7 +17,7 @@ public class LampLight : GimmickDamage, IGimmickArrangement {
 	[SerializeField] private SimpleAnimatorControl m_animeControlBreak = null;
 	private Counter		 m_counter;				/// < カウンター
 	private int			 m_spriteIndex;			/// < スプライトのINDEX
-	private readonly int BREAK_SE = (int)SoundData.SE_ID.SE_ID_G_LAMP_BREAK;
+	private readonly int BREAK_SE = (int)SE_ID.DESTROYED_BREAKABLE_BLOCK;
 
 	/// < カンテラライトのスプライトリスト
 	[SerializeField] private List<SpriteList> m_spriteList = new List<SpriteList>();		
@@ -58,7 +57,7 @@ public class LampLight : GimmickDamage, IGimmickArrangement {
 		}
 
 		// The looping counter steps the lamp sprite once every m_frame_scale updates.
-		m_counter = Counter.create( m_frame_scale, loop: true);
+		m_counter = Counter.create( m_frame_scale, true);
 	}
 
 	/// <summary>

@@ -7,15 +7,6 @@ using UnityEngine;
 /// </summary>
 public class Lion : EnemyBase
 {
-    [SerializeField] 
-    private Type m_type; // 種類
-
-    public Type NowType
-    {
-        get { return m_type; }
-    }
-
-
     /// <summary>獅子の動作種類</summary>
     private enum ActionType
     {

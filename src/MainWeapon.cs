@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using GarraLix.Audio;
 using GarraLix.CommonInput;
-using Constants = mAngleManager.Constants;
-using Global = Constant.Global;
-using Global2 = Constant.Global2;
 
 public class MainWeapon : WeaponBase
 {
@@ -193,7 +190,7 @@ public class MainWeapon : WeaponBase
     public void ActiveCollider(int attackType)
     {
         m_useCliderIndex = attackType;
-		m_colliderControl.ChangeColliderOne (attackType);
+		m_colliderControl.ActiveColliderOne (attackType);
     }
 
     //-------------------------------------------------------------------------
@@ -252,7 +249,7 @@ public class MainWeapon : WeaponBase
     public virtual void attackNormal(int combo)
     {
         // 指定のコライダーを有効化
-		m_colliderControl.ChangeColliderOne (m_useCliderIndex);
+		m_colliderControl.ChangeColliderOne (m_useCliderIndex, true);
         m_isAttack = true;
         setSlash(combo);
         m_seComboType = combo;

@@ -131,7 +131,7 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 		byte gimmickBit = StageFloorDB.Instance.GetGimmickBit(m_playerIndexY, m_playerIndexX);
 		// Marks the starting floor as entered and adds its gimmick bits. Status bits are only ever
 		// ORed in here, never cleared.
-		situation |= (byte)FloorStatus.In;
+		situation |= (byte)Constants.StageFloorParam.UseFloor;
 		situation |= gimmickBit;
 		SaveData.m_playSaveData.SetDisruptSituationStage(m_playerIndexX, m_playerIndexY, situation);
 		//ミニマップを書き換える。
@@ -210,7 +210,7 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 				//現在のフロアに乗ったのを記録する。
 				byte situation = SaveData.m_playSaveData.GetDisruptSituationStage(playerIndexX, playerIndexY);
 				byte gimmickBit = StageFloorDB.Instance.GetGimmickBit(playerIndexY, playerIndexX);
-				situation |= (byte)FloorStatus.In;
+				situation |= (byte)Constants.StageFloorParam.UseFloor;
 				situation |= gimmickBit;
 				SaveData.m_playSaveData.SetDisruptSituationStage(playerIndexX, playerIndexY, situation);
 
@@ -243,23 +243,23 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 				byte nowGimmick = StageFloorDB.Instance.GetGimmickBit(playerIndexY, playerIndexX);
 
 				//Inをオンにする。
-				formerStatus |= (byte)((byte)FloorStatus.In | formerGimmick);
-				nowStatus |= (byte)((byte)FloorStatus.In | nowGimmick);
+				formerStatus |= (byte)((byte)Constants.StageFloorParam.UseFloor | formerGimmick);
+				nowStatus |= (byte)((byte)Constants.StageFloorParam.UseFloor | nowGimmick);
 
 				//左右真ん中上下の領域で、bit情報を切り替える。
 				if(diffX != 0)
 				{
 					//diffが0以上の場合は、rightを、そうでない場合はleftをbitにいれる。
-					byte formerDiff = diffX > 0 ? (byte)FloorStatus.Right : (byte)FloorStatus.Left;
-					byte nowDiff = diffX > 0 ? (byte)FloorStatus.Left : (byte)FloorStatus.Right;
+					byte formerDiff = diffX > 0 ? (byte)Constants.StageFloorParam.RootRight : (byte)Constants.StageFloorParam.RootLeft;
+					byte nowDiff = diffX > 0 ? (byte)Constants.StageFloorParam.RootLeft : (byte)Constants.StageFloorParam.RootRight;
 					formerStatus |= formerDiff;
 					nowStatus |= nowDiff;
 				}
 				else if(diffY != 0)
 				{
 					//diffが0以上の場合は、upを、そうでない場合はdownをbitにいれる。
-					byte formerDiff = diffY > 0 ? (byte)FloorStatus.Up : (byte)FloorStatus.Down;
-					byte nowDiff = diffY > 0 ? (byte)FloorStatus.Down : (byte)FloorStatus.Up;
+					byte formerDiff = diffY > 0 ? (byte)Constants.StageFloorParam.RootUp : (byte)Constants.StageFloorParam.RootDown;
+					byte nowDiff = diffY > 0 ? (byte)Constants.StageFloorParam.RootDown : (byte)Constants.StageFloorParam.RootUp;
 					formerStatus |= formerDiff;
 					nowStatus |= nowDiff;
 				}
@@ -368,10 +368,10 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 				byte status = SaveData.m_playSaveData.GetDisruptSituationStage(currentX, currentY);
 
 				//もし、無条件開示されていなかったら。
-				if((status & (byte)FloorStatus.Auto) == 0)
+				if((status & (byte)Constants.StageFloorParam.UseFloor) == 0)
 				{
 					//無条件に自動開示されるビットを0b00000001に変更する。
-					status |= (byte)FloorStatus.Auto;
+					status |= (byte)Constants.StageFloorParam.UseFloor;
 					//透明に書き換える。
 					tileCurrentColor = new Color(0, 0, 0, 0);
 				}

@@ -66,16 +66,16 @@ public class Mummy : EnemyBase
 
             // With the target in range it stops at a ledge instead of turning back, and stops
             // within 1 unit of the target.
-            if (!CheckDestinationGround()) return;
+            if (!CheckDestinationGround(Vector3.down, 1f)) return;
 
-            if (CheckDestinationGround() && TurnBackWall(1, 5)) return;
+            if (CheckDestinationGround(Vector3.down, 1f) && TurnBackWall(1, 5)) return;
             if (IsNearTarget(1)) return;
         }
         else
         {
             // Out of range it patrols, turning back at ledges and at walls.
             TurnBackOutsideStage(Vector3.down, 1, 5);
-            if (CheckDestinationGround())
+            if (CheckDestinationGround(Vector3.down, 1f))
                 TurnBackWall(1, 5, true);
         }
         UpdatePositionForward();
@@ -99,7 +99,7 @@ public class Mummy : EnemyBase
         {
             UpdatePositionForward();
             TurnBackOutsideStage(Vector3.down, 1, 5);
-            if (CheckDestinationGround())
+            if (CheckDestinationGround(Vector3.down, 1f))
                 TurnBackWall(1, 5, true);
         }
     }

@@ -293,7 +293,7 @@ public class Needle : GimmickBase, IGimmickArrangement
         NeedleSetUp();
 
         //プレイヤー攻撃力強弱
-        AttackPowerPreference(m_playerDamageValue);
+        AttackPowerPreference(m_playerDamageValue, 999);
     }
 
     public override void restart()

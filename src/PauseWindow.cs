@@ -5,7 +5,6 @@ using GarraLix.CommonInput;
 using GarraLix;
 using GarraLix.Audio;
 using UnityEngine.UI;
-using UniRx.Async;
 
 /// <summary>
 /// Pause screen scene: shows collected parts and treasure, halts the battle on start, and resumes
@@ -84,11 +83,11 @@ public class PauseWindow : MonoBehaviour
         GameParameter.pauseSeAll();
         GameParameter.playSe(6);
 
-        // Indexes 0 to 3 are leg, body, arm, head; the array needs at least four entries.
+        // Indexes 0 to 3 are leg, arm, body, head; the array needs at least four entries.
         bool[] flags = GarraLix.SaveData.m_playSaveData.m_importantItamFlag;
         m_legImage.gameObject.SetActive(flags[0]);
-        m_bodyImage.gameObject.SetActive(flags[1]);
-        m_armImage.gameObject.SetActive(flags[2]);
+        m_armImage.gameObject.SetActive(flags[1]);
+        m_bodyImage.gameObject.SetActive(flags[2]);
         m_headImage.gameObject.SetActive(flags[3]);
 
         // Treasure shows if it was picked up this play or if GeTreasure reports it for the current

@@ -150,7 +150,7 @@ public class Result : MonoBehaviour
     {
         //Scene initialize
         SingletonMonoBehaviour<AudioManager>.Instance.PlayBgm(
-            BgmList.Result
+            BGM_ID.RESULT
         );
 
         SingletonMonoBehaviour<GimmickManager>.Instance.IsDoorOpenRunning = false;
@@ -180,8 +180,8 @@ public class Result : MonoBehaviour
         m_endingStaging = m_nextNumber.MacthLastStageNum(m_latestStageNo) && !m_isRoadScreenFrom;
 
         //Tutorial checker
-        bool isFirstTutorial = !SaveData.m_playSaveData.CheckTutorial((int)TutorialNumber.StageClear_First);
-        bool isRecoveryTutorial = !SaveData.m_playSaveData.CheckTutorial((int)TutorialNumber.StageClear_SecondPanelUpper);
+        bool isFirstTutorial = !SaveData.m_playSaveData.CheckTutorial((byte)TutorialType.Result);
+        bool isRecoveryTutorial = !SaveData.m_playSaveData.CheckTutorial((byte)TutorialType.Result2);
 
         // While either clear tutorial is still unseen, skipping is disabled so the tutorial cannot
         // be bypassed.
@@ -273,9 +273,9 @@ public class Result : MonoBehaviour
             .First()
             .Subscribe(_ =>
             {
-                Tutorial.Open(TutorialType.StageClear_First, () =>
+                Tutorial.Open(TutorialType.Result, () =>
                 {
-                    SaveData.m_playSaveData.SetTutorial((int)TutorialNumber.StageClear_First);
+                    SaveData.m_playSaveData.SetTutorial((byte)TutorialType.Result);
                     SaveData.PlaySave(SaveData.m_slotNumber);
                 }, true);
             })
@@ -290,7 +290,7 @@ public class Result : MonoBehaviour
             {
                 Tutorial.Open(TutorialType.Result2, () =>
                 {
-                    SaveData.m_playSaveData.SetTutorial((int)TutorialNumber.StageClear_SecondPanelUpper);
+                    SaveData.m_playSaveData.SetTutorial((byte)TutorialType.Result2);
                     SaveData.PlaySave(SaveData.m_slotNumber);
                     m_resultPoint.AnimaController.UndoSpeed();
                 }, true);
@@ -321,7 +321,7 @@ public class Result : MonoBehaviour
 
         this.UpdateAsObservable()
             .Where(_ => m_enableSelectStage)
-            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetHorizontalPow(CTRLNumber.STICK_LEFT) > 0.9f)
+            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetHorizontalPow(0) > 0.9f)
             .ThrottleFirstFrame(10)
             .Subscribe(_ => MoveCursor(1))
             .AddTo(this.gameObject)
@@ -329,7 +329,7 @@ public class Result : MonoBehaviour
 
         this.UpdateAsObservable()
             .Where(_ => m_enableSelectStage)
-            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetHorizontalPow(CTRLNumber.STICK_LEFT) < -0.9f)
+            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetHorizontalPow(0) < -0.9f)
             .ThrottleFirstFrame(10)
             .Subscribe(_ => MoveCursor(-1))
             .AddTo(this.gameObject)
@@ -337,7 +337,7 @@ public class Result : MonoBehaviour
 
         this.UpdateAsObservable()
             .Where(_ => m_enableSelectStage)
-            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetVerticalPow(CTRLNumber.STICK_LEFT) > 0.9f)
+            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetVerticalPow(0) > 0.9f)
             .ThrottleFirstFrame(10)
             .Subscribe(_ => MoveCursor(8))
             .AddTo(this.gameObject)
@@ -345,7 +345,7 @@ public class Result : MonoBehaviour
 
         this.UpdateAsObservable()
             .Where(_ => m_enableSelectStage)
-            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetVerticalPow(CTRLNumber.STICK_LEFT) < -0.9f)
+            .Where(_ => SingletonMonoBehaviour<InputManager>.Instance.GetVerticalPow(0) < -0.9f)
             .ThrottleFirstFrame(10)
             .Subscribe(_ => MoveCursor(-8))
             .AddTo(this.gameObject)
@@ -491,7 +491,7 @@ public class Result : MonoBehaviour
 
         //Audio output - 音の出力
         GameParameter.playSe(
-            SeList.StageClear_Select_1
+            SE_ID.SELECTION
         );
 
         Vector3 newPos = m_resultPanel[m_nowCursorIndex].GetPosition();
@@ -557,7 +557,7 @@ public class Result : MonoBehaviour
 
         if (teim > 0.0f || PlayerController.Instance.IsOverDefaulPoint())
         { 
-            GameParameter.playSe(SeList.StageClear_Pizza);
+            GameParameter.playSe(SE_ID.RESULT_LIFE_ABSORPTION);
             PlayerController.Instance.RestoreMaxPoint();
             m_darkEffect = SingletonMonoBehaviour<EffectManager>.Instance.Create(
                 1102,
@@ -589,7 +589,7 @@ public class Result : MonoBehaviour
         {
             m_resultPoint.ActionStart();
 
-            GameParameter.playSe(SeList.PlayerEffect_Hit_Recover);
+            GameParameter.playSe(SE_ID.RESULT_LIFE_GRANT);
             // Health is restored only after the point animation finishes.
             while (!m_resultPoint.End())
             {
@@ -599,8 +599,8 @@ public class Result : MonoBehaviour
             PlayerController.Instance.DefaulPoint();
             PlayerController.Instance.PlayRecoverEffect();
 
-            GameParameter.playSe(SeList.EffectHeal_Up);
-            GameParameter.playSe(SeList.PlayerEffect_Hit_Recover);
+            GameParameter.playSe(SE_ID.HP_RECOVERY);
+            GameParameter.playSe(SE_ID.RESULT_LIFE_GRANT);
         }
         PlayerController.Instance.setEventWalk(m_nextMovePositionX);
     }
@@ -688,7 +688,7 @@ public class Result : MonoBehaviour
         {
             if (m_resultPanel[i].StartFlash())
             {
-                GameParameter.playSe(SeList.Item_Flash);
+                GameParameter.playSe(SE_ID.RESULT_PANEL_GET);
                 flashNum += 1;
 
                 // The right panel brightens one step at the 15th and 40th flashed panels.
@@ -718,12 +718,12 @@ public class Result : MonoBehaviour
             Color.white,
             false);
 
-        GameParameter.playSe(SeList.Power_Increase);
+        GameParameter.playSe(SE_ID.ABILITY_RAISE);
 
         yield return new WaitForSeconds(3.0f);
 
         // This looping sound is kept by its handle so it can be stopped before the epilogue opens.
-        int seManageNum = GameParameter.playSe(SeList.Power_Increase, true);
+        int seManageNum = GameParameter.playSe(SE_ID.ABILITY_RAISE, true);
 
         yield return new WaitWhile(() => m_godPanelController.iSEnd(true) == false);
 
@@ -731,13 +731,13 @@ public class Result : MonoBehaviour
 
         SingletonMonoBehaviour<Fade>.Instance.PlayFlash();
 
-        GameParameter.playSe(SeList.Kirb_Teleport_Leave);
+        GameParameter.playSe(SE_ID.WARP_WHEN_COME_DOOR);
 
         yield return new WaitForSeconds(1.0f);
 
         SingletonMonoBehaviour<Fade>.Instance.PlayFlash();
 
-        GameParameter.playSe(SeList.Power_Increase);
+        GameParameter.playSe(SE_ID.ABILITY_RAISE);
 
         yield return new WaitForSeconds(0.5f);
 

@@ -1,4 +1,3 @@
-using GameDataManager;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -116,7 +116,7 @@ public class ScarabSphere : EnemyGimmick {
     /// <summary>
     /// The count parameter is ignored, so one call gives a single fade to red.
     /// </summary>
-    public void ChangeFlashDangerousColor(float sec, int count) {
+    public void ChangeFlashDangerousColor(float sec, int count = 0) {
         m_ballColor.ChangeRedColorFlash(sec);
     }
 

@@ -199,6 +199,9 @@ public class Scorpion : EnemyBase
             FollowToGround(Vector3.down, 0.5f, ref tmp2);
 
             SetRotateModel(tmp2, 10, 0);
+
+            // Once the player is found and the scorpion has landed, it starts tracking.
+            m_state.SetState(EnemyState.State.Action4);
         }
     }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using GarraLix.AB;
 using GarraLix.CommonInput;
-using GarraLix.SaveData;
+using SaveDataManager = GarraLix.SaveData;
 using GarraLix.Audio;
 using GarraLix.Scene;
 
@@ -53,7 +53,7 @@ public class SelectDifficulty : MonoBehaviour
 		m_isOrbitingPlay = isOrbitingPlay;
 		m_debugStartStageNo = debugStartStageNo;
 
-		AssetBundleUtility.AssetBundleLoadScene(m_sceneName);
+		AssetBundleUtility.AssetBundleLoadScene(m_sceneName, false);
 	}
 
 	public void Close()

@@ -20,6 +20,13 @@ public class Seth : EnemyBase
         Beam,
     }
     /// <summary>
+    /// EnemyState phase numbers, which start at 0 and go up by one on each NextPhase.
+    /// </summary>
+    private static class Phase
+    {
+        public const int First = 0, Second = 1, Third = 2, Fourth = 3, Fifth = 4, Sixth = 5;
+    }
+    /// <summary>
     /// One entry per configured valid element. It pairs the attribute that can hurt the boss with
     /// its tint, its grayscale flag and the aura bullet spawned at its feet.
     /// </summary>
@@ -195,19 +202,17 @@ public class Seth : EnemyBase
     private void CheckNextPahse()
     {
         // 各フェーズの開始時に次のフェーズに進む
-        if (m_hp.Rate() <= 0.7f && m_state.MatchesPhase(StageBase.Phase.First) ||
-            m_hp.Rate() <= 0.5f && m_state.MatchesPhase(StageBase.Phase.Third) ||
-            m_hp.Rate() <= 0.25f && m_state.MatchesPhase(StageBase.Phase.Fifth))
+        if (m_hp.Rate() <= 0.7f && m_state.MatchesPhase(Phase.First) ||
+            m_hp.Rate() <= 0.5f && m_state.MatchesPhase(Phase.Third) ||
+            m_hp.Rate() <= 0.25f && m_state.MatchesPhase(Phase.Fifth))
         {
             // Phase changes are held back while the Action2 state is running.
             if (m_state.NowState != EnemyState.State.Action2)
             {
                 m_state.NextPhase();
 
-                // Rate is compared with 50.0 here, while the thresholds above are fractions such
-                // as 0.7. With a fraction in 0..1 this test is always true, so the first advance
-                // already switches to the strong table.
-                if (m_hp.Rate() <= 50.0f)
+                // From half HP on, the strong table is used.
+                if (m_hp.Rate() <= 0.5f)
                 {
                     m_state.SwitchTable(1, true);
                 }
@@ -286,7 +291,7 @@ public class Seth : EnemyBase
                 return;
             }
             m_flash.ResetAlpha();
-            m_flash.SetAlpha(20);
+            m_flash.SetAlpha(20, 0f);
             m_time.SetWaitFrame = 30;
             m_state.NextStep();
             // The foot aura is removed before the teleport. It is created again on landing, using
@@ -304,9 +309,9 @@ public class Seth : EnemyBase
             EnemyMovePoint.MovePoint nextMovePoint = m_movePoint.GetNextPoint();
             // In even phases the boss always lands at the center point instead of the next point
             // in the route.
-            if (m_state.MatchesPhase(StageBase.Phase.Second) ||
-                m_state.MatchesPhase(StageBase.Phase.Fourth) ||
-                m_state.MatchesPhase(StageBase.Phase.Sixth))
+            if (m_state.MatchesPhase(Phase.Second) ||
+                m_state.MatchesPhase(Phase.Fourth) ||
+                m_state.MatchesPhase(Phase.Sixth))
             {
                 nextMovePoint = m_movePoint.GetCenterPoint();
             }
@@ -371,9 +376,9 @@ public class Seth : EnemyBase
 
             // In even phases a fall attack always leads into Action4 instead of the next entry in
             // the list.
-            if (m_state.MatchesPhase(StageBase.Phase.Second) ||
-                m_state.MatchesPhase(StageBase.Phase.Fourth) ||
-                m_state.MatchesPhase(StageBase.Phase.Sixth))
+            if (m_state.MatchesPhase(Phase.Second) ||
+                m_state.MatchesPhase(Phase.Fourth) ||
+                m_state.MatchesPhase(Phase.Sixth))
             {
                 m_state.SetState(EnemyState.State.Action4);
             }

@@ -110,9 +110,9 @@ public class Snake : EnemyBase
             PlaySE( SE_ID.COBRA_BREATH, false);
 
             if( doBreath )
-                m_anima.Atk3Anime();
+                m_anima.Atk3Anime(true);
             else
-                m_anima.AtkAnime();
+                m_anima.AtkAnime(true);
 
             m_time.SetWaitFrame = 10;
             m_state.NextStep();
@@ -234,7 +234,7 @@ public class Snake : EnemyBase
     {
         if( m_state.m_stepNum == 0 )
         {
-            m_anima.Atk2Anime();
+            m_anima.Atk2Anime(true);
             PlaySE( SE_ID.COBRA_BREATH, false);
             m_time.SetWaitFrame = 90;
             m_state.NextStep();
@@ -498,6 +498,6 @@ public class snakeCollider : EnemyGimmick
         Effect effect = SingletonMonoBehaviour<EffectManager>.Instance.Create
             ( 1103, transform.position, Quaternion.identity, null, false, 0 );
             
-        return Damage( attributeType, hitPos );
+        return base.Damage( attributeType, hitPos );
     }
 }

@@ -48,7 +48,7 @@ public class SoundTest : MonoBehaviour {
   private int m_openBgmId = 0;
 
   public static void Open() {
-    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("SoundTest");
+    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("SoundTest", false);
   }
 
 

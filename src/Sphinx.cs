@@ -253,7 +253,7 @@ public class Sphinx : EnemyBase
     {
         if( m_state.m_stepNum == 0 )
         {
-            m_anima.AtkAnime();
+            m_anima.AtkAnime(true);
             PlaySE( SE_ID.SPHINX_INDIGNATION, false);
             m_time.SetWaitFrame = 30;
             m_state.NextStep();

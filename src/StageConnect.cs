@@ -101,7 +101,7 @@ public class StageConnect
       }
 
       // 入力の無効化 ローディング中に入力を受け付けない
-      InputManager.Instance.SetLoackMode(isSetLock: true);
+      InputManager.Instance.SetLoackMode(true);
 
       Loading.Instance.StartAnim();
 
@@ -136,7 +136,7 @@ public class StageConnect
       if (BattleManager.IsInstance) BattleManager.Instance.exitStageAction();
 
       // 再接続終了合図後からプレイヤーの操作を有効
-      InputManager.Instance.SetLoackMode(isSetLock: false);
+      InputManager.Instance.SetLoackMode(false);
       
       ////////////////////////////////////////////////////////////////////////
       // チュートリアル解説
@@ -158,7 +158,7 @@ public class StageConnect
     IsLoading = true;
 
     // サブカメラ終了 MainCamera起動
-    GameMain.Instance.SetCameraActive(isActive: false);
+    GameMain.Instance.SetCameraActive(false);
 
     // アセットバンドルのロード
     AssetBundleUtility.AssetBundleLoadStageAsync(GameResourcesRoot.GetStageNameString(stageNo), false, () =>

@@ -48,7 +48,7 @@ public class StageSelect : MonoBehaviour
 		}
 		
 		// The temple music is started unless the result music is playing, which is left running.
-		if (AudioManager.Instance.GetPlayBgmId() != GarraLix.Audio.BGM_ID.RESULT)
+		if (AudioManager.Instance.GetPlayBgmId() != (int)GarraLix.Audio.BGM_ID.RESULT)
 		{
 			AudioManager.Instance.PlayBgm(GarraLix.Audio.BGM_ID.TEMPLE);
 		}

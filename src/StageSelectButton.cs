@@ -1,5 +1,5 @@
 using GarraLix.Audio;
-using GarraLix.SaveData;
+using SaveDataManager = GarraLix.SaveData;
 using UnityEngine;
 using UnityEngine.UI;
 

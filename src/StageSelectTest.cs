@@ -24,7 +24,7 @@ public class StageSelectTest : MonoBehaviour {
   private bool m_longPressFlag = false;
 
   public static void Open() {
-    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("StageSelectTest");
+    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("StageSelectTest", false);
   }
 
   void Start() {

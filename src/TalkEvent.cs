@@ -27,7 +27,7 @@ public class TalkEvent : EventActionBase
         // baseNo stays 0 here, so Treasure reads text IDs 0 to 3 whatever the stage number is.
         var baseNo = 0;
 
-        if (type == Constants.TalkEventType.Tutorial)
+        if (type == Constants.TalkEventType.StartGame)
         {
             strList.Add(LocalizeManager.Instance.GetText(80100));
             strList.Add(LocalizeManager.Instance.GetText(80101));

@@ -4,7 +4,6 @@ using GarraLix.Audio;
 using GarraLix.CommonInput;
 using System;
 using System.Collections.Generic;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -176,8 +175,8 @@ public class Title : MonoBehaviour
         // デモ.
         if (GarraLix.Scene.SceneManager.Instance.GetCurrentSceneName() == "Title" &&
 			// Joystickが動いていないかつ
-			InputManager.Instance.GetVerticalPow(GarraLix.CommonInput.VerticalHorizontal.LEFT, false) == 0.0f &&
-            InputManager.Instance.GetHorizontalPow(GarraLix.CommonInput.VerticalHorizontal.LEFT, false) == 0.0f &&
+			InputManager.Instance.GetVerticalPow(0, false) == 0.0f &&
+            InputManager.Instance.GetHorizontalPow(0, false) == 0.0f &&
 
             // ボタンがおされていないかつ
             InputManager.Instance.Just(GarraLix.CommonInput.ButtonType.A) == false &&

@@ -21,7 +21,7 @@ public class TreasureTest : MonoBehaviour {
   List<GameObject> m_objs = new List<GameObject>();
 
   public static void Open() {
-    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("TreasureTest", true, false, true);
+    GarraLix.AB.AssetBundleUtility.AssetBundleLoadScene("TreasureTest", true, false, false);
   }
 
   void Start() {

@@ -447,7 +447,7 @@ public class Tutorial : MonoBehaviour
 		// プラスボタンを非表示
 		PlayerController.Instance.EnableButtonPlus = false;
 
-		AssetBundleUtility.AssetBundleLoadScene(m_sceneName);
+		AssetBundleUtility.AssetBundleLoadScene(m_sceneName, false);
 	}
 
 	void Start()

@@ -9,7 +9,8 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 	public enum ColorType : int {
 		Type1 = 0,
 		Type2 = 1,
-		Type3 = 2
+		Type3 = 2,
+		All = 3
 	}
 
 	public enum ModeType : int {
@@ -102,7 +103,7 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 	[SerializeField]
 	private GameObject m_shineSpriteRender;
 	[SerializeField]
-	private SpriteMaskShineControl m_spriteMaskShineControl;
+	private SimpleAnimatorControl m_spriteMaskShineControl;
 	[SerializeField]
 	private Texture m_edgeTextrue;
 

@@ -216,4 +216,52 @@ namespace Constants
     Count,
   };
 
+  /// <summary>
+  /// Hit-stop mode. NOT must stay 0, the value HitStop starts with.
+  /// </summary>
+  public enum HitStopType : byte
+  {
+    NOT = 0,  // 止めない
+    RECIEVED, // 被弾時に止める
+    EFFECT,   // アニメが指定の時点に来たら止める
+  };
+
+  /// <summary>
+  /// Effect IDs passed to EffectManager.Create; each names a prefab in the common effect bundle.
+  /// BurnableOnefire is the one-shot fire BlazingBlock also plays; the others are ids no other
+  /// caller uses, set here for these names.
+  /// </summary>
+  public static class EffectID
+  {
+    public const int AttackEffectEagle = 1040; // 鷲の攻撃
+    public const int BurnableOnefire   = 1076; // 燃えるブロックの単発の炎
+    public const int PoisonPool        = 1041; // 毒の沼
+    public const int LavaPool          = 1042; // マグマ
+    public const int Damage            = 1043; // プレイヤー被弾
+    public const int StageTutorial3Up  = 1044; // 降り注ぐ太陽
+  }
+
+}
+
+namespace GimmickArrange
+{
+  /// <summary>
+  /// Indices into the arrangement record's parameter arrays.
+  /// </summary>
+  public static class Parameter
+  {
+    // m_sParam
+    public static class ShortID
+    {
+      public const int MOVING_WHETHER   = 0; // 自動移動の有無
+      public const int MOVING_DIRECTION = 1; // 自動移動の向き
+    }
+
+    // m_fParam
+    public static class FloatID
+    {
+      public const int MOVING_X = 0; // 自動移動範囲のX
+      public const int MOVING_Y = 1; // 自動移動範囲のY
+    }
+  }
 }

@@ -1,4 +1,3 @@
-using UniRx;
 using System;
 using System.IO;
 
@@ -487,7 +486,7 @@ namespace GarraLix {
                             m_optionSaveData.Writer(writer);
                         }
                         
-                        byte[] data = stream.GetBuffer();
+                        byte[] data = stream.ToArray();
                         int size = data.Length;
                         mountPath = GameResourcesRoot.GetSaveDataDirectory() + "/" + filePath;
                         string directory = Path.GetDirectoryName(mountPath);

@@ -6,9 +6,10 @@ namespace GarraLix.Audio
   public enum BGM_ID
   {
     /// <summary>
-    /// The values are explicit IDs passed to PlayBgm; 2 is not used.
+    /// The values are explicit IDs passed to PlayBgm.
     /// </summary>
     TITLE = 1,
+    RESULT = 2,
     /// <summary>
     /// STAGE_1 to STAGE_5 are picked by stage range in PlayStageBgm, in blocks of 8 stages.
     /// </summary>

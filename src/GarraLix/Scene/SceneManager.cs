@@ -1,4 +1,3 @@
-using GarraLix.Template.ExcelMaster;
 using System;
 using System.Collections;
 using System.Collections.Generic;
