@@ -216,6 +216,7 @@ public class CommonDialog : MonoBehaviour
 
     static void Open(string message, System.Action okCallback , System.Action chancelCallback)
     {
+        m_use = true;
         m_message = message;
         m_okCallback = okCallback;
         m_chancelCallback = chancelCallback;

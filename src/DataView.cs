@@ -88,6 +88,7 @@ public class DataView : MonoBehaviour
                 ++getTreasureNum;
         }
         m_treasureNum.text = "× " + getTreasureNum.ToString("D2");
+        m_clearFlag.SetActive(playData.m_clearFlag);
 
         //ゲーム難易度
         for (int i = 0; i < m_difficultyIcons.Length; i++)
