@@ -26,6 +26,7 @@ public static class BootScene
 
         var audio = SceneBuild.New("AudioManager", manager.transform);
         var bgm = SceneBuild.New("BGM", audio.transform, typeof(AudioSource));
+        bgm.GetComponent<AudioSource>().loop = true;
         var se = SceneBuild.New("SE", audio.transform);
         for (int i = 0; i < 8; i++) se.AddComponent<AudioSource>();
         audio.AddComponent<AudioManager>().Set("m_bgmObject", bgm).Set("m_seObject", se)
