@@ -207,6 +207,12 @@ public class BattleManager : SingletonMonoBehaviour<BattleManager>
         // GameOver and PauseWindow close only once the reconnect callback runs.
         StageConnect.ReStartConnect(StageFloorDB.Instance.StageNo,() =>
         {
+            // A passed restart point puts the player back there, with the HP and MP it had.
+            if (m_passRestartPoint)
+            {
+                restartRestartPoint(m_restartPos, m_restartDir);
+            }
+
             SingletonMonoBehaviour<GimmickManager>.Instance.updateInit();
 
             //ゲームオーバー画面が残ってたら無くす

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using GarraLix;
+using GarraLix.CommonInput;
 
 /// <summary>
 /// ミニマップ。
@@ -281,6 +282,19 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 		// compares against the latest floor.
 		m_playerIndexX = playerIndexX;
 		m_playerIndexY = playerIndexY;
+
+		// MINUS opens the map, and closes it again.
+		if(InputManager.Instance.Just(ButtonType.MINUS))
+		{
+			if(m_isOpen)
+			{
+				Close();
+			}
+			else
+			{
+				Open();
+			}
+		}
 
 		//もし、閉まっていたら早期リターン。
 		if(false == m_isOpen)
