@@ -61,6 +61,7 @@ public class GameOver : MonoBehaviour
         if (this.m_goNext && this.m_updateBlingAnim.IsAction == false && this.m_exitCallback != null)
         {
             this.m_exitCallback();
+            this.m_exitCallback = null;
         }
     }
 

@@ -48,10 +48,10 @@ public class StageSelectButton : MonoBehaviour
 	{
 		Mode = ButtonMode.Normal;
 
-		if (m_stageNo == 1)
+		// A stage opens once the stage before it was played; stage 1 is always open and never new.
+		if (m_stageNo == 1 || SaveDataManager.m_playSaveData.CheckPlayStageNo(m_stageNo - 1))
 		{
 			ChangeActiveMode(true);
-			// Inside the stage 1 branch this is always false, so stage 1 never shows the new mark.
 			bool newFlag = (m_stageNo != 1 && !SaveDataManager.m_playSaveData.CheckPlayStageNo(m_stageNo));
 			m_isNew = newFlag;
 			m_newObject.enabled = false;

@@ -107,10 +107,11 @@ namespace GarraLix.Scene
             //読込シーン削除
             else if (lsrData.m_addSceneMode == SceneMode.Remove)
             {
-                // The scene info is removed only when the unload finishes, inside UnLoadScene.
+                // The scene info is removed only when the unload finishes, inside UnLoadScene. The
+                // name is set first: for a scene already gone the routine clears it at once.
+                m_loadingName = lsrData.m_sceneName;
                 EventInvoker.Instance.AddCoroutineParallel(UnLoadScene(lsrData.m_sceneName),
                     lsrData.m_callBack);
-                m_loadingName = lsrData.m_sceneName;
             }
 
             // The reservation is removed after it has been started, so for a Remove it still

@@ -40,6 +40,7 @@ public static partial class Battle
         camera.orthographic = true;
         camera.orthographicSize = 5f;
         cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+        cameraObject.AddComponent<RippleEffect>();
         cameraObject.AddComponent<CameraManager>().Set("m_targetCamera", camera)
             .Set("m_moveCameraDisctance", new Vector2(1f, 1f)).Set("m_forceMoveCameraDisctance", new Vector2(6f, 3f))
             .Set("m_eventMoveAnimCurve", Linear())
