@@ -129,7 +129,7 @@ public class EnemyState
     {
 
         // 次の番号　ループ
-        int nextIndex = GameParameter.wrap(m_nowActionIndex + 1, 0, m_nowTable.Length - 1);
+        int nextIndex = GameParameter.wrap(m_nowActionIndex + 1, 0, m_nowTable.Length);
 
         return m_nowTable[nextIndex];
     }
