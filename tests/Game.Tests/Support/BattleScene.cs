@@ -40,14 +40,13 @@ public static partial class Battle
         camera.orthographic = true;
         camera.orthographicSize = 5f;
         cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+        // The screen ripple on the camera (Jackal's bark, SethSecond's flip; game over and retry clear it).
         cameraObject.AddComponent<RippleEffect>();
         cameraObject.AddComponent<CameraManager>().Set("m_targetCamera", camera)
             .Set("m_moveCameraDisctance", new Vector2(1f, 1f)).Set("m_forceMoveCameraDisctance", new Vector2(6f, 3f))
             .Set("m_eventMoveAnimCurve", Linear())
             .Set("m_eventShakeOneLoopXTimer", Timer.create(0.05f, false)).Set("m_eventShakeOneLoopYTimer", Timer.create(0.05f, false))
             .Set("m_afterImage", BuildAfterImage(cameraObject.transform));
-        // The screen ripple on the camera (Jackal's bark, SethSecond's flip; game over and retry clear it).
-        cameraObject.AddComponent<RippleEffect>();
 
         var swordLine = SceneBuild.New("SwordLine", null, typeof(MeshFilter), typeof(MeshRenderer));
         swordLine.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));

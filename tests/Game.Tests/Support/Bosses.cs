@@ -38,12 +38,6 @@ public static partial class Battle
         }
     }
 
-    /// <summary>The stage's events, for this test: EventManager builds them through EventArrangementDB as usual.</summary>
-    public static void ArrangeEvents(int stageNo, params EventArrangementData[] events)
-    {
-        EngineHost.RegisterAsset(StageAsset(stageNo, "EventArrangementDB"), ScriptableObject.CreateInstance<EventArrangementDB>().Set("m_eventDB", events));
-    }
-
     /// <summary>A Manual event (2 x 2) at (x, y); object ids are padded to four.</summary>
     public static EventArrangementData Event(int id, Constants.EventActionType type, float x, float y, params int[] objectIds)
     {
