@@ -429,6 +429,7 @@ public class BattleManager : SingletonMonoBehaviour<BattleManager>
 
         // Checks once per frame and emits the current value, then each change. The filter keeps
         // only true, so each false-to-true change spawns one time-up enemy and switches the BGM.
+        // Like the one below it ends with the stage's EnemyManager, so a retry does not watch twice.
         this.ObserveEveryValueChanged(_ => m_battleTimer.Elapsed())
         .Where(_ => m_battleTimer.Elapsed())
         .Subscribe(_ =>
@@ -437,7 +438,7 @@ public class BattleManager : SingletonMonoBehaviour<BattleManager>
 
             PlayTimeUpBGM();
         })
-        .AddTo(gameObject);
+        .AddTo(gameObject).AddTo(SingletonMonoBehaviour<EnemyManager>.Instance);
 
         // After the time-up enemy dies, the timer is set to MEDJED_RESPAWN_TIME and normal BGM
         // resumes. This subscription ends when either this object or EnemyManager is destroyed.

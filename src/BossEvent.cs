@@ -521,6 +521,7 @@ public class BossEvent : EventActionBase
         }
         yield return new WaitForSeconds(1.0f);
         CameraManager.Instance.IsMoveFollowPlayerEventDuring = true;
+        CameraManager.Instance.IsMoveFollowPlayerStop = false;
         CameraManager.Instance.AddCameraOffset = Vector2.zero;
 
         m_exitEvent = true;
