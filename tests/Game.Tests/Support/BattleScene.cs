@@ -211,6 +211,7 @@ public static partial class Battle
             .Set("m_upperUI", upper);
 
         BuildMiniMap(canvas.transform);
+        canvas.AddComponent<ScreenPostEffect>().Set("m_image", Ui("ScreenPostEffect", canvas.transform));
     }
 
     static void BuildMiniMap(Transform parent)
