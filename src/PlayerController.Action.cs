@@ -494,6 +494,11 @@ public partial class PlayerController
         m_animation.Controller.ChageSpeed(m_atkSpeed);
         m_animation.ChargeAttack(true);
         m_weapon.attackCharge();
+        // 氷の溜め斬りは剣の当たり判定で斬る
+        if (WeaponType == Constants.AttributeType.Ice)
+        {
+            m_weapon.ActiveCollider(0);
+        }
     }
 
     /// <summary>

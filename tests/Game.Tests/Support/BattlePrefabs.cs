@@ -129,10 +129,14 @@ public static partial class Battle
             var model = Child("Model", root.transform, "Enemy", typeof(Animator), typeof(MeshRenderer));
             var anima = model.AddComponent<EnemyAnimation>().Set("m_animator", model.GetComponent<Animator>());
             var flash = model.AddComponent<FlashControl>().Set("m_render", new Renderer[0]);
+            // The root turns to +-90 about y to face (EnemyBase.SetUpArrangementDB), which flattens a 2D box on it to no
+            // width: the trigger children are turned back by 90 so that they keep their width either way.
             var damage = Child("DamageCollider", root.transform, "Enemy");
+            damage.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
             damage.tag = "DamageArea";
             var damageCollider = damage.AddComponent<EnemyDamageCollider>().Set("m_damageCollider", new Collider2D[] { Trigger(damage, body.offset, size) });
             var weaponObject = Child("Weapon", root.transform, "EnemyWeapon");
+            weaponObject.transform.localRotation = damage.transform.localRotation;
             var weapon = weaponObject.AddComponent<EnemyWeapon>().Set("m_colliderTrrigers", new Collider2D[] { Trigger(weaponObject, body.offset, size * 0.8f) });
             weaponObject.AddComponent<WeaponCollider>().Set("m_weapon", weapon);
             var shot = Child("ShotPosition", root.transform, "Enemy");

@@ -45,8 +45,10 @@ public static partial class Battle
             .Set("m_eventMoveAnimCurve", Linear())
             .Set("m_eventShakeOneLoopXTimer", Timer.create(0.05f, false)).Set("m_eventShakeOneLoopYTimer", Timer.create(0.05f, false))
             .Set("m_afterImage", BuildAfterImage(cameraObject.transform));
+        cameraObject.AddComponent<RippleEffect>();
 
         var swordLine = SceneBuild.New("SwordLine", null, typeof(MeshFilter), typeof(MeshRenderer));
+        swordLine.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
         swordLine.AddComponent<CreateSwordLine>().Set("m_mat", new Material(Shader.Find("Sprites/Default")))
             .Set("m_texs", new List<Texture> { new Texture2D(4, 4) });
 
@@ -208,6 +210,7 @@ public static partial class Battle
             .Set("m_upperUI", upper);
 
         BuildMiniMap(canvas.transform);
+        canvas.AddComponent<ScreenPostEffect>().Set("m_image", Ui("ScreenPostEffect", canvas.transform));
     }
 
     static void BuildMiniMap(Transform parent)
