@@ -609,10 +609,12 @@ public class BattleTests : GameTest
         var player = PlayerController.Instance;
         var body = mummy.GetComponent<Rigidbody2D>();
 
-        // The player's sword (a pick-up gives it) swung right at the Mummy from beside it.
+        // The player's sword (a pick-up gives it) swung right at the Mummy from beside it, the player kept invincible
+        // (the Ankh) so the Mummy's touch doesn't break the swing.
         player.activeWeapon();
         player.setWeaponAttributeType(PlayerWeaponState.WeaponAttributeType.Normal, true);
         player.SetPositionAndDir(new Vector3(31.8f, 11f, 0f), 1f);
+        player.startInvincibleAnkh(600);
         EngineHost.Frame();
         var animator = (Animator)player.GetComponentInChildren<PlayerAnimation>().Get("m_animator");
         for (int i = 0; i < 30 && mummy.HPNow == 3; i++) Hold("B");

@@ -47,7 +47,6 @@ public static partial class Battle
             .Set("m_eventMoveAnimCurve", Linear())
             .Set("m_eventShakeOneLoopXTimer", Timer.create(0.05f, false)).Set("m_eventShakeOneLoopYTimer", Timer.create(0.05f, false))
             .Set("m_afterImage", BuildAfterImage(cameraObject.transform));
-        cameraObject.AddComponent<RippleEffect>();
 
         var swordLine = SceneBuild.New("SwordLine", null, typeof(MeshFilter), typeof(MeshRenderer));
         swordLine.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));

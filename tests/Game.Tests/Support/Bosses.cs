@@ -200,7 +200,7 @@ public static partial class Battle
                 spots[i] = spot.AddComponent<snakeCollider>().Set("m_transform", spot.transform).Set("m_damageColliderManagementNumber", i);
                 var box = Child("WeakSpotDamage" + i, damage, "Enemy");
                 box.tag = "DamageArea";
-                box.transform.localPosition = at;
+                box.transform.position = spot.transform.position;
                 boxes[i] = Trigger(box, Vector2.zero, new Vector2(0.6f, 0.6f));
                 breath[i] = Child("Breath" + i, snake.transform, "Enemy").transform;
                 breath[i].localPosition = new Vector3(0f, 1.5f, 1.5f);
