@@ -28,6 +28,7 @@ public class MoveScales : GimmickBase, IGimmickArrangement
 	{
 		// 初期位置を設定するだけ
 		m_initPos	= transform.position;
+		m_targetMovePos	= m_initPos;
 	}
 	
 	/// <summary>

@@ -494,6 +494,11 @@ public partial class PlayerController
         m_animation.Controller.ChageSpeed(m_atkSpeed);
         m_animation.ChargeAttack(true);
         m_weapon.attackCharge();
+        // 神の魔法は画面内の壊せるギミックにも当たる
+        if (WeaponType == Constants.AttributeType.God)
+        {
+            GimmickManager.Instance.damageGodMagicInCamera();
+        }
     }
 
     /// <summary>

@@ -154,8 +154,9 @@ namespace UnityEngine
                     if (s.rb != null && ReferenceEquals(s.rb, o.rb)) continue;
                     bool trigger = s.c.m_IsTrigger || o.c.m_IsTrigger;
                     if (trigger ? !Moving(s.rb) && !Moving(o.rb) : !Dynamic(s.rb) && !Dynamic(o.rb)) continue;
-                    if (!AabbOverlap(s, o, trigger ? 0f : Physics2D.defaultContactOffset) || !Allowed(s.c, o.c)) continue;
-                    var contacts = Touch(s, o, trigger ? 0f : Physics2D.defaultContactOffset);
+                    // Shapes touch within the contact offset, triggers too (as a body resting on a floor touches it).
+                    if (!AabbOverlap(s, o, Physics2D.defaultContactOffset) || !Allowed(s.c, o.c)) continue;
+                    var contacts = Touch(s, o, Physics2D.defaultContactOffset);
                     if (contacts == null) continue;
                     if (!trigger && (OneWay(o.c) && !(contacts[0].normal.y > 0f && -contacts[0].separation <= k_OneWaySlack)
                         || OneWay(s.c) && !(contacts[0].normal.y < 0f && -contacts[0].separation <= k_OneWaySlack))) continue;

@@ -8,7 +8,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The "Battle" scene, which stays while a retry reloads only the stage scene: the battle managers, the battle camera
 /// with its after-image, "SwordLine" and the HUD canvas (HP/MP points, weapon frames, time, stage number, orbs,
-/// treasure, mural pieces, character chip, minimap), with their serialized references set as the scene holds them.
+/// treasure, mural pieces, character chip, minimap, screen dim), with their serialized references set as the scene
+/// holds them.
 /// </summary>
 public static partial class Battle
 {
@@ -47,6 +48,7 @@ public static partial class Battle
             .Set("m_afterImage", BuildAfterImage(cameraObject.transform));
 
         var swordLine = SceneBuild.New("SwordLine", null, typeof(MeshFilter), typeof(MeshRenderer));
+        swordLine.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
         swordLine.AddComponent<CreateSwordLine>().Set("m_mat", new Material(Shader.Find("Sprites/Default")))
             .Set("m_texs", new List<Texture> { new Texture2D(4, 4) });
 
@@ -153,6 +155,8 @@ public static partial class Battle
     {
         var canvas = SceneBuild.New("BattleUI", null, typeof(Canvas));
         var upper = SceneBuild.New("UpperUI", canvas.transform);
+        var dim = Ui("ScreenPostEffect", canvas.transform);
+        dim.gameObject.AddComponent<ScreenPostEffect>().Set("m_image", dim);
 
         var frames = SceneBuild.New("WeaponFrames", upper.transform);
         var weaponFrames = new WeaponFrame[5];
