@@ -499,6 +499,11 @@ public partial class PlayerController
         {
             m_weapon.ActiveCollider(0);
         }
+        // 神の魔法は画面内の壊せるギミックにも当たる
+        if (WeaponType == Constants.AttributeType.God)
+        {
+            GimmickManager.Instance.damageGodMagicInCamera();
+        }
     }
 
     /// <summary>

@@ -8,7 +8,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The "Battle" scene, which stays while a retry reloads only the stage scene: the battle managers, the battle camera
 /// with its after-image, "SwordLine" and the HUD canvas (HP/MP points, weapon frames, time, stage number, orbs,
-/// treasure, mural pieces, character chip, minimap), with their serialized references set as the scene holds them.
+/// treasure, mural pieces, character chip, minimap, screen dim), with their serialized references set as the scene
+/// holds them.
 /// </summary>
 public static partial class Battle
 {
