@@ -49,8 +49,8 @@ public static class BootScene
         var next = SceneBuild.New("Next", window.transform);
         next.SetActive(false);
         window.AddComponent<MessageWindow>().Set("m_textArea", text).Set("m_nextButton", next)
-            .Set("m_startAnimation", window.AddComponent<ScaleAnimation>().Set("m_loop", false).Set("m_manualMode", true).Set("m_timer", Timer.create(0.2f, false)))
-            .Set("m_endAnimation", window.AddComponent<ScaleAnimation>().Set("m_loop", false).Set("m_manualMode", true).Set("m_timer", Timer.create(0.2f, false)));
+            .Set("m_startAnimation", window.AddComponent<ScaleAnimation>().Set("m_loop", false).Set("m_manualMode", true).Set("m_timer", Timer.create(0.2f, false)).Set("m_curve", AnimationCurve.Linear(0f, 0f, 1f, 1f)))
+            .Set("m_endAnimation", window.AddComponent<ScaleAnimation>().Set("m_loop", false).Set("m_manualMode", true).Set("m_timer", Timer.create(0.2f, false)).Set("m_curve", AnimationCurve.Linear(0f, 0f, 1f, 1f)));
 
         SceneBuild.Add<SteamScript>("SteamScript", manager.transform);
     }

@@ -241,6 +241,8 @@ namespace UnityEngine
         internal static void OnEnabledChanged(Behaviour b)
         {
             if (b.m_gameObject == null) return;
+            // A collider switched off leaves the physics world at once, its contacts ending (Exit), as in Unity.
+            if (!b.m_Enabled && b.m_aliveState && b is Collider2D) PhysicsWorld.Gone((Collider2D)b);
             var mb = b as MonoBehaviour;
             if (mb == null || !mb.m_awoken || !mb.m_gameObject.IsAlive) return;
             if (mb.m_Enabled && !mb.m_onEnabled) { mb.m_onEnabled = true; Invoke(mb, "OnEnable", null, false); }

@@ -40,7 +40,14 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
             if (t.IsGenericType || t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t)) return false;
-            return t.IsDefined(typeof(SerializableAttribute), false) && (t.IsValueType || t.GetConstructor(Type.EmptyTypes) != null);
+            return t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        /// <summary>A new serialized class or struct: by its parameterless constructor, or else uninitialized, as Unity does.</summary>
+        static object New(Type t)
+        {
+            return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
         }
 
         // ---- clone ----
@@ -106,7 +113,7 @@ namespace UnityEngine
             if (v == null)
             {
                 if (depth < 7 && !type.IsArray && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && !type.IsGenericType)
-                    return Activator.CreateInstance(type);
+                    return New(type);
                 return null;
             }
             if (v is Object o)
@@ -130,7 +137,7 @@ namespace UnityEngine
                 return nl;
             }
             if (depth >= 7) return type.IsValueType ? v : null;
-            var copy = type.IsValueType ? v : Activator.CreateInstance(v.GetType(), true);
+            var copy = type.IsValueType ? v : New(v.GetType());
             foreach (var f in Fields(v.GetType())) f.SetValue(copy, CopyValue(f.GetValue(v), f.FieldType, map, depth + 1));
             return copy;
         }
@@ -176,7 +183,7 @@ namespace UnityEngine
                 if (v.ValueKind == JsonValueKind.Array) foreach (var item in v.EnumerateArray()) l.Add(Read(item, et, null));
                 return l;
             }
-            var obj = current ?? Activator.CreateInstance(type, true);
+            var obj = current ?? New(type);
             if (type.IsValueType)
             {
                 foreach (var f in Fields(type)) { JsonElement fv; if (v.TryGetProperty(f.Name, out fv)) f.SetValue(obj, Read(fv, f.FieldType, f.GetValue(obj))); }

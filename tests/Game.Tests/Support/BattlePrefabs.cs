@@ -31,8 +31,9 @@ public static partial class Battle
     /// "CenterPosition"/"StartPosition"/"EndPosition" and WhiteColorControl, the wooden bow, arrows and spear) and
     /// "cat/catModel" (Animator); "Player/ShotSpearTarget", "Player/ShotArrowTarget"; "Weapon" (MainWeapon) with
     /// "Slash/Slash" (TranslateAnimation) and three sword boxes (ColliderControl, WeaponCollider, layer "PlayerWeapon");
-    /// "ArrowTarget"; the hidden "FallSun"; the ground sensor (EdgeCollider2D trigger) and the "DamageArea" trigger that
-    /// enemy weapons hit.
+    /// "ArrowTarget"; the hidden "FallSun"; the ground sensor (EdgeCollider2D trigger), the "DamageArea" trigger that
+    /// enemy weapons hit and the "GimmickSensor" trigger (tag "Player", layer "BallGimmickPhysics") that murals and tips
+    /// plates sense.
     /// </summary>
     public static GameObject PlayerPrefab(string name)
     {
@@ -103,6 +104,9 @@ public static partial class Battle
             var damageArea = Child("DamageArea", root.transform, "Player");
             damageArea.tag = "DamageArea";
             Trigger(damageArea, body.offset, body.size);
+            var gimmickSensor = Child("GimmickSensor", root.transform, "BallGimmickPhysics");
+            gimmickSensor.tag = "Player";
+            Trigger(gimmickSensor, body.offset, body.size);
 
             root.AddComponent<PlayerController>().Set("m_mainWeaponSword", sword).Set("m_subWeaponBowWood", bow)
                 .Set("m_subWeaponArrowWood", arrows).Set("m_subWeaponSpearWood", spear);
