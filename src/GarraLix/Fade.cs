@@ -113,10 +113,20 @@ namespace GarraLix
         }
 
         /// <summary>
-        /// White flash; onPeak runs when the screen is fully white.
+        /// White flash; onPeak runs when the screen is fully white. A held fade, or one whose
+        /// callbacks are still to come, is not replaced: onPeak runs at once and that fade goes on.
         /// </summary>
         public void PlayFlash(Action onPeak = null)
         {
+            if (m_step == Step.Hold || m_onCovered != null || m_onEnd != null)
+            {
+                if (onPeak != null)
+                {
+                    onPeak();
+                }
+                return;
+            }
+
             play(currentColor(Color.white), Color.white, FLASH_IN_TIME, FLASH_OUT_TIME, onPeak, false, null);
         }
 
