@@ -11,13 +11,13 @@ public static partial class Battle
     /// <summary>Bullet ids the game fires.</summary>
     public static readonly int[] BulletIds = { 9003, 9004, 9008, 9009, 9010, 9011, 9101, 9102, 9103, 9104, 9107, 9108, 9109, 9110, 9111, 9112, 9113, 9114, 9116, 9117, 9118, 9120, 9122, 9123, 9124, 9125, 9501, 9502, 9503, 9504, 9505 };
 
-    /// <summary>Effect ids 1001-1149 (the game's literals and Constants.EffectID) as blank effect prefabs.</summary>
+    /// <summary>Effect ids 1001-1149 (the game's literals and Constants.EffectID) as blank effect prefabs (an Effect and nothing to play).</summary>
     public static void RegisterCommonEffects()
     {
         for (int id = 1001; id <= 1149; id++)
         {
             GameObject prefab;
-            using (EngineHost.BuildAssets()) prefab = new GameObject(id.ToString());
+            using (EngineHost.BuildAssets()) prefab = new GameObject(id.ToString(), typeof(Effect));
             EngineHost.RegisterAsset("Effect/Windows/Common/Prefab/" + id, prefab);
         }
     }

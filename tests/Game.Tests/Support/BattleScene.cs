@@ -47,6 +47,7 @@ public static partial class Battle
             .Set("m_afterImage", BuildAfterImage(cameraObject.transform));
 
         var swordLine = SceneBuild.New("SwordLine", null, typeof(MeshFilter), typeof(MeshRenderer));
+        swordLine.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
         swordLine.AddComponent<CreateSwordLine>().Set("m_mat", new Material(Shader.Find("Sprites/Default")))
             .Set("m_texs", new List<Texture> { new Texture2D(4, 4) });
 
