@@ -65,6 +65,8 @@ public class GimmickTests2 : GameTest
     {
         Gimmicks2.Register(GT.RestartPoint, Gimmicks2.RestartPoint());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.RestartPoint, 30f, 11f, null, S(1)));
+        // Without the stage's Mummy, whose touch would hurt the player and knock it out of the rect.
+        Battle.ArrangeCharas(1);
         Battle.Start(1);
         var battle = BattleManager.Instance;
         Player.setHP(3);
@@ -406,8 +408,10 @@ public class GimmickTests2 : GameTest
     {
         var se = Gimmicks2.Listen(54, 55);
         Gimmicks2.Register(GT.GravitySensorDoor, Gimmicks2.GravitySensorDoor());
-        // The 1 x 4 door at x 40 and its plate 6 to the left, on the floor.
+        // The 1 x 4 door at x 40 and its plate 6 to the left, on the floor, without the stage's Mummy (x 33), which would
+        // weigh the plate first.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.GravitySensorDoor, 40f, 11f, F(1, 4, -6, 0.25f, 1, 1, 0, 0, 0), S(0, 1)));
+        Battle.ArrangeCharas(1);
         Battle.Start(1);
         var door = Object.FindObjectOfType<GravitySensorDoor>();
         var plate = door.transform.Find("Treadpot");
@@ -440,6 +444,8 @@ public class GimmickTests2 : GameTest
         var se = Gimmicks2.Listen(123);
         Gimmicks2.Register(GT.Treasure, Gimmicks2.Treasure());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Treasure, 31f, 11f));
+        // Without the stage's Mummy, whose touch would hurt the player.
+        Battle.ArrangeCharas(1);
         Battle.Start(1);
         var treasure = Object.FindObjectOfType<Treasure>();
         var hud = (UnityEngine.UI.Image)BattleUIManager.Instance.Get("m_treasureImage");
@@ -575,6 +581,8 @@ public class GimmickTests2 : GameTest
         var rock = GameObject.Find("Rock");
         var shine = (SimpleAnimatorControl)wall.Get("m_spriteMaskShineControl");
         var mummy = Object.FindObjectOfType<Mummy>();
+        // The player kept invincible (the Ankh): the freed Mummy beside it would hit it and be carried out of the mural.
+        Player.startInvincibleAnkh(600);
         // The mural and rock tutorials already seen.
         SaveData.m_playSaveData.SetTutorial((byte)Constants.TutorialType.MuralBreak);
         SaveData.m_playSaveData.SetTutorial((byte)Constants.TutorialType.MuralRepair);
