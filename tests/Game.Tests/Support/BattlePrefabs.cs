@@ -14,15 +14,18 @@ public static partial class Battle
         return go;
     }
 
-    /// <summary>A trigger box on the object.</summary>
-    static BoxCollider2D Trigger(GameObject go, Vector2 offset, Vector2 size)
+    /// <summary>A box on the object.</summary>
+    public static BoxCollider2D Box(GameObject go, Vector2 offset, Vector2 size, bool trigger = false)
     {
         var box = go.AddComponent<BoxCollider2D>();
-        box.isTrigger = true;
+        box.isTrigger = trigger;
         box.offset = offset;
         box.size = size;
         return box;
     }
+
+    /// <summary>A trigger box on the object.</summary>
+    static BoxCollider2D Trigger(GameObject go, Vector2 offset, Vector2 size) { return Box(go, offset, size, true); }
 
     /// <summary>
     /// The player prefab (player-controller.md §4.5): PlayerController, Rigidbody2D and the body box (feet at the pivot,

@@ -127,15 +127,6 @@ public static class Gimmicks1
         return go;
     }
 
-    static BoxCollider2D Box(GameObject go, Vector2 offset, Vector2 size, bool trigger = false)
-    {
-        var box = go.AddComponent<BoxCollider2D>();
-        box.offset = offset;
-        box.size = size;
-        box.isTrigger = trigger;
-        return box;
-    }
-
     static SpriteRenderer Renderer(GameObject go)
     {
         var renderer = go.AddComponent<SpriteRenderer>();
@@ -223,10 +214,10 @@ public static class Gimmicks1
             {
                 var plate = Child(name, root.transform);
                 plate.transform.localPosition = new Vector3(x, 0f, 0f);
-                Box(plate, new Vector2(0f, 0.5f), new Vector2(1.2f, 1f), true);
+                Battle.Box(plate, new Vector2(0f, 0.5f), new Vector2(1.2f, 1f), true);
                 var floor = Child("Floor", plate.transform);
                 floor.tag = "Gimmick";
-                Box(floor, new Vector2(0f, -0.05f), new Vector2(1.2f, 0.1f));
+                Battle.Box(floor, new Vector2(0f, -0.05f), new Vector2(1.2f, 0.1f));
                 return plate.AddComponent<BalancePlate>();
             }
             var left = Plate("PlateL", -1.5f);
@@ -249,7 +240,7 @@ public static class Gimmicks1
             var root = Root("Ship", "Gimmick");
             var deck = Child("Deck", root.transform);
             deck.tag = "Gimmick";
-            Box(deck, new Vector2(0f, -0.25f), new Vector2(2f, 0.5f)).usedByEffector = true;
+            Battle.Box(deck, new Vector2(0f, -0.25f), new Vector2(2f, 0.5f)).usedByEffector = true;
             var effector = deck.AddComponent<PlatformEffector2D>();
             root.AddComponent<Ship>().Set("m_ship", deck.transform).Set("m_animSpeed", AnimationCurve.Linear(0f, 0f, 1f, 1f))
                 .Set("m_platformEffector2D", effector);
@@ -263,7 +254,7 @@ public static class Gimmicks1
         using (EngineHost.BuildAssets())
         {
             var root = Root("MoveScales", "Gimmick");
-            Box(root, new Vector2(0f, -0.25f), new Vector2(2f, 0.5f));
+            Battle.Box(root, new Vector2(0f, -0.25f), new Vector2(2f, 0.5f));
             root.AddComponent<MoveScales>();
             return root;
         }
@@ -281,7 +272,7 @@ public static class Gimmicks1
             var root = Root("FallScales", "Gimmick", "NoMoveFollowGimmick");
             var body = root.AddComponent<Rigidbody2D>();
             body.constraints = RigidbodyConstraints2D.FreezeAll;
-            Box(root, new Vector2(0f, 0.2f), new Vector2(2f, 0.4f));
+            Battle.Box(root, new Vector2(0f, 0.2f), new Vector2(2f, 0.4f));
             root.AddComponent<FallScales>().Set("m_rigidbody", body).Set("m_shakeWaitTimer", Timer.create(0.3f))
                 .Set("m_shakeAngle", 5f).Set("m_shakeLoopNum", 2).Set("m_fallTimer", Timer.create(0.5f)).Set("m_recreate", true)
                 .Set("m_recreateTimer", Timer.create(0.5f)).Set("m_recreateAnimSpeed", AnimationCurve.Linear(0f, 0f, 1f, 1f));
@@ -299,10 +290,10 @@ public static class Gimmicks1
         {
             var root = Root("BlazingBlock", "Gimmick");
             Renderer(root);
-            Box(root, new Vector2(0f, 0.6f), new Vector2(1.6f, 1.2f), true);
+            Battle.Box(root, new Vector2(0f, 0.6f), new Vector2(1.6f, 1.2f), true);
             var hit = Child("HitObj", root.transform);
             hit.tag = "Gimmick";
-            Box(hit, new Vector2(0f, 0.6f), new Vector2(1.8f, 1.2f));
+            Battle.Box(hit, new Vector2(0f, 0.6f), new Vector2(1.8f, 1.2f));
             root.AddComponent<BlazingBlock>().Set("m_tex", Battle.Sprite());
             return root;
         }
@@ -315,7 +306,7 @@ public static class Gimmicks1
         {
             var root = Root("BurnableBlock", "Gimmick");
             Renderer(root);
-            Box(root, new Vector2(0f, 0.6f), new Vector2(1f, 1.2f));
+            Battle.Box(root, new Vector2(0f, 0.6f), new Vector2(1f, 1.2f));
             var burn = Child("Burn", root.transform);
             Renderer(burn);
             var anim = burn.AddComponent<SingleSpriteAnimation>().Set("m_frames", Sprites(3)).Set("m_time", 0.1f);
@@ -331,7 +322,7 @@ public static class Gimmicks1
         {
             var root = Root("BreakableBlock", "Gimmick");
             Renderer(root);
-            Box(root, new Vector2(0f, 0.6f), new Vector2(1f, 1.2f));
+            Battle.Box(root, new Vector2(0f, 0.6f), new Vector2(1f, 1.2f));
             root.AddComponent<BreakableBlock>().Set("m_tex", Sprites(3).ToList()).Set("m_hardBlockTex", Sprites(3).ToList())
                 .Set("m_animeControlDamage", Animation("Damage", root.transform)).Set("m_animeControlBreak", Animation("Break", root.transform));
             return root;
@@ -359,10 +350,10 @@ public static class Gimmicks1
         using (EngineHost.BuildAssets())
         {
             var root = Root("DamageFloor", "Gimmick");
-            Box(root, new Vector2(0f, -0.25f), new Vector2(1f, 0.5f), true);
+            Battle.Box(root, new Vector2(0f, -0.25f), new Vector2(1f, 0.5f), true);
             var parent = Child("ParentObj", root.transform);
             parent.tag = "Stage";
-            Box(parent, Vector2.zero, Vector2.one);
+            Battle.Box(parent, Vector2.zero, Vector2.one);
             var tile = Child("DamageFloorObj", root.transform);
             Renderer(tile);
             Renderer(Child("DamageFloorObj2", tile.transform));
@@ -390,7 +381,7 @@ public static class Gimmicks1
         using (EngineHost.BuildAssets())
         {
             var root = Root("StageGate", "Gimmick");
-            Box(root, new Vector2(0f, 1f), new Vector2(1f, 2f), true);
+            Battle.Box(root, new Vector2(0f, 1f), new Vector2(1f, 2f), true);
             root.AddComponent<StageGate>().Set("m_gate", Gate("Gate", root.transform, new Vector3(0f, 1f, 0f)));
             return root;
         }
@@ -437,7 +428,7 @@ public static class Gimmicks1
         using (EngineHost.BuildAssets())
         {
             var root = Root("Orb", "Gimmick");
-            var box = Box(root, new Vector2(0f, 0.5f), Vector2.one, true);
+            var box = Battle.Box(root, new Vector2(0f, 0.5f), Vector2.one, true);
             Renderer(Child("orb", root.transform));
             var effect = Child("GetEffect", root.transform);
             effect.SetActive(false);
@@ -453,7 +444,7 @@ public static class Gimmicks1
         {
             var root = Root("RunSand", "Gimmick");
             Renderer(root);
-            Box(root, new Vector2(0f, 0.5f), Vector2.one, true);
+            Battle.Box(root, new Vector2(0f, 0.5f), Vector2.one, true);
             root.AddComponent<RunSand>().Set("m_sprites", Sprites(2).ToList());
             return root;
         }
@@ -469,9 +460,9 @@ public static class Gimmicks1
         {
             var root = Root("AntHell", "AntHell");
             Renderer(root);
-            Box(root, Vector2.zero, new Vector2(4f, 2f), true);
+            Battle.Box(root, Vector2.zero, new Vector2(4f, 2f), true);
             var floor = Child("HitPlayer", root.transform, "AntHell");
-            Box(floor, new Vector2(0f, -0.1f), new Vector2(4f, 0.2f));
+            Battle.Box(floor, new Vector2(0f, -0.1f), new Vector2(4f, 0.2f));
             root.AddComponent<AntHell>().Set("m_sprites", Sprites(2).ToList());
             return root;
         }
@@ -495,7 +486,7 @@ public static class Gimmicks1
         using (EngineHost.BuildAssets())
         {
             var root = Root("UnderWorldGate", "Gimmick");
-            Box(root, new Vector2(0f, 1f), new Vector2(1.5f, 2f), true);
+            Battle.Box(root, new Vector2(0f, 1f), new Vector2(1.5f, 2f), true);
             var gate = Child("Gate", root.transform);
             var animator = gate.AddComponent<Animator>();
             animator.enabled = false;
@@ -534,7 +525,7 @@ public static class Gimmicks1
         go.layer = LayerMask.NameToLayer("Stage");
         go.transform.position = new Vector3(x, y, 0f);
         var renderer = Renderer(go);
-        var box = Box(go, new Vector2(w / 2f, h / 2f), new Vector2(w, h));
+        var box = Battle.Box(go, new Vector2(w / 2f, h / 2f), new Vector2(w, h));
         var effector = go.AddComponent<PlatformEffector2D>();
         effector.colliderMask = LayerMask.GetMask("Enemy");
         effector.useOneWay = false;
@@ -550,7 +541,7 @@ public static class Gimmicks1
         go.tag = "Stage";
         go.transform.position = new Vector3(x, y, 0f);
         Renderer(go);
-        Box(go, new Vector2(0f, 0.5f), Vector2.one);
+        Battle.Box(go, new Vector2(0f, 0.5f), Vector2.one);
         return go.AddComponent<PlayerAttackAffected>().Set("m_dropItemId", dropItemId).Set("m_difficultyDropFlag", new[] { true, true, true, true });
     }
 }

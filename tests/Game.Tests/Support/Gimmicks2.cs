@@ -79,7 +79,7 @@ public static class Gimmicks2
     public static GameObject Block(string name, float x0, float y0, float x1, float y1)
     {
         var go = new GameObject(name) { layer = LayerMask.NameToLayer("Stage"), tag = "Stage" };
-        Box(go, new Vector2((x0 + x1) / 2f, (y0 + y1) / 2f), new Vector2(x1 - x0, y1 - y0), false);
+        Battle.Box(go, new Vector2((x0 + x1) / 2f, (y0 + y1) / 2f), new Vector2(x1 - x0, y1 - y0), false);
         return go;
     }
 
@@ -110,15 +110,6 @@ public static class Gimmicks2
         return go.AddComponent<T>();
     }
 
-    static BoxCollider2D Box(GameObject go, Vector2 offset, Vector2 size, bool trigger)
-    {
-        var box = go.AddComponent<BoxCollider2D>();
-        box.offset = offset;
-        box.size = size;
-        box.isTrigger = trigger;
-        return box;
-    }
-
     /// <summary>A one-shot translation driven by the gimmick (manual mode, no loop).</summary>
     static TranslateAnimation Translate(GameObject go)
     {
@@ -146,8 +137,8 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var needle = Root<Needle>(Constants.GimmickType.Needle, "Stage", "Untagged");
-            Box(needle.gameObject, new Vector2(0f, 0.5f), Vector2.one, true);
-            Box(SceneBuild.New("ParentObj", needle.transform), new Vector2(0f, 0.5f), Vector2.one, true);
+            Battle.Box(needle.gameObject, new Vector2(0f, 0.5f), Vector2.one, true);
+            Battle.Box(SceneBuild.New("ParentObj", needle.transform), new Vector2(0f, 0.5f), Vector2.one, true);
             SceneBuild.New("NeedleObj", needle.transform, typeof(SpriteRenderer)).SetActive(false);
             needle.Set("m_animIn", Translate(needle.gameObject)).Set("m_animOut", Translate(needle.gameObject)).Set("m_texs", Sprites(2));
             return needle.gameObject;
@@ -167,7 +158,7 @@ public static class Gimmicks2
             var hidden = SceneBuild.New("Hidden", gate.transform);
             hidden.layer = LayerMask.NameToLayer("Stage");
             hidden.tag = "Stage";
-            gate.Set("m_sprite", sprite).Set("m_anim", anim).Set("m_hiddecCollider", Box(hidden, Vector2.zero, Vector2.one, false));
+            gate.Set("m_sprite", sprite).Set("m_anim", anim).Set("m_hiddecCollider", Battle.Box(hidden, Vector2.zero, Vector2.one, false));
             return gate.gameObject;
         }
     }
@@ -205,11 +196,11 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var device = Root<T>(type, "Stage", "Gimmick");
-            Box(device.gameObject, new Vector2(0f, 1f), new Vector2(1f, 2f), true);
+            Battle.Box(device.gameObject, new Vector2(0f, 1f), new Vector2(1f, 2f), true);
             var block = SceneBuild.New("Block", device.transform, typeof(SpriteRenderer));
             block.layer = LayerMask.NameToLayer("Stage");
             block.tag = "Stage";
-            Box(block, Vector2.zero, Vector2.one, false);
+            Battle.Box(block, Vector2.zero, Vector2.one, false);
             Anime("OneAnime", block.transform);
             device.Set("m_sprites", Sprites(2)).Set("m_animeControlLoop", Anime("Fire", device.transform))
                 .Set("m_cameraPosition", SceneBuild.New("CameraPoint", device.transform, typeof(SpriteRenderer)));
@@ -295,7 +286,7 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var lamp = Root<LampLight>(Constants.GimmickType.LampLight, "Stage", "Gimmick", typeof(SpriteRenderer));
-            Box(lamp.gameObject, Vector2.zero, Vector2.one, true);
+            Battle.Box(lamp.gameObject, Vector2.zero, Vector2.one, true);
             var looks = Enumerable.Range(0, 5).Select(_ => new LampLight.SpriteList(Sprites(2))).ToList();
             return lamp.Set("m_spriteList", looks).Set("m_animeControlBreak", Anime("Break", lamp.transform)).gameObject;
         }
@@ -312,7 +303,7 @@ public static class Gimmicks2
             body.drawMode = SpriteDrawMode.Sliced;
             body.transform.localPosition = new Vector3(0f, 2f, 0f);
             var plate = SceneBuild.New("Treadpot", door.transform);
-            Box(plate, Vector2.zero, new Vector2(2f, 0.5f), true);
+            Battle.Box(plate, Vector2.zero, new Vector2(2f, 0.5f), true);
             return door.Set("m_door", body.gameObject).Set("m_sprite", body).Set("m_anim", SpriteScale(body))
                 .Set("m_treadpot", plate.AddComponent<GravitySensorDoorTreadpot>()).gameObject;
         }
@@ -324,7 +315,7 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var treasure = Root<Treasure>(Constants.GimmickType.Treasure, "Item", "Untagged");
-            Box(treasure.gameObject, new Vector2(0f, 0.5f), Vector2.one, true);
+            Battle.Box(treasure.gameObject, new Vector2(0f, 0.5f), Vector2.one, true);
             var effect = SceneBuild.New("GetEffect", treasure.transform, typeof(Animator));
             effect.SetActive(false);
             return treasure.Set("m_treasureSpriteRenderer", SceneBuild.Add<SpriteRenderer>("treasure", treasure.transform))
@@ -358,7 +349,7 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var plate = Root<TipsStonePlate>(Constants.GimmickType.TipsStonePlate, "Stage", "Untagged", typeof(SpriteRenderer));
-            Box(plate.gameObject, new Vector2(0f, 0.5f), new Vector2(2f, 1f), true);
+            Battle.Box(plate.gameObject, new Vector2(0f, 0.5f), new Vector2(2f, 1f), true);
             return plate.Set("m_texs", Sprites(2)).gameObject;
         }
     }
@@ -370,7 +361,7 @@ public static class Gimmicks2
         using (EngineHost.BuildAssets())
         {
             var fountain = Root<Fountain>(Constants.GimmickType.Fountain, "Stage", "Gimmick", typeof(SpriteRenderer));
-            Box(fountain.gameObject, new Vector2(0f, 1.5f), new Vector2(1f, 3f), true);
+            Battle.Box(fountain.gameObject, new Vector2(0f, 1.5f), new Vector2(1f, 3f), true);
             return fountain.Set("m_spriteList", Sprites(3)).Set("m_frozenSprite", Battle.Sprite()).Set("m_freezingTime", 2f).gameObject;
         }
     }
@@ -390,7 +381,7 @@ public static class Gimmicks2
         {
             var wall = Root<WallScratch>(Constants.GimmickType.WallScratch, "Stage", "Untagged", typeof(SpriteRenderer), typeof(Rigidbody2D));
             wall.GetComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
-            Box(wall.gameObject, Vector2.zero, Vector2.one, true);
+            Battle.Box(wall.gameObject, Vector2.zero, Vector2.one, true);
             var shine = SceneBuild.Add<SpriteRenderer>("ShineSprite", wall.transform);
             shine.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
             return wall.Set("m_texs", Murals()).Set("m_lineTexs", Murals()).Set("m_edgeTexs", Murals()).Set("m_curve", Linear())

@@ -18,14 +18,7 @@ public static class PlayerStage
         EngineHost.RegisterAsset("Gimmick/Windows/" + type + "/Prefab/" + type, prefab);
     }
 
-    static BoxCollider2D Trigger(GameObject go, Vector2 size)
-    {
-        var box = go.AddComponent<BoxCollider2D>();
-        box.isTrigger = true;
-        box.size = size;
-        box.offset = new Vector2(0f, size.y / 2f);
-        return box;
-    }
+    static BoxCollider2D Trigger(GameObject go, Vector2 size) { return Battle.Box(go, new Vector2(0f, size.y / 2f), size, true); }
 
     /// <summary>The stage gate: a door 2 wide and 3 high standing on its pivot, its trigger, and the door that opens in 0.5 s.</summary>
     public static void RegisterStageGate()
