@@ -25,8 +25,8 @@ public class BootTests : GameTest
         Assert.NotNull(ItemDB.Instance);
         Assert.NotNull(GimmickDB.Instance);
         Assert.NotNull(LocalizeManager.Instance);
-        SaveData.m_playSaveData.m_difficultyType = (byte)Constants.DifficultyType.Casual;
-        Assert.True(PlayerDB.Instance.BaseHp > 0);
+        SaveData.m_playSaveData.m_difficultyType = (byte)Constants.DifficultyType.Pharaoh;
+        Assert.Equal(3, PlayerDB.Instance.BaseHp);
         Assert.False(EngineHost.QuitRequested);
         Assert.True(Fade.Instance.IsPlay());
         AssertNoScriptErrors();
