@@ -6,8 +6,6 @@ using System.Text;
 namespace UnityEngine
 {
     public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     public class Animator : Behaviour
     {
@@ -19,23 +17,18 @@ namespace UnityEngine
         public static float DefaultStateLength = 1f;
 
         [SerializeField] internal RuntimeAnimatorController m_Controller;
-        [SerializeField] internal bool m_ApplyRootMotion;
-        [SerializeField] internal AnimatorUpdateMode m_UpdateMode;
-        [SerializeField] internal AnimatorCullingMode m_CullingMode;
         [SerializeField] internal List<string> m_stateLengthNames = new List<string>();
         [SerializeField] internal List<float> m_stateLengths = new List<float>();
 
         readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
         readonly Dictionary<int, AnimationClip> m_clips = new Dictionary<int, AnimationClip>();
         readonly Vector3?[] m_ikPositions = new Vector3?[4];
-        readonly Quaternion?[] m_ikRotations = new Quaternion?[4];
-        readonly float[] m_ikPositionWeights = new float[4], m_ikRotationWeights = new float[4];
+        readonly float[] m_ikPositionWeights = new float[4];
         string m_stateName = "";
         int m_fullPathHash, m_shortNameHash;
         double m_normalizedTime; // summed in double so that 60 steps of 1/60 s reach 1
         float m_speed = 1f;
         Vector3? m_bodyPosition;
-        Quaternion? m_bodyRotation;
 
         static Animator() { EngineHost.s_onReset += () => DefaultStateLength = 1f; }
 
@@ -82,35 +75,13 @@ namespace UnityEngine
             set { if (m_Controller == value) return; m_Controller = value; Rebind(); }
         }
         public float speed { get { return m_speed; } set { m_speed = value; } }
-        public bool applyRootMotion { get { return m_ApplyRootMotion; } set { m_ApplyRootMotion = value; } }
-        public AnimatorUpdateMode updateMode { get { return m_UpdateMode; } set { m_UpdateMode = value; } }
-        public AnimatorCullingMode cullingMode { get { return m_CullingMode; } set { m_CullingMode = value; } }
-        public int layerCount { get { return 1; } }
-        public bool isInitialized { get { return m_gameObject != null && m_gameObject.IsAlive; } }
         public Vector3 bodyPosition { get { return m_bodyPosition ?? transform.position; } set { m_bodyPosition = value; } }
-        public Quaternion bodyRotation { get { return m_bodyRotation ?? transform.rotation; } set { m_bodyRotation = value; } }
-
-        public float GetLayerWeight(int layerIndex) { return layerIndex == 0 ? 1f : 0f; }
-        public void SetLayerWeight(int layerIndex, float weight) { }
 
         // ---- parameters ----
         T Get<T>(int id) { object v; return m_parameters.TryGetValue(id, out v) && v is T t ? t : default(T); }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
         public void SetBool(string name, bool value) { m_parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { m_parameters[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetFloat(string name, float value) { m_parameters[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { m_parameters[id] = value; }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
-        public void SetInteger(string name, int value) { m_parameters[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { m_parameters[id] = value; }
-        public void SetTrigger(string name) { m_parameters[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { m_parameters[id] = true; }
-        public void ResetTrigger(string name) { m_parameters[StringToHash(name)] = false; }
-        public void ResetTrigger(int id) { m_parameters[id] = false; }
 
         // ---- states ----
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); }
@@ -133,10 +104,8 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(m_fullPathHash, m_shortNameHash, (float)m_normalizedTime, StateLength());
+            return new AnimatorStateInfo(m_fullPathHash, m_shortNameHash, (float)m_normalizedTime);
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
-        public bool IsInTransition(int layerIndex) { return false; }
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return default(AnimatorTransitionInfo); }
 
         /// <summary>One clip for the current state, named after it (the controller's clip of that name if it has one).</summary>
@@ -145,12 +114,8 @@ namespace UnityEngine
             AnimationClip clip = null;
             if (m_Controller != null)
                 foreach (var c in m_Controller.animationClips) if (c != null && c.name == m_stateName) clip = c;
-            if (clip == null)
-            {
-                if (!m_clips.TryGetValue(m_fullPathHash, out clip)) m_clips[m_fullPathHash] = clip = new AnimationClip { name = m_stateName };
-                clip.m_Length = StateLength();
-            }
-            return new[] { new AnimatorClipInfo(clip, 1f) };
+            if (clip == null && !m_clips.TryGetValue(m_fullPathHash, out clip)) m_clips[m_fullPathHash] = clip = new AnimationClip { name = m_stateName };
+            return new[] { new AnimatorClipInfo(clip) };
         }
 
         /// <summary>Back to the unnamed starting state with the parameters cleared, as Unity does on a rebind.</summary>
@@ -168,18 +133,13 @@ namespace UnityEngine
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { m_ikPositions[(int)goal] = goalPosition; }
         public float GetIKPositionWeight(AvatarIKGoal goal) { return m_ikPositionWeights[(int)goal]; }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { m_ikPositionWeights[(int)goal] = value; }
-        public Quaternion GetIKRotation(AvatarIKGoal goal) { return m_ikRotations[(int)goal] ?? transform.rotation; }
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { m_ikRotations[(int)goal] = goalRotation; }
-        public float GetIKRotationWeight(AvatarIKGoal goal) { return m_ikRotationWeights[(int)goal]; }
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { m_ikRotationWeights[(int)goal] = value; }
 
         // ---- engine ----
         internal override void EngineUpdate()
         {
             m_bodyPosition = null;
-            m_bodyRotation = null;
-            for (int i = 0; i < 4; i++) { m_ikPositions[i] = null; m_ikRotations[i] = null; }
-            float dt = m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
+            for (int i = 0; i < 4; i++) m_ikPositions[i] = null;
+            float dt = Time.deltaTime;
             float length = StateLength();
             if (length > 0f) m_normalizedTime += dt * m_speed / length;
             EngineHost.SendToScripts(gameObject, "OnAnimatorIK", 0);

@@ -35,16 +35,12 @@ namespace UnityEngine
         }
 
         public static AssetBundle LoadFromFile(string path) { return new AssetBundle(path); }
-        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(() => LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
 
         public bool isStreamedSceneAssetBundle { get { return ScenePaths().Length > 0; } }
         public string[] GetAllScenePaths() { return ScenePaths(); }
-        public string[] GetAllAssetNames() { return Entries().Select(e => (e.m_path + (e.m_file == null ? "" : Path.GetExtension(e.m_file))).ToLowerInvariant()).ToArray(); }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type)
         {
             foreach (var e in Matches(name))
@@ -55,17 +51,14 @@ namespace UnityEngine
             return null;
         }
         public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type) { return Entries().SelectMany(Load).Where(o => o != null && type.IsInstanceOfType(o)).ToArray(); }
 
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             return new AssetBundleRequest(() => { var o = LoadAsset(name, type); return o == null ? new Object[0] : new[] { o }; });
         }
         public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() { return LoadAllAssetsAsync(typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync(Type type) { return new AssetBundleRequest(() => LoadAllAssets(type)); }
 
         /// <summary>Unloads the bundle; with true it also destroys the objects made from its files (registered

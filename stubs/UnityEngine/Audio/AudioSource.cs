@@ -1,34 +1,24 @@
 // Stand-in for the Unity engine: AudioSource. Nothing is heard: a play lasts the clip's length in real time
 // (unscaled, times pitch), loops if asked, and prints one line "Audio: play <clip> on <object>".
 using System.Collections.Generic;
-using UnityEngine.Audio;
 
 namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
         [SerializeField] internal AudioClip m_audioClip;
-        [SerializeField] internal AudioMixerGroup m_OutputAudioMixerGroup;
-        [SerializeField] internal bool m_PlayOnAwake = true, m_Loop, m_Mute;
-        [SerializeField] internal float m_Volume = 1f, m_Pitch = 1f, m_SpatialBlend;
-        [SerializeField] internal int m_Priority = 128;
+        [SerializeField] internal bool m_PlayOnAwake = true, m_Loop;
+        [SerializeField] internal float m_Volume = 1f, m_Pitch = 1f;
 
         bool m_playing, m_paused;
         double m_time; // summed in double so that 60 steps of 1/60 s reach 1
         readonly List<float> m_oneShots = new List<float>();
 
         public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
-        public AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-        public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
-        public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = Mathf.Clamp01(value); } }
-        public int priority { get { return m_Priority; } set { m_Priority = value; } }
         /// <summary>False once the clip has ended, after Stop, and while paused.</summary>
         public bool isPlaying { get { return (m_playing && !m_paused || m_oneShots.Count > 0) && isActiveAndEnabled; } }
-        public float time { get { return (float)m_time; } set { m_time = value; } }
 
         public void Play()
         {
@@ -38,14 +28,6 @@ namespace UnityEngine
             m_paused = false;
             m_time = 0d;
             Debug.Log("Audio: play " + m_audioClip.name + " on " + name);
-        }
-        public void Play(ulong delay) { Play(); }
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null || !isActiveAndEnabled) return;
-            m_oneShots.Add(clip.length);
-            Debug.Log("Audio: play " + clip.name + " on " + name);
         }
         public void Stop() { m_playing = m_paused = false; m_time = 0d; m_oneShots.Clear(); }
         public void Pause() { if (m_playing) m_paused = true; }

@@ -5,9 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
-    public enum SystemLanguage { Japanese = 22, English = 10, Unknown = 42 }
-
     public static class Application
     {
         internal static string s_streamingAssetsPath = Path.Combine(RepositoryRoot(), "StreamingAssets");
@@ -15,14 +12,8 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool runInBackground { get; set; }
         public static string streamingAssetsPath { get { return s_streamingAssetsPath; } }
         public static string persistentDataPath { get { return s_persistentDataPath; } }
-        public static string dataPath { get { return RepositoryRoot(); } }
-        public static string version { get { return "1.0"; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
         public static event Action quitting;
 
         public static void Quit()
@@ -32,7 +23,6 @@ namespace UnityEngine
             EngineHost.QuitRequested = true;
             quitting?.Invoke();
         }
-        public static void Quit(int exitCode) { Quit(); }
 
         static string RepositoryRoot()
         {

@@ -22,7 +22,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -32,25 +31,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_until;
-        public WaitForSecondsRealtime(float time) { m_until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_until; } }
-    }
-
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> m_predicate;
         public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
         public override bool keepWaiting { get { return m_predicate(); } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
     }
 
     internal static class Coroutines
@@ -138,12 +123,6 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, IEnumerator e)
         {
             foreach (var r in s_routines.ToArray()) if (ReferenceEquals(r.owner, owner) && r.root == e) Finish(r);
-        }
-
-        internal static void StopByName(MonoBehaviour owner, string methodName)
-        {
-            foreach (var r in s_routines.ToArray())
-                if (ReferenceEquals(r.owner, owner) && r.root.GetType().Name.StartsWith("<" + methodName + ">")) Finish(r);
         }
 
         internal static void StopAll(MonoBehaviour owner)

@@ -135,11 +135,6 @@ namespace UnityEngine
 
         /// <summary>Registers an asset (a prefab template built in BuildAssets, or any object) under its asset path.</summary>
         public static void RegisterAsset(string assetPath, Object asset) { s_assets[assetPath] = asset; }
-        internal static Object FindRegisteredAsset(string assetPath)
-        {
-            Object o;
-            return s_assets.TryGetValue(assetPath, out o) ? o : null;
-        }
 
         /// <summary>Where Application.streamingAssetsPath and persistentDataPath point.</summary>
         public static string StreamingAssetsPath { get { return Application.s_streamingAssetsPath; } set { Application.s_streamingAssetsPath = value; } }
@@ -165,16 +160,6 @@ namespace UnityEngine
         {
             foreach (var go in s_gameObjects.ToArray())
                 if (!go.m_destroyed && !go.IsAssetHierarchy) yield return go;
-        }
-
-        internal static IEnumerable<T> LiveComponents<T>() where T : Component
-        {
-            foreach (var go in LiveGameObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                foreach (var c in go.m_components)
-                    if (!c.m_destroyed && c is T t) yield return t;
-            }
         }
 
         internal static void OnComponentAdded(Component c)

@@ -26,7 +26,6 @@ namespace UnityEngine
         public static void SetButton(string buttonName, bool held) { if (held) s_buttons.Add(buttonName); else s_buttons.Remove(buttonName); }
         /// <summary>Sets an axis by its input name ("Horizontal", "Vertical" ...), -1..1.</summary>
         public static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
-        public static void SetKey(KeyCode key, bool held) { if (held) s_keys.Add(key); else s_keys.Remove(key); }
         /// <summary>Releases every button, key and axis.</summary>
         public static void ReleaseAll() { s_buttons.Clear(); s_keys.Clear(); s_axes.Clear(); }
 
@@ -35,16 +34,8 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) { return s_buttons.Contains(buttonName) && !s_prevButtons.Contains(buttonName); }
         public static bool GetButtonUp(string buttonName) { return !s_buttons.Contains(buttonName) && s_prevButtons.Contains(buttonName); }
         public static float GetAxisRaw(string axisName) { float v; return s_axes.TryGetValue(axisName, out v) ? Mathf.Clamp(v, -1f, 1f) : 0f; }
-        public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
         public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key) && !s_prevKeys.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !s_keys.Contains(key) && s_prevKeys.Contains(key); }
-        public static bool anyKey { get { return s_buttons.Count > 0 || s_keys.Count > 0; } }
-        public static bool anyKeyDown { get { foreach (var b in s_buttons) if (!s_prevButtons.Contains(b)) return true; foreach (var k in s_keys) if (!s_prevKeys.Contains(k)) return true; return false; } }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static string[] GetJoystickNames() { return new string[0]; }
     }
 }

@@ -21,9 +21,6 @@ namespace UnityEngine
     {
         internal bool m_isDone;
         public bool isDone { get { return m_isDone; } }
-        public float progress { get { return m_isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { m_isDone = true; completed?.Invoke(this); }
     }
@@ -38,11 +35,8 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData m_data;
         internal Scene(SceneData data) { m_data = data; }
         public string name { get { return m_data?.m_name; } }
-        public string path { get { return m_data == null ? "" : "Assets/" + m_data.m_name + ".unity"; } }
         public int handle { get { return m_data?.m_handle ?? 0; } }
-        public int buildIndex { get { return -1; } }
         public bool isLoaded { get { return m_data != null && m_data.m_loaded && !m_data.m_unloaded; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public bool IsValid() { return m_data != null && !m_data.m_unloaded; }
         public GameObject[] GetRootGameObjects() { return m_data == null ? new GameObject[0] : m_data.Roots(); }
         public static bool operator ==(Scene a, Scene b) { return a.m_data == b.m_data; }
@@ -53,15 +47,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static int sceneCount { get { return EngineHost.s_scenes.Count; } }
-        public static Scene GetActiveScene() { return new Scene(EngineHost.s_activeScene); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.IsValid()) return false;
-            EngineHost.s_activeScene = scene.m_data;
-            return true;
-        }
-        public static Scene GetSceneAt(int index) { return new Scene(EngineHost.s_scenes[index]); }
         public static Scene GetSceneByName(string name)
         {
             return new Scene(EngineHost.s_scenes.FirstOrDefault(s => string.Equals(s.m_name, name, StringComparison.OrdinalIgnoreCase)));
@@ -70,9 +55,7 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
@@ -110,6 +93,5 @@ namespace UnityEngine.SceneManagement
             });
             return op;
         }
-        [Obsolete] public static bool UnloadScene(string sceneName) { var op = UnloadSceneAsync(sceneName); return op != null; }
     }
 }

@@ -6,14 +6,10 @@ namespace UnityEngine
     {
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float fixedTime { get { return time; } }
         public static float fixedDeltaTime { get; set; }
-        public static float fixedUnscaledDeltaTime { get { return unscaledDeltaTime; } }
         public static float maximumDeltaTime { get; set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; }

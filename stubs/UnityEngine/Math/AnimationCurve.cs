@@ -46,65 +46,6 @@ namespace UnityEngine
 
         Keyframe[] Keys => m_Keys ?? (m_Keys = new Keyframe[0]);
 
-        public Keyframe this[int index] => Keys[index];
-        public int length => Keys.Length;
-
-        /// <summary>Adds a key unless one exists at that time; returns its index or -1.</summary>
-        public int AddKey(Keyframe key)
-        {
-            Keyframe[] k = Keys;
-            int index = 0;
-            while (index < k.Length && k[index].time < key.time) index++;
-            if (index < k.Length && k[index].time == key.time) return -1;
-            Keyframe[] n = new Keyframe[k.Length + 1];
-            Array.Copy(k, 0, n, 0, index);
-            n[index] = key;
-            Array.Copy(k, index, n, index + 1, k.Length - index);
-            m_Keys = n;
-            return index;
-        }
-
-        /// <summary>Adds a key with smooth tangents, as Unity does.</summary>
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index != -1) SmoothTangents(index);
-            return index;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            Keyframe[] k = Keys;
-            Keyframe[] n = new Keyframe[k.Length - 1];
-            Array.Copy(k, 0, n, 0, index);
-            Array.Copy(k, index + 1, n, index, k.Length - index - 1);
-            m_Keys = n;
-        }
-
-        void SmoothTangents(int index)
-        {
-            Keyframe[] k = m_Keys;
-            if (k.Length < 2) return;
-            float m;
-            if (index == 0) m = Slope(k[0], k[1]);
-            else if (index == k.Length - 1) m = Slope(k[index - 1], k[index]);
-            else m = 0.5F * Slope(k[index - 1], k[index]) + 0.5F * Slope(k[index], k[index + 1]);
-            k[index].inTangent = m;
-            k[index].outTangent = m;
-        }
-
-        static float Slope(Keyframe a, Keyframe b)
-        {
-            float dx = b.time - a.time;
-            return dx != 0 ? (b.value - a.value) / dx : 0;
-        }
-
         public float Evaluate(float time)
         {
             Keyframe[] k = Keys;
@@ -132,14 +73,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, 0.0f), new Keyframe(timeEnd, valueEnd, 0.0f, 0.0f));
         }
     }
 }

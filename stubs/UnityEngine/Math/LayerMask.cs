@@ -26,12 +26,8 @@ namespace UnityEngine
             return names;
         }
 
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) { LayerMask mask; mask.m_Mask = intVal; return mask; }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_LayerNames.Length ? s_LayerNames[layer] : "";
 
         public static int NameToLayer(string layerName)
         {

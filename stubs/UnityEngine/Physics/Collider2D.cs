@@ -28,9 +28,6 @@ namespace UnityEngine
         }
         /// <summary>World AABB; empty while the collider is disabled or inactive, as in Unity.</summary>
         public Bounds bounds { get { return m_aliveState && m_Enabled ? ShapeBounds() : new Bounds(); } }
-        public bool OverlapPoint(Vector2 point) { return InWorld && ContainsPoint(point); }
-        public bool IsTouching(Collider2D collider) { return PhysicsWorld.Touching(this, c => c == collider); }
-        public bool IsTouchingLayers(int layerMask = Physics2D.AllLayers) { return PhysicsWorld.Touching(this, c => (layerMask >> c.gameObject.layer & 1) != 0); }
 
         internal override void EngineAliveChanged(bool alive)
         {
@@ -89,15 +86,13 @@ namespace UnityEngine
     public sealed class BoxCollider2D : Collider2D
     {
         [SerializeField] internal Vector2 m_Size = Vector2.one;
-        [SerializeField] internal float m_EdgeRadius;
 
         public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-        public float edgeRadius { get { return m_EdgeRadius; } set { m_EdgeRadius = Mathf.Max(value, 0f); } }
 
         internal override Bounds ShapeBounds()
         {
             var h = m_Size * 0.5f;
-            return BoundsOf(new[] { World(-h), World(h), World(new Vector2(-h.x, h.y)), World(new Vector2(h.x, -h.y)) }, m_EdgeRadius * MaxScale);
+            return BoundsOf(new[] { World(-h), World(h), World(new Vector2(-h.x, h.y)), World(new Vector2(h.x, -h.y)) }, 0f);
         }
     }
 
@@ -138,8 +133,6 @@ namespace UnityEngine
             if (index >= m_Paths.Length) pathCount = index + 1;
             m_Paths[index] = (Vector2[])points.Clone();
         }
-        public void SetPath(int index, List<Vector2> points) { SetPath(index, points.ToArray()); }
-        public int GetTotalPointCount() { return m_Paths.Sum(p => p.Length); }
 
         internal override List<Vector2[]> Paths() { return m_Paths.Where(p => p.Length > 0).Select(p => p.Select(World).ToArray()).ToList(); }
         internal override Bounds ShapeBounds() { return BoundsOf(Paths().SelectMany(p => p), 0f); }
@@ -160,17 +153,13 @@ namespace UnityEngine
     public sealed class EdgeCollider2D : Collider2D
     {
         [SerializeField] internal Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-        [SerializeField] internal float m_EdgeRadius;
 
         public Vector2[] points { get { return (Vector2[])m_Points.Clone(); } set { m_Points = (Vector2[])value.Clone(); } }
-        public int pointCount { get { return m_Points.Length; } }
-        public int edgeCount { get { return Math.Max(m_Points.Length - 1, 0); } }
-        public float edgeRadius { get { return m_EdgeRadius; } set { m_EdgeRadius = Mathf.Max(value, 0f); } }
 
         internal override List<Vector2[]> Paths() { return new List<Vector2[]> { m_Points.Select(World).ToArray() }; }
         internal override bool ClosedPaths { get { return false; } }
-        internal override Bounds ShapeBounds() { return BoundsOf(Paths()[0], m_EdgeRadius * MaxScale); }
-        internal override bool ContainsPoint(Vector2 p) { return PhysicsWorld.DistanceToPath(p, Paths()[0], false) < m_EdgeRadius * MaxScale - PhysicsWorld.k_Eps; }
+        internal override Bounds ShapeBounds() { return BoundsOf(Paths()[0], 0f); }
+        internal override bool ContainsPoint(Vector2 p) { return false; }
     }
 
     public class Effector2D : Behaviour
@@ -178,7 +167,6 @@ namespace UnityEngine
         [SerializeField] internal bool m_UseColliderMask = true;
         [SerializeField] internal int m_ColliderMask = -1;
 
-        public bool useColliderMask { get { return m_UseColliderMask; } set { m_UseColliderMask = value; } }
         /// <summary>Layers the effector acts on; when useColliderMask is on, it replaces the layer collision matrix for its colliders.</summary>
         public int colliderMask { get { return m_ColliderMask; } set { m_ColliderMask = value; } }
     }
@@ -187,9 +175,7 @@ namespace UnityEngine
     public sealed class PlatformEffector2D : Effector2D
     {
         [SerializeField] internal bool m_UseOneWay = true;
-        [SerializeField] internal float m_SurfaceArc = 180f;
 
         public bool useOneWay { get { return m_UseOneWay; } set { m_UseOneWay = value; } }
-        public float surfaceArc { get { return m_SurfaceArc; } set { m_SurfaceArc = value; } }
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal Collider2D m_Collider;
 
         public Collider2D collider { get { return m_Collider; } }
-        public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Transform transform { get { var rb = rigidbody; return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null; } }
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public Vector2 centroid { get; set; }
@@ -24,58 +22,32 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        internal Collider2D m_Collider, m_OtherCollider;
+        internal Collider2D m_Collider;
 
         public Vector2 point { get; internal set; }
-        /// <summary>Points from the collider toward otherCollider (the receiver of the message).</summary>
+        /// <summary>Points from the collider toward the receiver of the message.</summary>
         public Vector2 normal { get; internal set; }
         public float separation { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
         public Collider2D collider { get { return m_Collider; } }
-        public Collider2D otherCollider { get { return m_OtherCollider; } }
-        public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Rigidbody2D otherRigidbody { get { return m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null; } }
-        public bool enabled { get { return m_Collider != null; } }
     }
 
-    /// <summary>What OnCollisionEnter2D/Stay2D/Exit2D receive: collider is the other one, otherCollider the receiver's.</summary>
+    /// <summary>What OnCollisionEnter2D/Stay2D/Exit2D receive: collider is the other one.</summary>
     public class Collision2D
     {
-        internal Collider2D m_Collider, m_OtherCollider;
-        internal Rigidbody2D m_Rigidbody, m_OtherRigidbody;
+        internal Collider2D m_Collider;
+        internal Rigidbody2D m_Rigidbody;
         internal ContactPoint2D[] m_Contacts;
 
         public Collider2D collider { get { return m_Collider; } }
-        public Collider2D otherCollider { get { return m_OtherCollider; } }
-        public Rigidbody2D rigidbody { get { return m_Rigidbody; } }
-        public Rigidbody2D otherRigidbody { get { return m_OtherRigidbody; } }
         public GameObject gameObject { get { return m_Rigidbody != null ? m_Rigidbody.gameObject : m_Collider.gameObject; } }
-        public Transform transform { get { return m_Rigidbody != null ? m_Rigidbody.transform : m_Collider.transform; } }
         public Vector2 relativeVelocity { get; internal set; }
-        public bool enabled { get { return true; } }
-        public ContactPoint2D[] contacts { get { return (ContactPoint2D[])m_Contacts.Clone(); } }
-        public int contactCount { get { return m_Contacts.Length; } }
-        public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
         public int GetContacts(ContactPoint2D[] contacts)
         {
             int n = Math.Min(contacts.Length, m_Contacts.Length);
             Array.Copy(m_Contacts, contacts, n);
             return n;
         }
-        public int GetContacts(List<ContactPoint2D> contacts) { contacts.Clear(); contacts.AddRange(m_Contacts); return m_Contacts.Length; }
-    }
-
-    public struct ContactFilter2D
-    {
-        public bool useTriggers, useLayerMask, useDepth;
-        public LayerMask layerMask;
-        public float minDepth, maxDepth;
-
-        public ContactFilter2D NoFilter() { useTriggers = true; useLayerMask = useDepth = false; layerMask = Physics2D.AllLayers; minDepth = float.NegativeInfinity; maxDepth = float.PositiveInfinity; return this; }
-        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() { useLayerMask = false; }
-        public void SetDepth(float min, float max) { minDepth = min; maxDepth = max; useDepth = true; }
-        public void ClearDepth() { useDepth = false; }
     }
 
     public static class Physics2D
@@ -113,39 +85,13 @@ namespace UnityEngine
             else { s_layerCollisionMasks[layer1] |= 1 << layer2; s_layerCollisionMasks[layer2] |= 1 << layer1; }
         }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return (s_layerCollisionMasks[layer1] >> layer2 & 1) == 0; }
-        public static int GetLayerCollisionMask(int layer) { return s_layerCollisionMasks[layer]; }
-        public static void SetLayerCollisionMask(int layer, int layerMask)
-        {
-            for (int i = 0; i < 32; i++) IgnoreLayerCollision(layer, i, (layerMask >> i & 1) == 0);
-        }
-        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
-        {
-            if (ignore) s_ignoredPairs.Add(PhysicsWorld.Key(collider1, collider2)); else s_ignoredPairs.Remove(PhysicsWorld.Key(collider1, collider2));
-        }
         public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) { return s_ignoredPairs.Contains(PhysicsWorld.Key(collider1, collider2)); }
 
         // ---- rays ----
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return Hits(origin, direction, distance, layerMask, minDepth, maxDepth, queriesHitTriggers).FirstOrDefault();
-        }
-        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = Mathf.Infinity)
-        {
-            var f = contactFilter;
-            return Fill(Hits(origin, direction, distance, f.useLayerMask ? (int)f.layerMask : AllLayers, f.useDepth ? f.minDepth : Mathf.NegativeInfinity, f.useDepth ? f.maxDepth : Mathf.Infinity, f.useTriggers), results);
-        }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return Hits(origin, direction, distance, layerMask, minDepth, maxDepth, queriesHitTriggers).ToArray();
-        }
         /// <summary>Fills results with the hits sorted by distance and returns how many were written.</summary>
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
         {
             return Fill(Hits(origin, direction, distance, layerMask, minDepth, maxDepth, queriesHitTriggers), results);
-        }
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return Raycast(start, end - start, (end - start).magnitude, layerMask, minDepth, maxDepth);
         }
 
         static int Fill<T>(List<T> hits, T[] results)
@@ -180,44 +126,6 @@ namespace UnityEngine
                 if (z >= minDepth && z <= maxDepth) list.Add(c);
             }
             return list;
-        }
-
-        // ---- overlaps ----
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return OverlapPointAll(point, layerMask, minDepth, maxDepth).FirstOrDefault();
-        }
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return Candidates(layerMask, minDepth, maxDepth, queriesHitTriggers).Where(c => c.ContainsPoint(point)).ToArray();
-        }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return OverlapCircleAll(point, radius, layerMask, minDepth, maxDepth).FirstOrDefault();
-        }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return Candidates(layerMask, minDepth, maxDepth, queriesHitTriggers).Where(c => PhysicsWorld.Distance(c, point) <= radius).ToArray();
-        }
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return OverlapBoxAll(point, size, angle, layerMask, minDepth, maxDepth).FirstOrDefault();
-        }
-        /// <summary>The box is tested as the AABB of its rotated rectangle.</summary>
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            float c = Mathf.Abs(Mathf.Cos(angle * Mathf.Deg2Rad)), s = Mathf.Abs(Mathf.Sin(angle * Mathf.Deg2Rad));
-            var h = new Vector2(c * size.x + s * size.y, s * size.x + c * size.y) * 0.5f;
-            return OverlapAreaAll(point - h, point + h, layerMask, minDepth, maxDepth);
-        }
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            return OverlapAreaAll(pointA, pointB, layerMask, minDepth, maxDepth).FirstOrDefault();
-        }
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = Mathf.NegativeInfinity, float maxDepth = Mathf.Infinity)
-        {
-            Vector2 min = Vector2.Min(pointA, pointB), max = Vector2.Max(pointA, pointB);
-            return Candidates(layerMask, minDepth, maxDepth, queriesHitTriggers).Where(c => PhysicsWorld.OverlapsBox(c, min, max)).ToArray();
         }
     }
 }

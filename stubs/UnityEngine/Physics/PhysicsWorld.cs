@@ -206,20 +206,13 @@ namespace UnityEngine
                 for (int i = 0; i < contacts.Length; i++)
                 {
                     var c = p.contacts[i];
-                    contacts[i] = new ContactPoint2D { m_Collider = other, m_OtherCollider = self, point = c.point, normal = c.normal * sign, separation = c.separation, relativeVelocity = rel };
+                    contacts[i] = new ContactPoint2D { m_Collider = other, point = c.point, normal = c.normal * sign, separation = c.separation, relativeVelocity = rel };
                 }
-                arg = new Collision2D { m_Collider = other, m_OtherCollider = self, m_Rigidbody = otherBody, m_OtherRigidbody = selfBody, m_Contacts = contacts, relativeVelocity = rel };
+                arg = new Collision2D { m_Collider = other, m_Rigidbody = otherBody, m_Contacts = contacts, relativeVelocity = rel };
             }
             var go = self.m_gameObject;
             EngineHost.SendToScripts(go, message, arg);
             if (!ReferenceEquals(selfBody, null) && selfBody.m_gameObject != go) EngineHost.SendToScripts(selfBody.m_gameObject, message, arg);
-        }
-
-        internal static bool Touching(Collider2D c, Func<Collider2D, bool> other)
-        {
-            foreach (var p in s_pairs.Values)
-                if (ReferenceEquals(p.a, c) && other(p.b) || ReferenceEquals(p.b, c) && other(p.a)) return true;
-            return false;
         }
 
         /// <summary>Contacts of s with o (normals toward s), using the AABB of one side against the real shape of the other.</summary>
@@ -232,7 +225,7 @@ namespace UnityEngine
             {
                 Vector2 n; float depth;
                 if (!Sat(a.min, a.max, part, tol, out n, out depth)) continue;
-                list.Add(new ContactPoint2D { m_Collider = o.c, m_OtherCollider = s.c, point = ContactPoint(a.min, a.max, n, depth, part), normal = flip ? -n : n, separation = -depth });
+                list.Add(new ContactPoint2D { m_Collider = o.c, point = ContactPoint(a.min, a.max, n, depth, part), normal = flip ? -n : n, separation = -depth });
             }
             return list.Count > 0 ? list.ToArray() : null;
         }
@@ -376,37 +369,6 @@ namespace UnityEngine
                 best = Mathf.Min(best, (p - (a + e * s)).magnitude);
             }
             return best;
-        }
-
-        /// <summary>Distance from a point to a collider's shape, 0 inside it.</summary>
-        internal static float Distance(Collider2D c, Vector2 p)
-        {
-            if (c.ContainsPoint(p)) return 0f;
-            var circle = c as CircleCollider2D;
-            if (circle != null) return Mathf.Max((p - circle.WorldCenter).magnitude - circle.WorldRadius, 0f);
-            var paths = c.Paths();
-            if (paths == null)
-            {
-                var b = c.ShapeBounds();
-                return (p - new Vector2(Mathf.Clamp(p.x, b.min.x, b.max.x), Mathf.Clamp(p.y, b.min.y, b.max.y))).magnitude;
-            }
-            float best = float.PositiveInfinity;
-            foreach (var path in paths) best = Mathf.Min(best, DistanceToPath(p, path, c.ClosedPaths));
-            var edge = c as EdgeCollider2D;
-            return edge != null ? Mathf.Max(best - edge.m_EdgeRadius * edge.MaxScale, 0f) : best;
-        }
-
-        internal static bool OverlapsBox(Collider2D c, Vector2 min, Vector2 max)
-        {
-            var circle = c as CircleCollider2D;
-            if (circle != null)
-            {
-                var p = circle.WorldCenter;
-                return (p - Vector2.Max(min, Vector2.Min(max, p))).magnitude <= circle.WorldRadius;
-            }
-            Vector2 n; float depth;
-            foreach (var part in c.Parts()) if (Sat(min, max, part, 0f, out n, out depth)) return true;
-            return false;
         }
     }
 }

@@ -4,9 +4,7 @@ using System;
 namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
-    public enum ForceMode2D { Force = 0, Impulse = 1 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum CollisionDetectionMode2D { Discrete = 0, Continuous = 1 }
+    public enum ForceMode2D { Impulse = 1 }
 
     [Flags]
     public enum RigidbodyConstraints2D
@@ -15,7 +13,6 @@ namespace UnityEngine
         FreezePositionX = 1,
         FreezePositionY = 2,
         FreezeRotation = 4,
-        FreezePosition = 3,
         FreezeAll = 7,
     }
 
@@ -25,8 +22,6 @@ namespace UnityEngine
         [SerializeField] internal bool m_Simulated = true;
         [SerializeField] internal float m_Mass = 1f, m_LinearDrag, m_AngularDrag = 0.05f, m_GravityScale = 1f;
         [SerializeField] internal RigidbodyConstraints2D m_Constraints;
-        [SerializeField] internal RigidbodyInterpolation2D m_Interpolate;
-        [SerializeField] internal CollisionDetectionMode2D m_CollisionDetection;
         internal Vector2 m_velocity, m_force, m_stepMove;
         internal float m_angularVelocity;
         internal bool m_sleeping;
@@ -37,7 +32,6 @@ namespace UnityEngine
         public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; m_sleeping = false; } }
         public float mass { get { return m_Mass; } set { m_Mass = Mathf.Max(value, 0.0001f); } }
         public float drag { get { return m_LinearDrag; } set { m_LinearDrag = Mathf.Max(value, 0f); } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = Mathf.Max(value, 0f); } }
         public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
         public RigidbodyConstraints2D constraints { get { return m_Constraints; } set { m_Constraints = value; } }
         public bool freezeRotation
@@ -52,24 +46,13 @@ namespace UnityEngine
         }
         public bool isKinematic { get { return m_BodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
         public bool simulated { get { return m_Simulated; } set { m_Simulated = value; } }
-        public RigidbodyInterpolation2D interpolation { get { return m_Interpolate; } set { m_Interpolate = value; } }
-        public CollisionDetectionMode2D collisionDetectionMode { get { return m_CollisionDetection; } set { m_CollisionDetection = value; } }
 
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
         public float rotation
         {
             get { return transform.eulerAngles.z; }
             set { var e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
         }
-        /// <summary>Moves the body to the position at the next physics step.</summary>
-        public void MovePosition(Vector2 position) { m_movePosition = position; }
-        public void MoveRotation(float angle) { m_moveRotation = angle; }
 
-        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
             if (m_BodyType != RigidbodyType2D.Dynamic) return;
@@ -79,8 +62,6 @@ namespace UnityEngine
         }
 
         public bool IsSleeping() { return m_sleeping; }
-        public bool IsAwake() { return !m_sleeping; }
-        public void Sleep() { m_sleeping = true; }
         public void WakeUp() { m_sleeping = false; }
 
         internal override void EngineAliveChanged(bool alive) { PhysicsWorld.Register(PhysicsWorld.s_bodies, this, alive); }

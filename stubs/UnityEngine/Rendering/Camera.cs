@@ -1,6 +1,4 @@
-// Stand-in for the Unity engine: Camera (its settings and Unity's screen/viewport/world conversions from its transform) and Screen (1920x1080 unless SetResolution changes it).
-using System.Linq;
-
+// Stand-in for the Unity engine: Camera (its settings and Unity's screen/viewport/world conversions from its transform) and Screen (1920x1080).
 namespace UnityEngine
 {
     public sealed class Camera : Behaviour
@@ -8,32 +6,12 @@ namespace UnityEngine
         [SerializeField] internal bool m_Orthographic;
         [SerializeField] internal float m_OrthographicSize = 5f;
         [SerializeField] internal float m_FieldOfView = 60f;
-        [SerializeField] internal float m_Depth;
-        [SerializeField] internal Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        [SerializeField] internal int m_CullingMask = -1;
         [SerializeField] internal Rect m_NormalizedViewPortRect = new Rect(0f, 0f, 1f, 1f);
         [SerializeField] internal RenderTexture m_TargetTexture;
         float m_aspect = -1f;
 
-        /// <summary>The first enabled live camera tagged "MainCamera", else the first enabled live camera.</summary>
-        public static Camera main
-        {
-            get
-            {
-                var cameras = allCameras;
-                return cameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault();
-            }
-        }
-        public static Camera[] allCameras { get { return EngineHost.LiveComponents<Camera>().Where(c => c.enabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-        public float depth { get { return m_Depth; } set { m_Depth = value; } }
-        public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
-        public Rect rect { get { return m_NormalizedViewPortRect; } set { m_NormalizedViewPortRect = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
 
         /// <summary>The viewport in pixels: rect over the target texture, or over the screen.</summary>
@@ -46,15 +24,12 @@ namespace UnityEngine
                 return new Rect(r.x * w, r.y * h, r.width * w, r.height * h);
             }
         }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         /// <summary>Width over height of the viewport (16:9 on the default screen) unless set.</summary>
         public float aspect
         {
             get { if (m_aspect > 0f) return m_aspect; var r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
             set { m_aspect = value; }
         }
-        public void ResetAspect() { m_aspect = -1f; }
 
         /// <summary>Half the view height at distance z in front of the camera.</summary>
         float HalfHeight(float z) { return m_Orthographic ? m_OrthographicSize : z * Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad); }
@@ -96,13 +71,5 @@ namespace UnityEngine
         public static int width { get; private set; }
         public static int height { get; private set; }
         public static bool fullScreen { get; set; }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
     }
 }

@@ -36,7 +36,6 @@ namespace UnityEngine
 
         /// <summary>Transparent (3000) for the sprite and UI shaders, Geometry (2000) for the rest.</summary>
         public int renderQueue { get { return name.StartsWith("Sprites/") || name.StartsWith("UI/") ? 3000 : 2000; } }
-        public bool isSupported { get { return true; } }
     }
 
     public class Material : Object
@@ -59,7 +58,6 @@ namespace UnityEngine
 
         [SerializeField] internal Shader m_Shader;
         [SerializeField] internal List<Property> m_Properties = new List<Property>();
-        [SerializeField] internal List<string> m_ShaderKeywords = new List<string>();
         [SerializeField] internal int m_CustomRenderQueue = -1;
         /// <summary>The renderer that made this copy through Renderer.material.</summary>
         internal Renderer m_owner;
@@ -72,7 +70,6 @@ namespace UnityEngine
             name = source.name;
             m_Shader = source.m_Shader;
             m_CustomRenderQueue = source.m_CustomRenderQueue;
-            m_ShaderKeywords.AddRange(source.m_ShaderKeywords);
             foreach (var p in source.m_Properties)
                 m_Properties.Add(new Property { m_Kind = p.m_Kind, m_Name = p.m_Name, m_Value = p.m_Value, m_Texture = p.m_Texture, m_ScaleOffset = p.m_ScaleOffset });
         }
@@ -95,7 +92,6 @@ namespace UnityEngine
             get { return m_CustomRenderQueue >= 0 ? m_CustomRenderQueue : m_Shader != null ? m_Shader.renderQueue : 2000; }
             set { m_CustomRenderQueue = value; }
         }
-        public string[] shaderKeywords { get { return m_ShaderKeywords.ToArray(); } set { m_ShaderKeywords = new List<string>(value); } }
 
         Property Find(string name, int kind, bool create)
         {
@@ -108,7 +104,6 @@ namespace UnityEngine
         static string Name(int nameID) { return Shader.IDToPropertyName(nameID); }
 
         public bool HasProperty(string name) { return Array.IndexOf(s_declared, name) >= 0 || m_Properties.Exists(p => p.m_Name == name); }
-        public bool HasProperty(int nameID) { return HasProperty(Name(nameID)); }
 
         public void SetColor(string name, Color value) { Find(name, kVector, true).m_Value = value; }
         public void SetColor(int nameID, Color value) { SetColor(Name(nameID), value); }
@@ -116,32 +111,12 @@ namespace UnityEngine
         public Color GetColor(string name) { var p = Find(name, kVector, false); return p != null ? (Color)p.m_Value : name == "_Color" ? Color.white : Color.clear; }
         public Color GetColor(int nameID) { return GetColor(Name(nameID)); }
         public void SetVector(string name, Vector4 value) { Find(name, kVector, true).m_Value = value; }
-        public void SetVector(int nameID, Vector4 value) { SetVector(Name(nameID), value); }
-        public Vector4 GetVector(string name) { return (Vector4)GetColor(name); }
-        public Vector4 GetVector(int nameID) { return GetVector(Name(nameID)); }
         public void SetFloat(string name, float value) { Find(name, kFloat, true).m_Value.x = value; }
         public void SetFloat(int nameID, float value) { SetFloat(Name(nameID), value); }
         public float GetFloat(string name) { var p = Find(name, kFloat, false); return p != null ? p.m_Value.x : 0f; }
-        public float GetFloat(int nameID) { return GetFloat(Name(nameID)); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
         public void SetTexture(string name, Texture value) { Find(name, kTexture, true).m_Texture = value; }
-        public void SetTexture(int nameID, Texture value) { SetTexture(Name(nameID), value); }
         public Texture GetTexture(string name) { var p = Find(name, kTexture, false); return p != null ? p.m_Texture : null; }
-        public Texture GetTexture(int nameID) { return GetTexture(Name(nameID)); }
         public void SetTextureOffset(string name, Vector2 value) { var p = Find(name, kTexture, true); p.m_ScaleOffset.z = value.x; p.m_ScaleOffset.w = value.y; }
-        public void SetTextureOffset(int nameID, Vector2 value) { SetTextureOffset(Name(nameID), value); }
         public Vector2 GetTextureOffset(string name) { var p = Find(name, kTexture, false); return p != null ? new Vector2(p.m_ScaleOffset.z, p.m_ScaleOffset.w) : Vector2.zero; }
-        public Vector2 GetTextureOffset(int nameID) { return GetTextureOffset(Name(nameID)); }
-        public void SetTextureScale(string name, Vector2 value) { var p = Find(name, kTexture, true); p.m_ScaleOffset.x = value.x; p.m_ScaleOffset.y = value.y; }
-        public void SetTextureScale(int nameID, Vector2 value) { SetTextureScale(Name(nameID), value); }
-        public Vector2 GetTextureScale(string name) { var p = Find(name, kTexture, false); return p != null ? new Vector2(p.m_ScaleOffset.x, p.m_ScaleOffset.y) : Vector2.one; }
-        public Vector2 GetTextureScale(int nameID) { return GetTextureScale(Name(nameID)); }
-
-        public void EnableKeyword(string keyword) { if (!m_ShaderKeywords.Contains(keyword)) m_ShaderKeywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_ShaderKeywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_ShaderKeywords.Contains(keyword); }
     }
 }

@@ -4,9 +4,7 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         [SerializeField] internal Vector3[] m_Vertices = new Vector3[0];
-        [SerializeField] internal Vector3[] m_Normals = new Vector3[0];
         [SerializeField] internal Vector2[] m_UV = new Vector2[0];
-        [SerializeField] internal Color[] m_Colors = new Color[0];
         [SerializeField] internal int[] m_Triangles = new int[0];
         [SerializeField] internal Bounds m_Bounds;
         /// <summary>The filter that made this copy through MeshFilter.mesh.</summary>
@@ -15,18 +13,15 @@ namespace UnityEngine
         public Mesh() { }
 
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); } }
-        public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = (Vector3[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = (Vector2[])value.Clone(); } }
-        public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = (Color[])value.Clone(); } }
         /// <summary>Setting the triangles recalculates the bounds, as in Unity.</summary>
         public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])value.Clone(); RecalculateBounds(); } }
-        public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_UV = new Vector2[0]; m_Colors = new Color[0]; m_Triangles = new int[0];
+            m_Vertices = new Vector3[0]; m_UV = new Vector2[0]; m_Triangles = new int[0];
             m_Bounds = new Bounds();
         }
 
@@ -38,19 +33,8 @@ namespace UnityEngine
             m_Bounds = b;
         }
 
-        /// <summary>Vertex normals from the triangles: the sum of the adjacent face normals, normalized.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-            {
-                int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-                var face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
+        /// <summary>The normals are not kept: nothing reads them.</summary>
+        public void RecalculateNormals() { }
     }
 
     public sealed class MeshFilter : Component

@@ -6,10 +6,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
+    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemCurveMode { Constant = 0, TwoConstants = 3 }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
@@ -18,25 +17,13 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             [SerializeField] ParticleSystemCurveMode m_Mode;
-            [SerializeField] float m_CurveMultiplier;
-            [SerializeField] AnimationCurve m_CurveMin;
-            [SerializeField] AnimationCurve m_CurveMax;
             [SerializeField] float m_ConstantMin;
             [SerializeField] float m_ConstantMax;
 
             public MinMaxCurve(float constant) : this() { m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMax = constant; }
-            public MinMaxCurve(float min, float max) : this() { m_Mode = ParticleSystemCurveMode.TwoConstants; m_ConstantMin = min; m_ConstantMax = max; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { m_Mode = ParticleSystemCurveMode.Curve; m_CurveMultiplier = multiplier; m_CurveMax = curve; }
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this() { m_Mode = ParticleSystemCurveMode.TwoCurves; m_CurveMultiplier = multiplier; m_CurveMin = min; m_CurveMax = max; }
 
-            public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public float curveMultiplier { get { return m_CurveMultiplier; } set { m_CurveMultiplier = value; } }
-            public AnimationCurve curveMax { get { return m_CurveMax; } set { m_CurveMax = value; } }
-            public AnimationCurve curveMin { get { return m_CurveMin; } set { m_CurveMin = value; } }
             public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
             public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
-            public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public AnimationCurve curve { get { return m_CurveMax; } set { m_CurveMax = value; } }
 
             public float Evaluate(float time) { return Evaluate(time, 1f); }
             /// <summary>The value at normalized time; lerpFactor picks between the min and max of the two-value modes.</summary>
@@ -44,32 +31,12 @@ namespace UnityEngine
             {
                 switch (m_Mode)
                 {
-                    case ParticleSystemCurveMode.Constant: return m_ConstantMax;
                     case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(m_ConstantMin, m_ConstantMax, lerpFactor);
-                    case ParticleSystemCurveMode.Curve: return m_CurveMax.Evaluate(time) * m_CurveMultiplier;
-                    default: return Mathf.Lerp(m_CurveMin.Evaluate(time), m_CurveMax.Evaluate(time), lerpFactor) * m_CurveMultiplier;
+                    default: return m_ConstantMax;
                 }
             }
 
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-        }
-
-        [Serializable]
-        public struct MinMaxGradient
-        {
-            [SerializeField] ParticleSystemGradientMode m_Mode;
-            [SerializeField] Color m_ColorMin;
-            [SerializeField] Color m_ColorMax;
-
-            public MinMaxGradient(Color color) : this() { m_Mode = ParticleSystemGradientMode.Color; m_ColorMax = color; }
-            public MinMaxGradient(Color min, Color max) : this() { m_Mode = ParticleSystemGradientMode.TwoColors; m_ColorMin = min; m_ColorMax = max; }
-
-            public ParticleSystemGradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public Color color { get { return m_ColorMax; } set { m_ColorMax = value; } }
-            public Color colorMin { get { return m_ColorMin; } set { m_ColorMin = value; } }
-            public Color colorMax { get { return m_ColorMax; } set { m_ColorMax = value; } }
-
-            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
 
         /// <summary>A view of the system's main settings: writes go straight to the system, as in Unity.</summary>
@@ -80,41 +47,19 @@ namespace UnityEngine
 
             public float duration { get { return m_ParticleSystem.m_Duration; } set { m_ParticleSystem.m_Duration = value; } }
             public bool loop { get { return m_ParticleSystem.m_Looping; } set { m_ParticleSystem.m_Looping = value; } }
-            public bool playOnAwake { get { return m_ParticleSystem.m_PlayOnAwake; } set { m_ParticleSystem.m_PlayOnAwake = value; } }
             public MinMaxCurve startLifetime { get { return m_ParticleSystem.m_StartLifetime; } set { m_ParticleSystem.m_StartLifetime = value; } }
-            public bool startSize3D { get { return m_ParticleSystem.m_StartSize3D; } set { m_ParticleSystem.m_StartSize3D = value; } }
             public MinMaxCurve startSize { get { return m_ParticleSystem.m_StartSize; } set { m_ParticleSystem.m_StartSize = value; } }
-            public MinMaxCurve startSizeX { get { return m_ParticleSystem.m_StartSize; } set { m_ParticleSystem.m_StartSize = value; } }
-            public MinMaxCurve startSizeY { get { return m_ParticleSystem.m_StartSizeY; } set { m_ParticleSystem.m_StartSizeY = value; } }
             public MinMaxCurve startSizeZ { get { return m_ParticleSystem.m_StartSizeZ; } set { m_ParticleSystem.m_StartSizeZ = value; } }
-            public MinMaxGradient startColor { get { return m_ParticleSystem.m_StartColor; } set { m_ParticleSystem.m_StartColor = value; } }
-            public float simulationSpeed { get { return m_ParticleSystem.m_SimulationSpeed; } set { m_ParticleSystem.m_SimulationSpeed = value; } }
-            public bool useUnscaledTime { get { return m_ParticleSystem.m_UseUnscaledTime; } set { m_ParticleSystem.m_UseUnscaledTime = value; } }
             public ParticleSystemScalingMode scalingMode { get { return m_ParticleSystem.m_ScalingMode; } set { m_ParticleSystem.m_ScalingMode = value; } }
-            public int maxParticles { get { return m_ParticleSystem.m_MaxParticles; } set { m_ParticleSystem.m_MaxParticles = value; } }
-        }
-
-        public struct EmissionModule
-        {
-            readonly ParticleSystem m_ParticleSystem;
-            internal EmissionModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
-
-            public bool enabled { get { return m_ParticleSystem.m_EmissionEnabled; } set { m_ParticleSystem.m_EmissionEnabled = value; } }
-            /// <summary>Particles per second.</summary>
-            public MinMaxCurve rateOverTime { get { return m_ParticleSystem.m_RateOverTime; } set { m_ParticleSystem.m_RateOverTime = value; } }
         }
 
         [SerializeField] internal float m_Duration = 5f;
         [SerializeField] internal bool m_Looping = true;
         [SerializeField] internal bool m_PlayOnAwake = true;
         [SerializeField] internal MinMaxCurve m_StartLifetime = 5f;
-        [SerializeField] internal bool m_StartSize3D;
         [SerializeField] internal MinMaxCurve m_StartSize = 1f;
-        [SerializeField] internal MinMaxCurve m_StartSizeY = 1f;
         [SerializeField] internal MinMaxCurve m_StartSizeZ = 1f;
-        [SerializeField] internal MinMaxGradient m_StartColor = Color.white;
         [SerializeField] internal float m_SimulationSpeed = 1f;
-        [SerializeField] internal bool m_UseUnscaledTime;
         [SerializeField] internal ParticleSystemScalingMode m_ScalingMode = ParticleSystemScalingMode.Local;
         [SerializeField] internal int m_MaxParticles = 1000;
         [SerializeField] internal bool m_EmissionEnabled = true;
@@ -128,15 +73,8 @@ namespace UnityEngine
         readonly List<float> m_particles = new List<float>();
 
         public MainModule main { get { return new MainModule(this); } }
-        public EmissionModule emission { get { return new EmissionModule(this); } }
 
         public bool isPlaying { get { return m_playing && !m_paused; } }
-        public bool isPaused { get { return m_paused; } }
-        public bool isStopped { get { return !m_playing; } }
-        public bool isEmitting { get { return m_playing && m_emitting; } }
-        public int particleCount { get { return m_particles.Count; } }
-        /// <summary>Seconds into the current cycle of the duration.</summary>
-        public float time { get { return m_time; } set { m_time = value; } }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
         {
@@ -161,7 +99,6 @@ namespace UnityEngine
         }
         /// <summary>Stops emitting; the system stays playing until its live particles die (at once with StopEmittingAndClear).</summary>
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var ps in Systems(withChildren))
@@ -176,20 +113,6 @@ namespace UnityEngine
         public void Clear(bool withChildren)
         {
             foreach (var ps in Systems(withChildren)) { ps.m_particles.Clear(); ps.CheckEnd(); }
-        }
-        /// <summary>Runs the system t seconds forward (from its start when restart) and leaves it paused.</summary>
-        public void Simulate(float t) { Simulate(t, true, true, true); }
-        public void Simulate(float t, bool withChildren) { Simulate(t, withChildren, true, true); }
-        public void Simulate(float t, bool withChildren, bool restart) { Simulate(t, withChildren, restart, true); }
-        public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
-        {
-            foreach (var ps in Systems(withChildren))
-            {
-                if (restart) { ps.m_particles.Clear(); ps.m_time = 0f; ps.m_toEmit = 0f; ps.m_emitting = true; }
-                ps.m_playing = true;
-                for (float left = t; left > 0f; left -= Time.fixedDeltaTime) ps.Advance(Mathf.Min(left, Time.fixedDeltaTime));
-                ps.m_paused = ps.m_playing;
-            }
         }
 
         void Advance(float dt)
@@ -219,7 +142,7 @@ namespace UnityEngine
 
         internal override void EngineUpdate()
         {
-            if (m_playing && !m_paused) Advance((m_UseUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * m_SimulationSpeed);
+            if (m_playing && !m_paused) Advance(Time.deltaTime * m_SimulationSpeed);
         }
 
         /// <summary>Coming alive plays a playOnAwake system from the start; going dead stops and clears it.</summary>

@@ -1,19 +1,16 @@
 // Stand-in for the Unity engine: Renderer, SpriteRenderer, MeshRenderer, ParticleSystemRenderer, SortingLayer and SortingGroup: what a renderer would draw with (materials, sorting, sprite, colour), and its world bounds.
 namespace UnityEngine
 {
-    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteMaskInteraction { None = 0, VisibleOutsideMask = 2 }
+    public enum SpriteDrawMode { Simple = 0, Sliced = 1 }
 
     public class Renderer : Component
     {
         [SerializeField] internal bool m_Enabled = true;
         [SerializeField] internal Material[] m_Materials = new Material[0];
         [SerializeField] internal int m_SortingLayerID;
-        [SerializeField] internal int m_SortingOrder;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        /// <summary>Drawn by a camera: here, enabled on a live object.</summary>
-        public bool isVisible { get { return m_Enabled && m_aliveState; } }
 
         public Material sharedMaterial
         {
@@ -42,7 +39,6 @@ namespace UnityEngine
 
         public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
         public string sortingLayerName { get { return SortingLayer.IDToName(m_SortingLayerID); } set { m_SortingLayerID = SortingLayer.NameToID(value); } }
-        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 
         /// <summary>World-space box around the drawn shape: the local bounds carried through the transform.</summary>
         public Bounds bounds
@@ -66,7 +62,6 @@ namespace UnityEngine
     {
         [SerializeField] internal Sprite m_Sprite;
         [SerializeField] internal Color m_Color = Color.white;
-        [SerializeField] internal bool m_FlipX, m_FlipY;
         [SerializeField] internal SpriteDrawMode m_DrawMode;
         [SerializeField] internal Vector2 m_Size = Vector2.one;
         [SerializeField] internal SpriteMaskInteraction m_MaskInteraction;
@@ -80,10 +75,8 @@ namespace UnityEngine
             set { m_Sprite = value; if (m_DrawMode == SpriteDrawMode.Simple && value != null) m_Size = value.bounds.size; }
         }
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-        public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
         public SpriteDrawMode drawMode { get { return m_DrawMode; } set { m_DrawMode = value; } }
-        /// <summary>The size drawn in Sliced and Tiled mode.</summary>
+        /// <summary>The size drawn in Sliced mode.</summary>
         public Vector2 size { get { return m_Size; } set { m_Size = value; } }
         public SpriteMaskInteraction maskInteraction { get { return m_MaskInteraction; } set { m_MaskInteraction = value; } }
 
@@ -97,10 +90,6 @@ namespace UnityEngine
                 var p = new Vector2(m_Sprite.pivot.x / r.width, m_Sprite.pivot.y / r.height);
                 b = new Bounds(new Vector3((0.5f - p.x) * m_Size.x, (0.5f - p.y) * m_Size.y, 0f), new Vector3(m_Size.x, m_Size.y, b.size.z));
             }
-            var c = b.center;
-            if (m_FlipX) c.x = -c.x;
-            if (m_FlipY) c.y = -c.y;
-            b.center = c;
             return b;
         }
     }
@@ -122,21 +111,6 @@ namespace UnityEngine
         static readonly string[] s_names = { "CloseFar4", "CloseFar3", "CloseFar2", "Default", "CloseNear4", "UI" };
         static readonly int[] s_ids = { 1, 2, 3, 0, 4, 5 };
 
-        int m_Id;
-
-        public int id { get { return m_Id; } }
-        public string name { get { return IDToName(m_Id); } }
-        public int value { get { return GetLayerValueFromID(m_Id); } }
-
-        public static SortingLayer[] layers
-        {
-            get
-            {
-                var result = new SortingLayer[s_ids.Length];
-                for (int i = 0; i < s_ids.Length; i++) result[i].m_Id = s_ids[i];
-                return result;
-            }
-        }
         /// <summary>The id of a layer by name; 0 (Default) for an unknown name.</summary>
         public static int NameToID(string name)
         {
@@ -148,9 +122,6 @@ namespace UnityEngine
             int i = System.Array.IndexOf(s_ids, id);
             return i < 0 ? "<unknown layer>" : s_names[i];
         }
-        public static int GetLayerValueFromID(int id) { return System.Array.IndexOf(s_ids, id); }
-        public static int GetLayerValueFromName(string name) { return System.Array.IndexOf(s_names, name); }
-        public static bool IsValid(int id) { return System.Array.IndexOf(s_ids, id) >= 0; }
     }
 }
 
@@ -158,11 +129,8 @@ namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        [SerializeField] internal int m_SortingLayerID;
         [SerializeField] internal int m_SortingOrder;
 
-        public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
-        public string sortingLayerName { get { return SortingLayer.IDToName(m_SortingLayerID); } set { m_SortingLayerID = SortingLayer.NameToID(value); } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
     }
 }

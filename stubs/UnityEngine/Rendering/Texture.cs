@@ -19,17 +19,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        [SerializeField] internal int m_Depth;
-
         RenderTexture() { }
-        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; m_Depth = depth; }
-
-        public int depth { get { return m_Depth; } set { m_Depth = value; } }
+        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
     }
 
     public sealed class Sprite : Object
     {
-        [SerializeField] internal Texture2D m_Texture;
         [SerializeField] internal Rect m_Rect;
         [SerializeField] internal Vector2 m_Pivot;
         [SerializeField] internal float m_PixelsToUnits = 100f;
@@ -40,15 +35,12 @@ namespace UnityEngine
         /// <summary>A sprite over rect of the texture; pivot is given normalized (0..1) as in Unity.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsToUnits = pixelsPerUnit };
+            return new Sprite { m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsToUnits = pixelsPerUnit };
         }
 
-        public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
-        public Rect textureRect { get { return m_Rect; } }
         /// <summary>The pivot in pixels from the bottom left of rect.</summary>
         public Vector2 pivot { get { return m_Pivot; } }
-        public float pixelsPerUnit { get { return m_PixelsToUnits; } }
         /// <summary>Local bounds in units around the pivot; 0.2 deep, as Unity gives sprites.</summary>
         public Bounds bounds
         {

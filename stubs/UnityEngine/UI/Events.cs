@@ -8,10 +8,6 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     [Serializable]
     public class UnityEvent
@@ -33,16 +29,6 @@ namespace UnityEngine.Events
                 m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name });
             else m_calls.Add(call);
         }
-        public void RemoveListener(UnityAction call)
-        {
-            m_calls.Remove(call);
-            m_PersistentCalls.RemoveAll(c => ReferenceEquals(c.m_Target, call.Target) && c.m_MethodName == call.Method.Name);
-        }
-        public void RemoveAllListeners() { m_calls.Clear(); m_PersistentCalls.Clear(); }
-
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-        public Object GetPersistentTarget(int index) { return m_PersistentCalls[index].m_Target; }
-        public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].m_MethodName; }
 
         /// <summary>Calls the persistent calls (skipping destroyed targets), then the runtime calls.</summary>
         public void Invoke()
