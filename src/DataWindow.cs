@@ -160,6 +160,8 @@ public class DataWindow : MonoBehaviour
         // window is leaving.
         if (m_isDialog) return;
         if (m_exit) return;
+        // Screens opened over the window (difficulty select, dialogs) take the input meanwhile.
+        if (SceneManager.Instance.GetCurrentSceneName() != "DataWindow") return;
 
         // m_updateAnim is set only when a save or load has started, so this branch waits for that
         // slot's blink to finish before acting.
@@ -253,7 +255,7 @@ public class DataWindow : MonoBehaviour
         {
             m_cancelCallBack();
             m_cancelCallBack = null;
-            SceneManager.Instance.PopScene();
+            SceneManager.Instance.PopScene(null, "DataWindow");
             m_exit = true;
 
             return;
@@ -266,7 +268,7 @@ public class DataWindow : MonoBehaviour
             // Ok.
             if(m_closeCallBack != null) m_closeCallBack();
             m_closeCallBack = null;
-            SceneManager.Instance.PopScene();
+            SceneManager.Instance.PopScene(null, "DataWindow");
             m_exit = true;
         }
         else

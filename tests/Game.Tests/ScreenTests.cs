@@ -302,6 +302,35 @@ public class DataWindowTests : ScreenTest
         WaitFor("CharacterSelect");
         Assert.True(SaveData.m_playSaveData.m_isOrbitingPlay);
     }
+
+    [Fact]
+    public void BackingOutOfTheDifficultySelectLeavesTheLoadWindowWorking()
+    {
+        WriteSlot(0, d => { d.m_clearFlag = true; d.SetPlayStageNo(1); });
+        BootToTitle();
+        Choose(1);
+        WaitFor("DataWindow");
+        Press("A");
+        WaitFor("SelectDifficulty");
+        Press("B");
+        WaitFor("DataWindow");
+
+        var selector = (GarraLix.VButtonSelector)Object.FindObjectOfType<DataWindow>().Get("m_vButtonSelector");
+        var first = selector.GetSelectVButton();
+        Press("DOWN");
+        Assert.NotSame(first, selector.GetSelectVButton());
+        Press("UP");
+        Press("A");
+        WaitFor("SelectDifficulty");
+        Press("B");
+        WaitFor("DataWindow");
+        Press("B");
+        WaitFor("Title");
+        Assert.False(DataWindow.IsOpen);
+        Press("A");
+        WaitFor("DataWindow");
+        AssertNoScriptErrors();
+    }
 }
 
 public class OptionTests : ScreenTest
