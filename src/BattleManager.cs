@@ -200,13 +200,13 @@ public class BattleManager : SingletonMonoBehaviour<BattleManager>
 
         CharaArrangementDB.Instance.EnemyInstanceIdsClear();
 
-        // Writes the checkpoint snapshot back into the live save data before reconnecting the
-        // stage.
-        copyRestartPlaySaveData(SaveData.m_playSaveData, m_restartCachePlaySaveData);
-
         // GameOver and PauseWindow close only once the reconnect callback runs.
         StageConnect.ReStartConnect(StageFloorDB.Instance.StageNo,() =>
         {
+            // Writes the checkpoint snapshot back into the live save data once the reconnect has
+            // cleared what is not carried over.
+            copyRestartPlaySaveData(SaveData.m_playSaveData, m_restartCachePlaySaveData);
+
             // A passed restart point puts the player back there, with the HP and MP it had.
             if (m_passRestartPoint)
             {

@@ -142,12 +142,61 @@ public class GameOverTests : BattleScreenTest
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void RetryAndContinueGiveBackTheGodPartsAndWeaponHeldAtTheCheckpoint()
+    {
+        Battle.Boot();
+        foreach (var seen in new[] { Constants.TutorialType.Jump, Constants.TutorialType.IceAction, Constants.TutorialType.GodEye }) SaveData.m_playSaveData.SetTutorial((byte)seen);
+        Battle.Register(1);
+        BattleStage.RegisterBattleSceneWithItems();
+        StageConnect.StartConnect(1);
+        RunUntil(Battle.Playable, 600, "the stage to become playable");
+        PickUp(611, 621);
+        RunUntil(() => SaveData.m_playSaveData.m_importantItamFlag[0] && PlayerController.Instance.ActiveWeapon, 400, "the Foot and the ice sword");
+        BattleManager.Instance.passRestartPoint(PlayerController.Instance.transform.position, 0);
+
+        // Pause, Retry, OK; then the Eye taken after the checkpoint again, and a death and Continue.
+        PickUp(616);
+        RunUntil(() => SaveData.m_playSaveData.m_importantItamFlag[3], 400, "the Eye");
+        Press("PLUS");
+        WaitFor("PauseWindow");
+        Press("A");
+        Choose(1);
+        WaitFor("CommonDialog");
+        Press("A");
+        AssertCheckpointHeld();
+        PickUp(616);
+        RunUntil(() => SaveData.m_playSaveData.m_importantItamFlag[3], 400, "the Eye");
+        Die(PlayerController.Instance);
+        Press("A");
+        AssertCheckpointHeld();
+        AssertNoScriptErrors();
+    }
+
+    static void PickUp(params short[] ids)
+    {
+        foreach (short id in ids) DropItemManager.Instance.dropCheck(id, PlayerController.Instance.transform.position + Vector3.up, 0);
+    }
+
+    static void AssertCheckpointHeld()
+    {
+        RunUntil(() => StageConnect.IsLoading, 600, "the reconnect");
+        RunUntil(Battle.Playable, 600, "the stage to become playable");
+        var save = SaveData.m_playSaveData;
+        Assert.Equal(new[] { true, false, false, false }, save.m_importantItamFlag.Take(4));
+        Assert.Equal(1, save.m_weapnType);
+    }
+
     /// <summary>Starts stage 1 and walks off its left edge: the player falls out and dies, and after the death
     /// motion the game over screen opens.</summary>
     static PlayerController Die()
     {
         Battle.Start(1);
-        var player = PlayerController.Instance;
+        return Die(PlayerController.Instance);
+    }
+
+    static PlayerController Die(PlayerController player)
+    {
         Program.HoldButtons("LEFT");
         RunUntil(player.isDead, 300, "the fall");
         Program.HoldButtons("");
