@@ -144,8 +144,8 @@ public partial class CameraManager {
 		if( locking ) {
 
 			position.z = m_targetCamera.transform.position.z;
-			// Keeps rotation and camera depth. m_isLock is stored but nothing shown here checks
-			// it.
+			// Keeps rotation and camera depth; the camera stops following the player until
+			// ReleaseCamera.
 			m_targetCamera.transform.SetPositionAndRotation( position, m_targetCamera.transform.rotation );
 		}
 	}

@@ -254,7 +254,7 @@ public partial class CameraManager : SingletonMonoBehaviour<CameraManager> {
 			return;
 		}
 
-		if( m_isMoveFollowPlayerStop ) {
+		if( m_isMoveFollowPlayerStop || m_isLock ) {
 
 			return;
 		}

@@ -507,6 +507,8 @@ public class GimmickTests1 : GameTest
         Equip(Weapon.Normal);
         Assert.True(GimmickManager.Instance.IsDoorOpenRunning);
         RunUntil(() => gate.IsOpen(), 300, "the gate open");
+        // The camera panned to the gate and is held there while it opens, away from the player.
+        Assert.Equal(33f, CameraManager.Instance.TargetCamara.transform.position.x, 2);
         RunUntil(() => !GimmickManager.Instance.IsDoorOpenRunning, 60, "the end of the event");
 
         WalkTo(32.8f);

@@ -74,6 +74,21 @@ public class StageTests : GameTest
     }
 
     [Fact]
+    public void ALockedCameraStaysPutWhileThePlayerWalksAndFollowsAgainAfterRelease()
+    {
+        Battle.Start(1);
+        var camera = CameraManager.Instance.TargetCamara.transform;
+        CameraManager.Instance.LockCamera(new Vector3(40f, 16f, 0f), true);
+        Hold("RIGHT", 60);
+        Assert.Equal(new Vector2(40f, 16f), (Vector2)camera.position);
+
+        CameraManager.Instance.ReleaseCamera();
+        Hold("RIGHT", 30);
+        Assert.NotEqual(new Vector2(40f, 16f), (Vector2)camera.position);
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
     public void MinusOpensTheMiniMapAndMinusAgainClosesIt()
     {
         Battle.Start(1);
