@@ -457,6 +457,15 @@ public partial class PlayerController
                 m_state.SetState(PlayerState.State.ChargeCheck);
                 GameParameter.playSe(SE_ID.PLAYER_CHAGE);
                 m_chargeEffect = EffectManager.Instance.Create(m_weaponState.GetAuraEffectId(), PlayerCenterPos, Quaternion.identity, transform, true);
+                // 氷は弓、雷は槍を構える
+                if (isSubWeaponMagic())
+                {
+                    bool isBow = WeaponType == Constants.AttributeType.Ice;
+                    m_state.SetState(PlayerState.State.SubWeapon);
+                    setWeaponActive(false, isBow, isBow, !isBow);
+                    m_animation.BowReady(isBow);
+                    m_animation.SpearReady(!isBow);
+                }
             }
             return;
         }
@@ -492,8 +501,15 @@ public partial class PlayerController
         m_state.SetState(PlayerState.State.AttackCharge);
         m_state.SetState(PlayerState.State.Attacking);
         m_animation.Controller.ChageSpeed(m_atkSpeed);
-        m_animation.ChargeAttack(true);
         m_weapon.attackCharge();
+        if (isSubWeaponMagic())
+        {
+            shotSubWeapon();
+        }
+        else
+        {
+            m_animation.ChargeAttack(true);
+        }
         // 氷の溜め斬りは剣の当たり判定で斬る
         if (WeaponType == Constants.AttributeType.Ice)
         {
@@ -507,6 +523,66 @@ public partial class PlayerController
     }
 
     /// <summary>
+    /// 氷の魔法は弓、雷の魔法は槍で撃つ
+    /// </summary>
+    private bool isSubWeaponMagic()
+    {
+        return WeaponType == Constants.AttributeType.Ice || WeaponType == Constants.AttributeType.Thunder;
+    }
+
+    /// <summary>
+    /// Lets fly what was held ready (Tutorial.ShotSubWeapon): the bow's three ice arrows at the target ahead and 2 to
+    /// either side of it, or the spear's thunder straight ahead.
+    /// </summary>
+    private void shotSubWeapon()
+    {
+        bool isBow = WeaponType == Constants.AttributeType.Ice;
+        m_state.SetState(PlayerState.State.SubWeaponEnd);
+        m_animation.BowAttack(isBow);
+        m_animation.SpearAttack(!isBow);
+        setWeaponActive(false, isBow, false, false);
+
+        BulletManager.Data data = new BulletManager.Data();
+        data.SetTargetType(BulletManager.TaegetType.Enemy);
+        data.m_ownerId = gameObject.GetInstanceID();
+        data.m_atk = GetMagicAttack();
+        Quaternion rot = Quaternion.Euler(0f, 90f * m_dir, 0f);
+        if (isBow)
+        {
+            data.m_actionType = BulletManager.ActionType.Parabola;
+            data.m_angle = 45f;
+            data.m_speed = 10f;
+            m_arrowTarget.localPosition = new Vector3(10f * m_dir, 0f, 0f);
+            for (int i = -1; i <= 1; i++)
+            {
+                BulletManager.Instance.Create(9502, data, m_shotArrowTarget.position, rot, m_arrowTarget.position + Vector3.right * (2f * i));
+            }
+            GameParameter.playSe(SE_ID.MAGICAL_ICE);
+        }
+        else
+        {
+            data.m_actionType = BulletManager.ActionType.Horizontal;
+            data.m_speed = 20f;
+            BulletManager.Instance.Create(9504, data, m_shotSpearTarget.position, rot);
+            GameParameter.playSe(SE_ID.MAGICAL_THUNDER);
+        }
+    }
+
+    /// <summary>
+    /// The sword is put away while the bow or the spear is out (Tutorial.SetWeaponActive).
+    /// </summary>
+    private void setWeaponActive(bool isSword, bool isBow, bool isArrow, bool isSpear)
+    {
+        m_mainWeaponSword.SetActive(isSword);
+        m_subWeaponBowWood.SetActive(isBow);
+        for (int i = 0; i < m_subWeaponArrowWood.Length; i++)
+        {
+            m_subWeaponArrowWood[i].SetActive(isArrow);
+        }
+        m_subWeaponSpearWood.SetActive(isSpear);
+    }
+
+    /// <summary>
     /// Ends any swing, magic or charge; nothing happens when none is running.
     /// </summary>
     private void endAttackAll()
@@ -515,8 +591,11 @@ public partial class PlayerController
         m_weapon.endAttack();
         m_animation.NormalAttackAnimaDown();
         m_animation.ChageAttackAnimaDown();
+        m_animation.SubAttackAnimaDown();
         m_animation.Controller.ChageSpeed(1f);
         m_state.RemoveNormalAttackState();
+        m_state.RemoveSublAttackState();
+        setWeaponActive(m_activeWeapon, false, false, false);
         if (m_chargeEffect != null)
         {
             m_chargeEffect.Discard();
@@ -542,9 +621,12 @@ public partial class PlayerController
         return !isControl() || isDead() || m_isEventWalk || isAttack() || m_state.IsState(PlayerState.State.Charging);
     }
 
+    /// <summary>
+    /// True during a charged attack and while the bow or spear is held or shot.
+    /// </summary>
     public bool IsNowMagicalAnimation()
     {
-        return m_animation.IsNowMagicalAnimation();
+        return m_animation.IsNowMagicalAnimation() || m_state.IsNowMagcalActionState();
     }
 
     public void DoHitStop()

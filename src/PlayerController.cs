@@ -141,6 +141,10 @@ public partial class PlayerController : BattleCharaBase
     private Transform m_modelRoot;
     // 生成されたときの親(StageArea/Player)
     private Transform m_parentInit;
+    // 槍と矢を撃つ位置、矢の的
+    private Transform m_shotSpearTarget;
+    private Transform m_shotArrowTarget;
+    private Transform m_arrowTarget;
     #endregion
 
     #region 状態
@@ -423,6 +427,9 @@ public partial class PlayerController : BattleCharaBase
         m_floorCheckCollider = GetComponentInChildren<EdgeCollider2D>(true);
         m_modelRoot = transform.Find("Player");
         m_parentInit = transform.parent;
+        m_shotSpearTarget = transform.Find("Player/ShotSpearTarget");
+        m_shotArrowTarget = transform.Find("Player/ShotArrowTarget");
+        m_arrowTarget = transform.Find("ArrowTarget");
 
         // 体の当たり判定は接地センサー以外の最初の実体コライダー
         Collider2D[] colliders = GetComponents<Collider2D>();

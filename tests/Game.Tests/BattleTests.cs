@@ -78,12 +78,12 @@ public class BattleTests : GameTest
         AssertNoScriptErrors();
     }
 
-    /// <summary>A horizontal bullet 9505 (atk 1) at pos flying right (forward = +x), at the prefab's speed unless given.</summary>
+    /// <summary>A horizontal bullet 9503 (no element, atk 1) at pos flying right (forward = +x), at the prefab's speed unless given.</summary>
     static Bullet FireRight(Vector3 pos, BulletManager.TaegetType target = BulletManager.TaegetType.Player, float speed = 0f)
     {
         var data = new BulletManager.Data { m_atk = 1, m_speed = speed };
         data.SetTargetType(target);
-        return BulletManager.Instance.Create(9505, data, pos, Quaternion.Euler(0f, 90f, 0f));
+        return BulletManager.Instance.Create(9503, data, pos, Quaternion.Euler(0f, 90f, 0f));
     }
 
     static float ModelSpeed(EnemyBase enemy)

@@ -48,17 +48,22 @@ public class GimmickTests2 : GameTest
         Hold("");
     }
 
-    /// <summary>A shot of the element ahead of the player, as the tutorial's ice and thunder magic shoot (the player's own
-    /// magic has no such shot).</summary>
-    static void Shoot(int bulletId)
+    /// <summary>Stage 1 with these gimmicks and without the Mummy; the element's sword (its tutorial seen) dropped, and
+    /// taken when it has fallen and flown to the player.</summary>
+    static void StartWithSword(short swordId, Constants.TutorialType tutorial, params BaseData.GimmickArrangementData[] gimmicks)
     {
-        var data = new BulletManager.Data();
-        data.SetTargetType(BulletManager.TaegetType.Enemy);
-        data.m_actionType = BulletManager.ActionType.Horizontal;
-        data.m_speed = 20f;
-        data.m_ownerId = Player.gameObject.GetInstanceID();
-        BulletManager.Instance.Create(bulletId, data, Player.PlayerCenterPos, Quaternion.Euler(0f, 90f, 0f));
+        Battle.ArrangeGimmicks(1, gimmicks);
+        Gimmicks2.Start(() =>
+        {
+            Battle.ArrangeCharas(1);
+            BattleStage.RegisterBattleSceneWithItems();
+            SaveData.m_playSaveData.SetTutorial((byte)tutorial);
+        });
+        DropItemManager.Instance.dropCheck(swordId, Player.PlayerCenterPos, 0);
+        RunUntil(() => Player.ActiveWeapon, 400, "the sword taken");
     }
+
+    static List<Bullet> Bullets { get { return (List<Bullet>)BulletManager.Instance.Get("m_bulletList"); } }
 
     [Fact]
     public void RestartPointRecordsTheCheckpointOncePerEntry()
@@ -177,27 +182,17 @@ public class GimmickTests2 : GameTest
     }
 
     [Fact]
-    public void FireMagicLightsTheTorchAfterACameraPanAndThunderWorksTheSwitchTheirBlocksSwapUntilTheyGoOut()
+    public void FireMagicLightsTheTorchAfterACameraPanItsBlockComesUntilItGoesOut()
     {
-        var se = Gimmicks2.Listen(48, 49);
+        var se = Gimmicks2.Listen(49);
         Gimmicks2.Register(GT.Torch, Gimmicks2.Torch());
-        Gimmicks2.Register(GT.SwitchDevice, Gimmicks2.SwitchDevice());
-        // Each has one 2 x 1 block 3 right and 3 up with the camera point on it: the torch's (x 31) comes when lit
-        // (Hide type), the switch's (x 42) goes away when worked (Show type).
-        Battle.ArrangeGimmicks(1,
-            Battle.Gimmick(GT.Torch, 31f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(1, 1)),
-            Battle.Gimmick(GT.SwitchDevice, 42f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(0, 1)));
-        Gimmicks2.Start(() =>
-        {
-            Gimmicks2.ElementBullet(9505, Constants.AttributeType.Fire);
-            Gimmicks2.ElementBullet(9504, Constants.AttributeType.Thunder);
-        });
+        // One 2 x 1 block 3 right and 3 up with the camera point on it, that comes when lit (Hide type).
+        Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Torch, 31f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(1, 1)));
+        Battle.Start(1);
         var gimmicks = GimmickManager.Instance;
         var torch = Object.FindObjectOfType<Torch>();
         var torchBlock = torch.transform.Find("Block").GetComponent<BoxCollider2D>();
-        var switchBlock = Object.FindObjectOfType<SwitchDevice>().transform.Find("Block").GetComponent<BoxCollider2D>();
         Assert.False(torchBlock.enabled);
-        Assert.True(switchBlock.enabled);
 
         // The fire bullet hits the torch: everything stops while the camera pans to the point, then it lights (SE 49)
         // and the block comes; a second later the camera pans back and play resumes.
@@ -219,16 +214,49 @@ public class GimmickTests2 : GameTest
         RunUntil(() => torchBlock.enabled, 60, "the torch to light again");
         Assert.False(gimmicks.IsStop);
         Assert.Equal(2, Gimmicks2.Plays(se, 49));
+        AssertNoScriptErrors();
+    }
 
-        // A thunder spear (9504, thrown as the tutorial's thunder magic throws it) works the switch: its own first pan,
-        // SE 48, and its block goes.
-        Shoot(9504);
+    [Fact]
+    public void TheThunderSwordsMagicHoldsTheSpearReadyAndThrowsItToWorkTheSwitchButNotWithoutMp()
+    {
+        var se = Gimmicks2.Listen(17, 48);
+        Gimmicks2.Register(GT.SwitchDevice, Gimmicks2.SwitchDevice());
+        // One 2 x 1 block 3 right and 3 up with the camera point on it, that goes away when worked (Show type).
+        StartWithSword(623, Constants.TutorialType.ThunderAction, Battle.Gimmick(GT.SwitchDevice, 42f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(0, 1)));
+        var gimmicks = GimmickManager.Instance;
+        var switchBlock = Object.FindObjectOfType<SwitchDevice>().transform.Find("Block").GetComponent<BoxCollider2D>();
+        Assert.Equal(Constants.AttributeType.Thunder, Player.WeaponType);
+        Assert.True(switchBlock.enabled);
+
+        // With no MP nothing is cast.
+        Player.setMP(0);
+        Magic();
+        Assert.Empty(Bullets);
+        Assert.Equal(0, Gimmicks2.Plays(se, 17));
+
+        // Charged, the spear is held ready in place of the sword; let go, it flies (SE 17) for 1 MP, as fire's does.
+        Player.setMP(5);
+        Hold("B", 80);
+        Assert.True(Player.State.IsSubWeapon());
+        Assert.True(Player.SubWeaponSpearWood.activeSelf);
+        Assert.False(Player.MainWeaponSword.activeSelf);
+        Hold("");
+        Assert.Equal(4, Player.MPNow);
+        Assert.StartsWith("9504", Assert.Single(Bullets).name);
+        Assert.Equal(1, Gimmicks2.Plays(se, 17));
+        Assert.True(Player.State.IsState(PlayerState.State.SubWeaponEnd) && Player.IsNowMagicalAnimation());
+        Assert.False(Player.SubWeaponSpearWood.activeSelf);
+
+        // It works the switch: its first camera pan, SE 48, and its block goes; the sword is back in hand.
         RunUntil(() => gimmicks.IsStop, 120, "the switch's camera pan");
         Assert.True(switchBlock.enabled);
         RunUntil(() => !switchBlock.enabled, 90, "the switch to work");
         Assert.Equal(1, Gimmicks2.Plays(se, 48));
         Assert.Equal(new Vector2(45f, 14f), (Vector2)CameraManager.Instance.transform.position);
         RunUntil(() => !gimmicks.IsStop, 200, "the camera to come back");
+        Assert.False(Player.State.IsSubWeapon());
+        Assert.True(Player.MainWeaponSword.activeSelf);
         AssertNoScriptErrors();
     }
 
@@ -530,12 +558,11 @@ public class GimmickTests2 : GameTest
     }
 
     [Fact]
-    public void IceFreezesTheFountainIntoASolidBlockForItsTime()
+    public void TheIceSwordsMagicShootsTheBowsThreeArrowsThatFreezeTheFountainIntoASolidBlockForItsTimeButNotWithoutMp()
     {
-        var se = Gimmicks2.Listen(66);
+        var se = Gimmicks2.Listen(15, 66);
         Gimmicks2.Register(GT.Fountain, Gimmicks2.Fountain());
-        Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Fountain, 33f, 11f, F(1, 1)));
-        Gimmicks2.Start(() => Gimmicks2.ElementBullet(9502, Constants.AttributeType.Ice));
+        StartWithSword(621, Constants.TutorialType.IceAction, Battle.Gimmick(GT.Fountain, 33f, 11f, F(1, 1)));
         var fountain = Object.FindObjectOfType<Fountain>();
         var sprite = fountain.GetComponent<SpriteRenderer>();
         var water = (List<Sprite>)fountain.Get("m_spriteList");
@@ -546,8 +573,23 @@ public class GimmickTests2 : GameTest
         Assert.NotSame(before, sprite.sprite);
         Assert.Contains(sprite.sprite, water);
 
-        // An ice shot (9502, the tutorial's ice arrow) freezes it (SE 66): solid, the player stops at it.
-        Shoot(9502);
+        // With no MP nothing is cast.
+        Player.setMP(0);
+        Magic();
+        Assert.Empty(Bullets);
+        Assert.True(fountain.GetComponent<BoxCollider2D>().isTrigger);
+
+        // Charged, the bow and arrows are held ready; let go, three ice arrows fly (SE 15) for 1 MP, the bow stays.
+        Player.setMP(5);
+        Hold("B", 80);
+        Assert.True(Player.SubWeaponBowWood.activeSelf && Player.SubWeaponArrowWood.All(a => a.activeSelf));
+        Hold("");
+        Assert.Equal(4, Player.MPNow);
+        Assert.Equal(new[] { "9502", "9502", "9502" }, Bullets.Select(b => b.name.Substring(0, 4)));
+        Assert.Equal(1, Gimmicks2.Plays(se, 15));
+        Assert.True(Player.SubWeaponBowWood.activeSelf && !Player.SubWeaponArrowWood.Any(a => a.activeSelf));
+
+        // They freeze it (SE 66): solid, the player stops at it.
         RunUntil(() => !fountain.GetComponent<BoxCollider2D>().isTrigger, 30, "the fountain to freeze");
         Assert.Same(fountain.Get("m_frozenSprite"), sprite.sprite);
         Assert.Equal(1, Gimmicks2.Plays(se, 66));

@@ -22,9 +22,17 @@ public static partial class Battle
         }
     }
 
+    /// <summary>The common bullets; the player's magic holds its element: 9502 the bow's ice arrow (flying in an arc), 9504
+    /// the spear's thunder, 9505 fire.</summary>
     public static void RegisterCommonBullets()
     {
-        foreach (int id in BulletIds) EngineHost.RegisterAsset("Bullet/Windows/Common/Prefab/" + id, BulletPrefab(id));
+        foreach (int id in BulletIds)
+        {
+            var bullet = BulletPrefab(id, id == 9502 ? BulletActionData.ActionType.Parabola : BulletActionData.ActionType.Horizontal);
+            bullet.GetComponent<BulletActionData>().Set("m_attributeType", id == 9502 ? Constants.AttributeType.Ice :
+                id == 9504 ? Constants.AttributeType.Thunder : id == 9505 ? Constants.AttributeType.Fire : Constants.AttributeType.Normal);
+            EngineHost.RegisterAsset("Bullet/Windows/Common/Prefab/" + id, bullet);
+        }
     }
 
     /// <summary>A bullet moving straight ahead at speed 8 for two seconds, with a 0.5 trigger circle.</summary>

@@ -70,8 +70,9 @@ public static partial class Battle
             var spear = Child("Spear", human.transform, "Player");
             var arrows = new[] { Child("Arrow0", human.transform, "Player"), Child("Arrow1", human.transform, "Player"), Child("Arrow2", human.transform, "Player") };
             foreach (var sub in new[] { bow, spear, arrows[0], arrows[1], arrows[2] }) sub.SetActive(false);
-            Child("ShotSpearTarget", model.transform, "Player");
-            Child("ShotArrowTarget", model.transform, "Player");
+            // The spear and the arrows leave the hand, ahead of the body.
+            Child("ShotSpearTarget", model.transform, "Player").transform.localPosition = new Vector3(0.4f, 1.2f, 0f);
+            Child("ShotArrowTarget", model.transform, "Player").transform.localPosition = new Vector3(0.4f, 1.2f, 0f);
             Child("ArrowTarget", root.transform, "Player");
 
             var weaponObject = Child("Weapon", root.transform, "PlayerWeapon");

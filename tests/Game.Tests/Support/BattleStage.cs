@@ -63,7 +63,7 @@ public static class BattleStage
     }
 
     /// <summary>The item ids whose sprites the scene's DropItemManager holds (it shows only these).</summary>
-    public static readonly short[] DropItemIds = { 521, 531, 541, 611, 621, 711, 811, 908 };
+    public static readonly short[] DropItemIds = { 521, 531, 541, 611, 621, 623, 711, 811, 908 };
 
     /// <summary>Registers the "Battle" scene as Battle.BuildBattleScene builds it, with the DropItemManager's item sprites
     /// and the orb base's "orb" sprite.</summary>

@@ -5,7 +5,7 @@
 //   Gimmicks2.Register(type, prefab)   registers the prefab at "Gimmick/Windows/<type>/Prefab/<type>" (before the start).
 //   Gimmicks2.<Type>()                 the prefab template of each gimmick (and the result screen's TreasureChip()).
 //   Gimmicks2.Start(setUp)             Battle.Start(1) with setUp run after the fixture's registrations, to replace a
-//                                      prefab (ElementBullet) or the stage scene (StageScene: Block, Edge added to it).
+//                                      prefab or the stage scene (StageScene: Block, Edge added to it).
 //   Gimmicks2.Listen(seIds...)         registers those SE clips and returns the log of the plays; Plays(log, id) counts
 //                                      them, Playing(id) tells whether one plays now.
 using System;
@@ -33,14 +33,6 @@ public static class Gimmicks2
     public static void StageScene(Action more)
     {
         EngineHost.RegisterScene(GameResourcesRoot.GetStageNameString(1), () => { Battle.BuildStageScene(1); more(); });
-    }
-
-    /// <summary>Replaces the common bullet id with one of that element (the fixture's bullets have none).</summary>
-    public static void ElementBullet(int id, Constants.AttributeType element)
-    {
-        var bullet = Battle.BulletPrefab(id);
-        bullet.GetComponent<BulletActionData>().Set("m_attributeType", element);
-        EngineHost.RegisterAsset("Bullet/Windows/Common/Prefab/" + id, bullet);
     }
 
     public static void Register(Constants.GimmickType type, GameObject prefab)
