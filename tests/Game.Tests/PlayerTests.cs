@@ -177,10 +177,15 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void BSwingsTheSwordOnceAPressAndAPressDuringASwingQueuesTheNextStep()
+    public void BSwingsTheSwordOnceAPressAndAPressDuringASwingQueuesTheNextStepOnTheSideThePlayerFaces()
     {
-        Battle.Start(1);
-        var mummy = StageMummy();
+        Battle.Boot();
+        Battle.Register(1);
+        Battle.ArrangeCharas(1, Chara(101, 21f), Chara(101, 33f));
+        StageConnect.StartConnect(1);
+        RunUntil(Battle.Playable, 600);
+        var mummies = Enemies.OrderBy(e => e.transform.position.x).Cast<Mummy>().ToArray();
+        Mummy behind = mummies[0], mummy = mummies[1];
         Press("B");
         Assert.False(Player.isAttack());
         Arm(Constants.AttributeType.Normal);
@@ -205,6 +210,13 @@ public class PlayerTests : GameTest
         Press("B");
         RunUntil(() => !Player.isAttack(), 60, "the end of the swings");
         Assert.Equal(2, (int)Player.Get("m_combo"));
+
+        // Turned to the left, the sword strikes the Mummy behind.
+        Assert.True(HoldUntil("LEFT", () => Player.transform.position.x - behind.transform.position.x < 1.6f), "the other Mummy in reach");
+        Assert.Equal(3, behind.HPNow);
+        Hold("B");
+        EngineHost.Frame();
+        Assert.Equal(2, behind.HPNow);
         AssertNoScriptErrors();
     }
 

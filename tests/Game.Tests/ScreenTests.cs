@@ -541,13 +541,23 @@ public class DebugScreenTests : ScreenTest
     }
 
     [Fact]
-    public void TheEffectTestListsTheLoadedEffectsAndZoomsItsCamera()
+    public void TheEffectTestListsTheLoadedEffectsSpawnsTheChosenOneAndZoomsItsCamera()
     {
-        using (EngineHost.BuildAssets()) EngineHost.RegisterAsset("Effect/Windows/Common/Prefab/1054", new GameObject("1054"));
+        Battle.RegisterCommonEffects();
         BootToTitle();
         EffectTest.Open();
         WaitFor("EffectTest");
-        Assert.Equal("ID1054", GameObject.Find("Effect").GetComponent<Text>().text);
+        var id = GameObject.Find("Effect").GetComponent<Text>();
+        Assert.Equal("ID1001", id.text);
+        // LEFT wraps to the last id, RIGHT steps back to the first and on; A spawns the shown one under the camera.
+        Press("LEFT");
+        Assert.Equal("ID1149", id.text);
+        Press("RIGHT");
+        Press("RIGHT");
+        Assert.Equal("ID1002", id.text);
+        Press("A");
+        var effect = Assert.Single(GameObject.Find("EffectCamera").GetComponentsInChildren<Effect>());
+        Assert.Equal("1002", effect.name);
         Hold("R", 100);
         Assert.Equal(4f, GameObject.Find("EffectCamera").GetComponent<Camera>().orthographicSize, 2);
         Press("PLUS");

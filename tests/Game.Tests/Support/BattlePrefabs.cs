@@ -32,11 +32,11 @@ public static partial class Battle
     /// 0.6 x 1.6) on the root, layer "Player"; the model under "Player/player" (PlayerAnimation) with
     /// "human/humanModel" (Animator, GroundIK and its foot markers, OutLineColorControl, the sword with
     /// "CenterPosition"/"StartPosition"/"EndPosition" and WhiteColorControl, the wooden bow, arrows and spear) and
-    /// "cat/catModel" (Animator); "Player/ShotSpearTarget", "Player/ShotArrowTarget"; "Weapon" (MainWeapon) with
-    /// "Slash/Slash" (TranslateAnimation) and three sword boxes (ColliderControl, WeaponCollider, layer "PlayerWeapon");
-    /// "ArrowTarget"; the hidden "FallSun"; the ground sensor (EdgeCollider2D trigger), the "DamageArea" trigger that
-    /// enemy weapons hit and the "GimmickSensor" trigger (tag "Player", layer "BallGimmickPhysics") that murals and tips
-    /// plates sense.
+    /// "cat/catModel" (Animator); "Player/ShotSpearTarget", "Player/ShotArrowTarget"; the three sword boxes on
+    /// "Player/Collider" (ColliderControl, WeaponCollider, layer "PlayerWeapon"), turned with the model; "Weapon"
+    /// (MainWeapon) with "Slash/Slash" (TranslateAnimation); "ArrowTarget"; the hidden "FallSun"; the ground sensor
+    /// (EdgeCollider2D trigger), the "DamageArea" trigger that enemy weapons hit and the "GimmickSensor" trigger (tag
+    /// "Player", layer "BallGimmickPhysics") that murals and tips plates sense.
     /// </summary>
     public static GameObject PlayerPrefab(string name)
     {
@@ -80,8 +80,8 @@ public static partial class Battle
                 .Set("m_timer", Timer.create(0.2f)).Set("m_loop", false).Set("m_reverse", false).Set("m_manualMode", true)
                 .Set("m_end", new Vector3(1f, 0f, 0f)).Set("m_curve", Linear());
             var weapon = weaponObject.AddComponent<MainWeapon>();
-            var swordBoxes = SceneBuild.New("Collider", weaponObject.transform);
-            swordBoxes.layer = weaponObject.layer;
+            // Under the model, which setDir turns, so the sword strikes on the side the player faces.
+            var swordBoxes = Child("Collider", model.transform, "PlayerWeapon");
             var boxes = new Collider2D[3];
             for (int i = 0; i < boxes.Length; i++)
             {

@@ -226,9 +226,11 @@ public static class Screens
             .Set("m_treasureSpriteList", Enumerable.Range(0, 40).Select(i => NewSprite()).ToList());
     }
 
+    /// <summary>Debug: the screen, its camera that the chosen effect is spawned under, and the EffectManager that spawns it.</summary>
     public static void EffectTest()
     {
         var root = Canvas("EffectTest");
+        SceneBuild.Add<EffectManager>("EffectManager");
         root.AddComponent<EffectTest>().Set("m_effectText", SceneBuild.Add<Text>("Effect", root.transform))
             .Set("m_effectArrow", Texts("Arrow", root.transform, 2).ToArray()).Set("m_nowLoadingObj", SceneBuild.New("NowLoading", root.transform))
             .Set("m_cameraObj", SceneBuild.New("EffectCamera", root.transform, typeof(Camera))).Set("m_cameraZoomText", SceneBuild.Add<Text>("Zoom", root.transform));
