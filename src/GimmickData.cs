@@ -61,9 +61,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
         {
             m_hp = 1;
         }
-        // The block type is forced to Normal here, so the Magic branch below only runs when SetUp
-        // sets the type.
-        m_blockType = BLOCKTYPE.Normal;
+        // The block type is the one SetUp gave (Normal unless the arrangement says Magic).
         switch (m_blockType)
         {
         case BLOCKTYPE.Normal:

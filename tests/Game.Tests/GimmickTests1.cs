@@ -253,6 +253,27 @@ public class GimmickTests1 : GameTest
     }
 
     [Fact]
+    public void AMagicBreakableBlockShowsItsHardSpritesIgnoresTheSwordAndBreaksToMagic()
+    {
+        // HP 1, magic type.
+        Gimmicks1.Start(Battle.Gimmick(Type.BreakableBlock, 28.8f, 11f, null, new short[] { 1, 1 }));
+        var block = Gimmicks1.Placed<BreakableBlock>();
+        var hard = (List<Sprite>)block.Get("m_hardBlockTex");
+        Assert.Same(hard[2], block.GetComponent<SpriteRenderer>().sprite);
+        Equip(Weapon.Normal);
+        Press("B");
+        EngineHost.Frames(30);
+        Assert.True(block.GetComponent<BoxCollider2D>().enabled);
+
+        Equip(Weapon.Fire);
+        Hold("B", 80);
+        Hold("");
+        RunUntil(() => !block.GetComponent<BoxCollider2D>().enabled, 60, "the block broken");
+        Assert.Equal(1, Played(102));
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
     public void APlayerCarryingItsLinkedCatPressesUpInTheCatAreaToDeliverItForTheDrop()
     {
         // Area 1 over x 32..35 dropping 521; two of its cats behind the player.

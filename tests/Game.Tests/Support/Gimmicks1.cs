@@ -315,12 +315,13 @@ public static class Gimmicks1
         }
     }
 
-    /// <summary>BreakableBlock: a 1 x 1.2 block, three crack sprites of each kind, the damage and break animations.</summary>
+    /// <summary>BreakableBlock: a 1 x 1.2 block on the Stage layer (bullets reach gimmicks there), three crack sprites of each kind,
+    /// the damage and break animations.</summary>
     public static GameObject BreakableBlock()
     {
         using (EngineHost.BuildAssets())
         {
-            var root = Root("BreakableBlock", "Gimmick");
+            var root = Root("BreakableBlock", "Stage");
             Renderer(root);
             Battle.Box(root, new Vector2(0f, 0.6f), new Vector2(1f, 1.2f));
             root.AddComponent<BreakableBlock>().Set("m_tex", Sprites(3).ToList()).Set("m_hardBlockTex", Sprites(3).ToList())
