@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: AssetBundle. A bundle is a folder; its assets are the files under it and the
-// objects a host registered (EngineHost.RegisterAsset) under paths inside it (relative to streamingAssetsPath, no extension).
+// Stand-in for the Unity engine: AssetBundle. A bundle is a file whose text names the folder of its asset files (relative
+// to streamingAssetsPath); its assets are the files under that folder and the objects a host registered
+// (EngineHost.RegisterAsset) under paths inside the bundle's own path (relative to streamingAssetsPath, no extension).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,10 +29,11 @@ namespace UnityEngine
 
         AssetBundle(string path)
         {
-            m_folder = Path.GetFullPath(path).TrimEnd('/', '\\');
+            var file = Path.GetFullPath(path).TrimEnd('/', '\\');
             var root = Path.GetFullPath(Application.streamingAssetsPath).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
-            if (m_folder.StartsWith(root, StringComparison.OrdinalIgnoreCase)) m_relative = m_folder.Substring(root.Length).Replace('\\', '/');
-            name = Path.GetFileName(m_folder);
+            if (file.StartsWith(root, StringComparison.OrdinalIgnoreCase)) m_relative = file.Substring(root.Length).Replace('\\', '/');
+            if (File.Exists(file)) m_folder = Path.Combine(root, File.ReadAllText(file).Trim());
+            name = Path.GetFileName(file);
         }
 
         public static AssetBundle LoadFromFile(string path) { return new AssetBundle(path); }

@@ -53,7 +53,7 @@ public static partial class Battle
     static string StageData(int stageNo, string db)
     {
         string no = GameResourcesRoot.GetStageNumberString(stageNo);
-        return Path.Combine(Application.streamingAssetsPath, "Stage", "Windows", "Stage" + no, "Data", db + "_" + no + ".json");
+        return Path.Combine(Application.streamingAssetsPath, "Stage", "Stage" + no, "Data", db + "_" + no + ".json");
     }
 
     public static void Register(int stageNo)

@@ -47,7 +47,7 @@ public static class BattleStage
     /// <summary>The shipped EnemyDB with one record changed, registered so the boot loads it (call before Battle.Boot).</summary>
     public static void RegisterEnemyDB(short id, Func<EnemyBaseData, EnemyBaseData> change)
     {
-        var db = JsonUtility.FromJson<EnemyDB>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "DB", "Windows", "Enemy", "EnemyDB.json")));
+        var db = JsonUtility.FromJson<EnemyDB>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "DB", "Enemy", "EnemyDB.json")));
         var records = (EnemyBaseData[])db.Get("m_enemyDB");
         int i = Array.FindIndex(records, r => r.m_id == id);
         records[i] = change(records[i]);
@@ -143,7 +143,7 @@ public static class BattleStage
     static string StageDataFile(int stageNo, string db)
     {
         string no = GameResourcesRoot.GetStageNumberString(stageNo);
-        return Path.Combine(Application.streamingAssetsPath, "Stage", "Windows", "Stage" + no, "Data", db + "_" + no + ".json");
+        return Path.Combine(Application.streamingAssetsPath, "Stage", "Stage" + no, "Data", db + "_" + no + ".json");
     }
 
     static void RegisterStageDB(int stageNo, string db, ScriptableObject asset)
