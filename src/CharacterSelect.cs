@@ -7,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// Character select of a new game, opened over SelectDifficulty. The stick moves over one button
-/// per character and colour, A takes it and starts stage 1 once its blink ends, B goes back to the
-/// difficulty select.
+/// per character and colour, A takes it and starts stage 1 (or the stage the stage select test gave)
+/// once its blink ends, B goes back to the difficulty select.
 /// </summary>
 public class CharacterSelect : MonoBehaviour
 {
@@ -52,8 +52,9 @@ public class CharacterSelect : MonoBehaviour
             if (!m_targetAnim.IsAction)
             {
                 m_targetAnim = null;
-                // A new save begins at stage 1, as DataWindow does for a save with no stage played.
-                StageConnect.StartConnect(1);
+                // A new save begins at stage 1, as DataWindow does for a save with no stage played,
+                // unless the stage select test gave its stage.
+                StageConnect.StartConnect(SelectDifficulty.m_debugStartStageNo != 0 ? SelectDifficulty.m_debugStartStageNo : 1);
             }
             return;
         }
@@ -72,7 +73,7 @@ public class CharacterSelect : MonoBehaviour
             SceneManager.Instance.PopScene();
             SceneManager.Instance.PopScene(() =>
             {
-                SelectDifficulty.Open(SaveData.m_playSaveData.m_isOrbitingPlay);
+                SelectDifficulty.Open(SaveData.m_playSaveData.m_isOrbitingPlay, SelectDifficulty.m_debugStartStageNo);
             }, "SelectDifficulty");
         }
     }

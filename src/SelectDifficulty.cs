@@ -43,7 +43,7 @@ public class SelectDifficulty : MonoBehaviour
 	/// Static so the values given to Open survive the scene load and reach the new instance.
 	/// </summary>
 	private static bool m_isOrbitingPlay = false;
-	private static int m_debugStartStageNo = 0;
+	public static int m_debugStartStageNo = 0;
 
 	public static void Open(bool isOrbitingPlay = false, int debugStartStageNo = 0)
 	{

@@ -476,34 +476,26 @@ public class DebugScreenTests : ScreenTest
     }
 
     [Fact]
-    public void TheStageSelectTestListsTheStagesWhoseManifestExists()
+    public void TheStageSelectTestListsTheShippedStagesAndStartsTheChosenOne()
     {
         BootToTitle();
-        var assets = System.IO.Path.Combine(m_saveDir, "StreamingAssets");
-        foreach (var stage in new[] { "Stage05", "Stage12" })
-        {
-            var manifest = System.IO.Path.Combine(assets, "Stage", "Windows", stage);
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(manifest));
-            System.IO.File.WriteAllText(manifest, "");
-        }
-        var shipped = EngineHost.StreamingAssetsPath;
-        EngineHost.StreamingAssetsPath = assets;
-        try
-        {
-            StageSelectTest.Open();
-            WaitFor("StageSelectTest");
-            RunUntil(() => GameObject.Find("NowLoading") == null, 5, "the scan");
-            Assert.Equal("05", GameObject.Find("Stage").GetComponent<Text>().text);
-            Press("RIGHT");
-            Assert.Equal("12", GameObject.Find("Stage").GetComponent<Text>().text);
-            Press("RIGHT");
-            Assert.Equal("05", GameObject.Find("Stage").GetComponent<Text>().text);
-            Press("LEFT");
-            Press("A");
-            WaitFor("SelectDifficulty");
-            AssertNoScriptErrors();
-        }
-        finally { EngineHost.StreamingAssetsPath = shipped; }
+        StageSelectTest.Open();
+        WaitFor("StageSelectTest");
+        RunUntil(() => GameObject.Find("NowLoading") == null, 5, "the scan");
+        Assert.Equal("01", GameObject.Find("Stage").GetComponent<Text>().text);
+        Press("RIGHT");
+        Assert.Equal("110", GameObject.Find("Stage").GetComponent<Text>().text);
+        Press("RIGHT");
+        Assert.Equal("01", GameObject.Find("Stage").GetComponent<Text>().text);
+        Press("LEFT");
+        Press("A");
+        WaitFor("SelectDifficulty");
+        Press("A");
+        WaitFor("CharacterSelect");
+        Press("A");
+        WaitForStage(110);
+        Assert.False(GarraLix.Scene.SceneManager.Instance.IsOpenScene("Stage01"));
+        AssertNoScriptErrors();
     }
 
     [Fact]
