@@ -112,7 +112,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AKilledEnemyDropsItsItemDissolvesAndRevivesWhereItWasPlacedAfterItsRevivalTime()
     {
-        Battle.LogSe(SE_ID.ENEMY_DIED);
+        Battle.LogSe();
         var mummy = Battle.SpawnEnemy<Mummy>(Battle.EnemyEntry(101, 31f, firstDrop: 521));
         Player.WeaponType = Constants.AttributeType.Fire;
         SwingAt(mummy);
@@ -269,7 +269,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AFencerMummySwingsBacksOffAndAdvancesToSwingAgainItsWeaponOnlyActiveInTheSwing()
     {
-        Battle.LogSe(SE_ID.PLAYER_ATTACK);
+        Battle.LogSe();
         var fencer = Battle.SpawnEnemy<FencerMummy>(Battle.EnemyEntry(103, 33f));
         var animator = fencer.GetComponentInChildren<Animator>();
         var weapon = fencer.Weapon.GetComponent<Collider2D>();
@@ -304,7 +304,7 @@ public class EnemyTests : GameTest
     [InlineData(true, 7)]     // walking away: the player catches up and strikes its back
     public void AStrongFencerMummysShieldBlocksTheSwordFromTheFrontOnly(bool walkingAway, int hpLeft)
     {
-        Battle.LogSe(SE_ID.SHIELD);
+        Battle.LogSe();
         // Facing the player, a wall behind it keeps it close.
         var fencer = Battle.SpawnEnemy<StrongFencerMummy>(Battle.EnemyEntry(104, 30f, right: walkingAway), walkingAway ? new Rect[0] : new[] { new Rect(31f, 11f, 1f, 4f) });
         int shields = Battle.ShownEffects(1101);
@@ -323,7 +323,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AStrongFencerMummyWarnsInRedThenStrikesOverheadItsWeaponOnlyActiveInTheStrike()
     {
-        Battle.LogSe(SE_ID.PLAYER_ATTACK);
+        Battle.LogSe();
         // A wall behind it cuts its backing off short.
         var fencer = Battle.SpawnEnemy<StrongFencerMummy>(Battle.EnemyEntry(104, 30f), new Rect(31f, 11f, 1f, 4f));
         var animator = fencer.GetComponentInChildren<Animator>();
@@ -353,7 +353,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void ALionRoarsTracksThePlayerLeaningWithTheGroundAndPounces()
     {
-        Battle.LogSe(SE_ID.LION_VOICE_1, SE_ID.JUMP);
+        Battle.LogSe();
         Battle.PrepareEnemyStage(Battle.EnemyEntry(111, 33f));
         // A bump 1 high between x 28 and 32.
         Battle.StageSceneWith(() => Battle.ExtraStagePolygon(new Vector2(28f, 11f), new Vector2(32f, 11f), new Vector2(30f, 12f)));
@@ -396,7 +396,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void ACatIsNeverHurtAndPouncesOnThePlayerToClingToIt()
     {
-        Battle.LogSe(SE_ID.CAT_VOICE_1, SE_ID.CRY_FLY_CAT);
+        Battle.LogSe();
         var cat = Battle.SpawnEnemy<Cat>(Battle.EnemyEntry(112, 33f));
         while (X(cat) - X(Player) > 4.5f) Hold("RIGHT");
         RunUntil(() => Battle.SePlays(SE_ID.CAT_VOICE_1) == 1, 5, "the cat standing up");
@@ -437,7 +437,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AnEagleRisesWhenItSensesThePlayerThenDivesOntoItAndClimbsBack()
     {
-        Battle.LogSe(SE_ID.FLAP, SE_ID.EAGLE_ATTACK_CRY);
+        Battle.LogSe();
         var eagle = Battle.SpawnEnemy<Eagle>(Battle.EnemyEntry(105, 35f, 14f));
         Assert.Equal(0, Battle.SePlays(SE_ID.FLAP));
         // The player comes within its sensing range 8: it takes off and rises 3.
@@ -458,7 +458,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AStrongEagleFeintsFirstThenDivesFiringBullet9009()
     {
-        Battle.LogSe(SE_ID.EAGLE_ATTACK_CRY, SE_ID.TORNADO);
+        Battle.LogSe();
         var eagle = Battle.SpawnEnemy<StrongEagle>(Battle.EnemyEntry(106, 35f, 14f));
         Hold("RIGHT", 10);
         RunUntil(() => Battle.SePlays(SE_ID.EAGLE_ATTACK_CRY) == 1, 300, "the first dive");
@@ -514,7 +514,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void AScorpionCrawlsTheCeilingDropsOnThePlayerBelowTracksAndStings()
     {
-        Battle.LogSe(SE_ID.SCORPION_LANDING, SE_ID.SCORPION_ATTACK);
+        Battle.LogSe();
         // A ceiling 4 above the floor.
         var scorpion = Battle.SpawnEnemy<Scorpion>(Battle.EnemyEntry(110, 33f, 14.5f), new Rect(18f, 15f, 18f, 1f));
         var sting = scorpion.Weapon.GetComponent<Collider2D>();
@@ -568,7 +568,7 @@ public class EnemyTests : GameTest
     [InlineData(false, 3)]    // it has seen the player and come out
     public void AFireMagicianCannotBeHurtInItsCoffin(bool lookingAway, int hpLeft)
     {
-        Battle.LogSe(SE_ID.SHIELD, SE_ID.OPENING_CLOSING_COFFIN);
+        Battle.LogSe();
         var magician = Battle.SpawnEnemy<FireMagician>(Battle.EnemyEntry(114, 31f, right: lookingAway));
         Assert.Equal(lookingAway ? 0 : 1, Battle.SePlays(SE_ID.OPENING_CLOSING_COFFIN));
         Player.activeWeapon();
@@ -583,7 +583,7 @@ public class EnemyTests : GameTest
     [Fact]
     public void TheTimeUpMedjedWarpsInFliesAcrossFiresBeam9003AndItsDeathIsReported()
     {
-        Battle.LogSe(SE_ID.WARP_WHEN_COME_DOOR, SE_ID.TORNADO);
+        Battle.LogSe();
         Battle.Register(1);
         Battle.RegisterCountedEffects();
         Battle.EnemyKinds[213]();

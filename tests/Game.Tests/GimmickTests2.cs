@@ -92,7 +92,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void NeedlesHurtThePlayerAfterEachInvincibilityAndTheRetractingRowCycles()
     {
-        var se = Gimmicks2.Listen(25);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Needle, Gimmicks2.Needle());
         // Upright rows (sParam 1 = 1): two fixed spikes at x 31, and one at x 36 that comes out and goes back in (type 1),
         // waiting 0.5 s in.
@@ -124,7 +124,7 @@ public class GimmickTests2 : GameTest
     public void BossGatesCloseBehindTheArmedPlayerTheMuralBreaksForTheBossAndTheExitOpensAfterTheBattle()
     {
         const short boss = (short)Constants.CharacterArrangementType.Boss;
-        var se = Gimmicks2.Listen(54, 55);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.BossGate, Gimmicks2.BossGate());
         Gimmicks2.Register(GT.BossGateExit, Gimmicks2.BossGateExit());
         Gimmicks2.Register(GT.BossMural, Gimmicks2.BossMural());
@@ -179,7 +179,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void FireMagicLightsTheTorchAfterACameraPanAndThunderWorksTheSwitchTheirBlocksSwapUntilTheyGoOut()
     {
-        var se = Gimmicks2.Listen(48, 49);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Torch, Gimmicks2.Torch());
         Gimmicks2.Register(GT.SwitchDevice, Gimmicks2.SwitchDevice());
         // Each has one 2 x 1 block 3 right and 3 up with the camera point on it: the torch's (x 31) comes when lit
@@ -270,7 +270,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheBallRollsAheadOfThePushingPlayerAndCarriesItsRiderWithItsSound()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Ball, Gimmicks2.Ball());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Ball, 31f, 11.75f));
         Battle.Start(1);
@@ -311,7 +311,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheBoulderRollsOffWhenThePlayerReachesItsAreaRumblingUntilItComesToRest()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.ROLL_OVER_BALL);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.BigBall, Gimmicks2.BigBall());
         // Rolling right (sParam 1 = 1) once the player is in the area from (33, 11.5) up to the ceiling; a wall at x 60 stops it.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.BigBall, 40f, 12.5f, F(33, 11.5f), S(1, 1)));
@@ -337,7 +337,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void AStatueTalksOnceAndTheLastBossStatueGivesEveryWeaponOnceItsTalkIsHeard()
     {
-        var se = Gimmicks2.Listen(21);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.EventStatue, Gimmicks2.EventStatue());
         Battle.ArrangeGimmicks(1,
             Battle.Gimmick(GT.EventStatue, 31f, 11f, F(1, 1), S((short)Constants.TalkEventType.Boss1, 0, 1)),
@@ -373,7 +373,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheLampShakesAtEachSwordHitAndBreaksAtItsLastWithItsDrop()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.DESTROYED_BREAKABLE_BLOCK);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.LampLight, Gimmicks2.LampLight());
         // Stage look 1, two hits, item 511 dropped on every difficulty.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.LampLight, 30f, 12f, null, S(1, 2, 511, 1, 1, 1, 1)));
@@ -406,7 +406,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void WeightOnThePlateOpensTheDoorFirstWithACameraPanAndTakingItOffClosesIt()
     {
-        var se = Gimmicks2.Listen(54, 55);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.GravitySensorDoor, Gimmicks2.GravitySensorDoor());
         // The 1 x 4 door at x 40 and its plate 6 to the left, on the floor, without the stage's Mummy (x 33), which would
         // weigh the plate first.
@@ -441,7 +441,9 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheTreasureIsTakenOnTouchHealsByDifficultyAndIsGoneOnceOwned()
     {
-        var se = Gimmicks2.Listen(123);
+        var se = Gimmicks2.Listen();
+        // SE 123 is no SE_ID and ships no clip (silent in the game): the test gives it one to hear the play.
+        EngineHost.RegisterAsset("Audio/Windows/Se/SE123", AudioClip.Create("SE123", 22050, 2, 44100, false));
         Gimmicks2.Register(GT.Treasure, Gimmicks2.Treasure());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Treasure, 31f, 11f));
         // Without the stage's Mummy, whose touch would hurt the player.
@@ -479,7 +481,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void WithAllTheStageOrbsTheTreasureDoorTakesThemShrinksItsLionAndOpens()
     {
-        var se = Gimmicks2.Listen(50, 55, 57);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.TreasureDoor, Gimmicks2.TreasureDoor());
         // The 1 x 4 door at x 40 (centre y 13) with its area x 33..37; the stage has two orbs.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.TreasureDoor, 40f, 13f, F(1, 4, 33, 11, 4, 4), S(0, 0)));
@@ -532,7 +534,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void IceFreezesTheFountainIntoASolidBlockForItsTime()
     {
-        var se = Gimmicks2.Listen(66);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Fountain, Gimmicks2.Fountain());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Fountain, 33f, 11f, F(1, 1)));
         Gimmicks2.Start(() => Gimmicks2.ElementBullet(9502, Constants.AttributeType.Ice));
@@ -564,7 +566,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void XRepairsAMuralWithItsColoursPiecesFreeingWhatItHeldAndBreaksItAgainForThePiecesBack()
     {
-        var se = Gimmicks2.Listen(66);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.WallScratch, Gimmicks2.WallScratch());
         // A broken mural (mode 0) of colour 1, 3 x 3 around (34, 12.5), with the stage's Mummy (x 33) and a rock of the
         // stage (WallScratchAffected) in it.
@@ -662,7 +664,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void AResultTreasureChipAppearsFliesToItsPanelAndSettlesOrIsPlacedAtOnce()
     {
-        var se = Gimmicks2.Listen(57, 67);
+        var se = Gimmicks2.Listen();
         Battle.Start(1);
         var chip = Gimmicks2.TreasureChip();
         var rect = (RectTransform)chip.Get("m_rect");

@@ -538,7 +538,6 @@ public class PlayerTests : GameTest
         Battle.ArrangeCharas(1);
         Battle.ArrangeGimmicks(1, Battle.Gimmick(Constants.GimmickType.StageGate, 30f, 11f, null, new short[] { (short)StageGate.GateType.NextStage, 2, 0, 0, 0, 0, 0, 0 }));
         PlayerStage.RegisterStageGate();
-        EngineHost.RegisterAsset("Audio/Windows/Se/SE" + GameResourcesRoot.GetSeNumberString(78), AudioClip.Create("SE78", 44100, 2, 44100, false));
         StageConnect.StartConnect(1);
         RunUntil(Battle.Playable, 600);
         var gate = Object.FindObjectOfType<StageGate>();

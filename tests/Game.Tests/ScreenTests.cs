@@ -53,6 +53,23 @@ public class TitleTests : ScreenTest
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void TheShippedBlankSoundsPlayAndAnIdWithoutAFileStaysSilent()
+    {
+        var log = new System.IO.StringWriter();
+        Debug.Output = log;
+        BootToOpening();
+        Assert.Equal(4, AudioManager.Instance.GetPlayBgmId());
+        Press("A");
+        WaitFor("Title");
+        Assert.Equal(1, AudioManager.Instance.GetPlayBgmId());
+        Press("DOWN");
+        Assert.Contains("Audio: play SE001 on SE", log.ToString());
+        // The treasure's SE 123 is no SE_ID: no file ships for it.
+        Assert.Equal(-1, AudioManager.Instance.PlaySe(123));
+        Assert.DoesNotContain("SE123", log.ToString());
+    }
+
     [Theory]
     [InlineData(0, "SelectDifficulty")]
     [InlineData(1, "DataWindow")]

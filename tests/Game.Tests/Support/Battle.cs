@@ -12,7 +12,7 @@
 //       loading done, the player set up, the fade over and input unlocked.
 //   Battle.Register(stageNo)
 //       registers the "Battle" scene (BuildBattleScene, BattleScene.cs), the stage scene "StageNN" (BuildStageScene), the
-//       player prefabs 411/412, the common effects and bullets (BattleCommon.cs), BGM clips 3-7 (stages) and 12 (time-up) (other sounds stay silent), and the prefab of
+//       player prefabs 411/412, the common effects and bullets (BattleCommon.cs), and the prefab of
 //       each enemy id the stage's CharaArrangementDB places that has an entry in EnemyBuilders (101: Mummy). A test's
 //       own prefab registered after this replaces the fixture's (EngineHost.RegisterAsset, same path).
 //   Battle.BuildStageScene(stageNo)
@@ -64,12 +64,6 @@ public static partial class Battle
         EngineHost.RegisterAsset("Chara/Windows/410/Prefab/412", PlayerPrefab("412"));
         RegisterCommonEffects();
         RegisterCommonBullets();
-        // The stage BGMs (3-7) and the time-up BGM (12), two minutes each, so GetPlayBgmId shows what plays.
-        foreach (int bgm in new[] { 3, 4, 5, 6, 7, 12 })
-        {
-            string name = "BGM" + GameResourcesRoot.GetBgmNumberString(bgm);
-            EngineHost.RegisterAsset("Audio/Windows/Bgm/" + name, AudioClip.Create(name, 44100 * 120, 2, 44100, false));
-        }
         using (var chara = JsonDocument.Parse(File.ReadAllText(StageData(stageNo, "CharaArrangementDB"))))
             foreach (int id in chara.RootElement.GetProperty("m_charaDB").EnumerateArray().Skip(1).Select(e => e.GetProperty("m_id").GetInt32()).Distinct())
                 if (EnemyBuilders.ContainsKey(id)) EnemyBuilders[id]();

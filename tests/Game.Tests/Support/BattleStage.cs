@@ -174,7 +174,6 @@ public static class BattleStage
         RegisterGate<BossGate>(Constants.GimmickType.BossGate);
         RegisterGate<BossGateExit>(Constants.GimmickType.BossGateExit);
         RegisterMedjed();
-        EngineHost.RegisterAsset("Audio/Windows/Bgm/BGM10", AudioClip.Create("BGM10", 44100 * 120, 2, 44100, false));
         return RegisterBossMural();
     }
 

@@ -9,7 +9,7 @@
 //   Battle.EnemyTemplate<T>(name, size, reach, extras)     the prefab template (see its summary).
 //   Battle.StageSceneWith(more), ExtraStageBox(rect), ExtraStagePolygon(points)   stage 1's scene with more pieces.
 //   Battle.RegisterHazardFloor()                           the DamageFloor gimmick prefab.
-//   Battle.LogSe(ids) / Battle.SePlays(id)                 SE clips for those ids and the log of their plays.
+//   Battle.LogSe() / Battle.SePlays(id)                    the log of the SE plays.
 //   Battle.ShownEffects(id), Battle.LiveBullets(id)        how many times an effect was shown, the live bullets.
 using System;
 using System.Collections.Generic;
@@ -299,14 +299,9 @@ public static partial class Battle
 
     static readonly List<string> s_enemySeLog = new List<string>();
 
-    /// <summary>Gives these SE ids a clip and logs their plays (Debug.Output is written to the log).</summary>
-    public static void LogSe(params SE_ID[] ids)
+    /// <summary>Logs the SE plays from now on (Debug.Output is written to the log).</summary>
+    public static void LogSe()
     {
-        foreach (var id in ids)
-        {
-            string name = "SE" + GameResourcesRoot.GetSeNumberString((int)id);
-            EngineHost.RegisterAsset("Audio/Windows/Se/" + name, AudioClip.Create(name, 4410, 1, 44100, false));
-        }
         s_enemySeLog.Clear();
         Debug.Output = new SeLogWriter();
     }

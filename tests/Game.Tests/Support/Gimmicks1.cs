@@ -6,9 +6,9 @@
 //       Prepare, then Connect: stage 1 with these gimmicks and only these characters besides the player (none
 //       by default, so the stage's Mummy does not walk into the test).
 //   Gimmicks1.Prepare(charas, gimmicks), Gimmicks1.Connect()
-//       boots and registers the battle fixture, the prefab of each placed type (Builders), the SE clips the gimmicks
-//       play and the arrangements; then starts stage 1 until playable (player at (27, 11) facing right). Between
-//       the two a test may register more (a stage scene with its own objects, another prefab).
+//       boots and registers the battle fixture, the prefab of each placed type (Builders) and the arrangements;
+//       then starts stage 1 until playable (player at (27, 11) facing right). Between the two a test may register
+//       more (a stage scene with its own objects, another prefab).
 //   Gimmicks1.Mummy(x), Gimmicks1.Cat(x, areaId)   room enemies of stage 1 (row 48) for ArrangeCharas.
 //   Gimmicks1.Placed<T>()          the placed gimmick of that class.
 //   Gimmicks1.Items(ids)           gives DropItemManager the item data of these ids, so a drop is set up as that item.
@@ -29,9 +29,6 @@ using Type = Constants.GimmickType;
 
 public static class Gimmicks1
 {
-    /// <summary>SE ids the gimmicks of this file play; their clips are registered so a play shows in the log.</summary>
-    static readonly int[] SeIds = { 2, 9, 18, 25, 27, 50, 53, 55, 56, 62, 64, 65, 66, 67, 69, 70, 78, 94, 101, 102 };
-
     /// <summary>The prefab of each gimmick type (not changed at run time: shared by every test).</summary>
     public static readonly Dictionary<Type, Func<GameObject>> Builders = new Dictionary<Type, Func<GameObject>>
     {
@@ -60,11 +57,6 @@ public static class Gimmicks1
         Battle.Register(1);
         foreach (var type in gimmicks.Select(g => g.m_type).Distinct())
             EngineHost.RegisterAsset("Gimmick/Windows/" + type + "/Prefab/" + type, Builders[type]());
-        foreach (int id in SeIds)
-        {
-            string name = "SE" + GameResourcesRoot.GetSeNumberString(id);
-            EngineHost.RegisterAsset("Audio/Windows/Se/" + name, AudioClip.Create(name, 4410, 1, 44100, false));
-        }
         Battle.ArrangeGimmicks(1, gimmicks);
         Battle.ArrangeCharas(1, charas);
     }

@@ -6,7 +6,7 @@
 //   Gimmicks2.<Type>()                 the prefab template of each gimmick (and the result screen's TreasureChip()).
 //   Gimmicks2.Start(setUp)             Battle.Start(1) with setUp run after the fixture's registrations, to replace a
 //                                      prefab (ElementBullet) or the stage scene (StageScene: Block, Edge added to it).
-//   Gimmicks2.Listen(seIds...)         registers those SE clips and returns the log of the plays; Plays(log, id) counts
+//   Gimmicks2.Listen()                 returns the log of the plays from now on; Plays(log, id) counts
 //                                      them, Playing(id) tells whether one plays now.
 using System;
 using System.Collections.Generic;
@@ -48,14 +48,9 @@ public static class Gimmicks2
         EngineHost.RegisterAsset("Gimmick/Windows/" + type + "/Prefab/" + type, prefab);
     }
 
-    /// <summary>Registers the SE clips (half a second each) and returns the log of the sounds played from now on.</summary>
-    public static StringWriter Listen(params int[] seIds)
+    /// <summary>The log of the sounds played from now on.</summary>
+    public static StringWriter Listen()
     {
-        foreach (int id in seIds)
-        {
-            string name = "SE" + GameResourcesRoot.GetSeNumberString(id);
-            EngineHost.RegisterAsset("Audio/Windows/Se/" + name, AudioClip.Create(name, 22050, 2, 44100, false));
-        }
         var log = new StringWriter();
         Debug.Output = log;
         return log;

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Screens
 {
-    /// <summary>Registers every menu scene built here and the clips of the menu BGM and SE.</summary>
+    /// <summary>Registers every menu scene built here.</summary>
     public static void RegisterAll()
     {
         var scenes = new Dictionary<string, Action>
@@ -24,13 +24,6 @@ public static class Screens
             { "TreasureTest", TreasureTest }, { "EffectTest", EffectTest },
         };
         foreach (var kv in scenes) EngineHost.RegisterScene(kv.Key, kv.Value);
-        for (int id = 1; id <= 8; id++) Clip("Audio/Windows/Bgm/BGM" + GameResourcesRoot.GetBgmNumberString(id));
-        foreach (int id in new[] { 1, 2, 3, 61, 73, 74, 103 }) Clip("Audio/Windows/Se/SE" + GameResourcesRoot.GetSeNumberString(id));
-    }
-
-    static void Clip(string path)
-    {
-        EngineHost.RegisterAsset(path, AudioClip.Create(path.Substring(path.LastIndexOf('/') + 1), 44100, 2, 44100, false));
     }
 
     // ---- scenes ----

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Screens2
 {
-    /// <summary>Registers these scenes and prefabs, the menu scenes they open (not the Opening) and the menu sounds.</summary>
+    /// <summary>Registers these scenes and prefabs, the menu scenes they open (not the Opening).</summary>
     public static void RegisterAll()
     {
         var scenes = new Dictionary<string, Action>
@@ -25,13 +25,6 @@ public static class Screens2
         foreach (var kv in scenes) EngineHost.RegisterScene(kv.Key, kv.Value);
         EngineHost.RegisterAsset("Scene/Windows/Battle/Prefab/ButtonHelp", ButtonHelp());
         EngineHost.RegisterAsset("Scene/Windows/Battle/Prefab/EndingEvent", EndingEvent());
-        foreach (int id in new[] { 2, 7, 8 }) Clip("Audio/Windows/Bgm/BGM" + GameResourcesRoot.GetBgmNumberString(id));
-        foreach (int id in new[] { 1, 2, 3, 6, 24, 56, 61, 69, 70, 72, 73, 74, 75, 100 }) Clip("Audio/Windows/Se/SE" + GameResourcesRoot.GetSeNumberString(id));
-    }
-
-    static void Clip(string path)
-    {
-        EngineHost.RegisterAsset(path, AudioClip.Create(path.Substring(path.LastIndexOf('/') + 1), 44100, 2, 44100, false));
     }
 
     // ---- scenes ----
