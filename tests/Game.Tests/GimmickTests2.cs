@@ -97,7 +97,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void NeedlesHurtThePlayerAfterEachInvincibilityAndTheRetractingRowCycles()
     {
-        var se = Gimmicks2.Listen(25);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Needle, Gimmicks2.Needle());
         // Upright rows (sParam 1 = 1): two fixed spikes at x 31, and one at x 36 that comes out and goes back in (type 1),
         // waiting 0.5 s in.
@@ -129,7 +129,7 @@ public class GimmickTests2 : GameTest
     public void BossGatesCloseBehindTheArmedPlayerTheMuralBreaksForTheBossAndTheExitOpensAfterTheBattle()
     {
         const short boss = (short)Constants.CharacterArrangementType.Boss;
-        var se = Gimmicks2.Listen(54, 55);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.BossGate, Gimmicks2.BossGate());
         Gimmicks2.Register(GT.BossGateExit, Gimmicks2.BossGateExit());
         Gimmicks2.Register(GT.BossMural, Gimmicks2.BossMural());
@@ -184,7 +184,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void FireMagicLightsTheTorchAfterACameraPanItsBlockComesUntilItGoesOut()
     {
-        var se = Gimmicks2.Listen(49);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Torch, Gimmicks2.Torch());
         // One 2 x 1 block 3 right and 3 up with the camera point on it, that comes when lit (Hide type).
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Torch, 31f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(1, 1)));
@@ -220,7 +220,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheThunderSwordsMagicHoldsTheSpearReadyAndThrowsItToWorkTheSwitchButNotWithoutMp()
     {
-        var se = Gimmicks2.Listen(17, 48);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.SwitchDevice, Gimmicks2.SwitchDevice());
         // One 2 x 1 block 3 right and 3 up with the camera point on it, that goes away when worked (Show type).
         StartWithSword(623, Constants.TutorialType.ThunderAction, Battle.Gimmick(GT.SwitchDevice, 42f, 11f, F(3, 3, 2, 1, 0, 0, 0, 3, 3), S(0, 1)));
@@ -298,7 +298,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheBallRollsAheadOfThePushingPlayerAndCarriesItsRiderWithItsSound()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Ball, Gimmicks2.Ball());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Ball, 31f, 11.75f));
         Battle.Start(1);
@@ -339,7 +339,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheBoulderRollsOffWhenThePlayerReachesItsAreaRumblingUntilItComesToRest()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.ROLL_OVER_BALL);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.BigBall, Gimmicks2.BigBall());
         // Rolling right (sParam 1 = 1) once the player is in the area from (33, 11.5) up to the ceiling; a wall at x 60 stops it.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.BigBall, 40f, 12.5f, F(33, 11.5f), S(1, 1)));
@@ -365,7 +365,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void AStatueTalksOnceAndTheLastBossStatueGivesEveryWeaponOnceItsTalkIsHeard()
     {
-        var se = Gimmicks2.Listen(21);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.EventStatue, Gimmicks2.EventStatue());
         Battle.ArrangeGimmicks(1,
             Battle.Gimmick(GT.EventStatue, 31f, 11f, F(1, 1), S((short)Constants.TalkEventType.Boss1, 0, 1)),
@@ -401,7 +401,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheLampShakesAtEachSwordHitAndBreaksAtItsLastWithItsDrop()
     {
-        var se = Gimmicks2.Listen((int)GarraLix.Audio.SE_ID.DESTROYED_BREAKABLE_BLOCK);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.LampLight, Gimmicks2.LampLight());
         // Stage look 1, two hits, item 511 dropped on every difficulty.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.LampLight, 30f, 12f, null, S(1, 2, 511, 1, 1, 1, 1)));
@@ -434,7 +434,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void WeightOnThePlateOpensTheDoorFirstWithACameraPanAndTakingItOffClosesIt()
     {
-        var se = Gimmicks2.Listen(54, 55);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.GravitySensorDoor, Gimmicks2.GravitySensorDoor());
         // The 1 x 4 door at x 40 and its plate 6 to the left, on the floor, without the stage's Mummy (x 33), which would
         // weigh the plate first.
@@ -469,7 +469,9 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheTreasureIsTakenOnTouchHealsByDifficultyAndIsGoneOnceOwned()
     {
-        var se = Gimmicks2.Listen(123);
+        var se = Gimmicks2.Listen();
+        // SE 123 is no SE_ID and ships no clip (silent in the game): the test gives it one to hear the play.
+        EngineHost.RegisterAsset("Audio/Windows/Se/SE123", AudioClip.Create("SE123", 22050, 2, 44100, false));
         Gimmicks2.Register(GT.Treasure, Gimmicks2.Treasure());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.Treasure, 31f, 11f));
         // Without the stage's Mummy, whose touch would hurt the player.
@@ -507,7 +509,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void WithAllTheStageOrbsTheTreasureDoorTakesThemShrinksItsLionAndOpens()
     {
-        var se = Gimmicks2.Listen(50, 55, 57);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.TreasureDoor, Gimmicks2.TreasureDoor());
         // The 1 x 4 door at x 40 (centre y 13) with its area x 33..37; the stage has two orbs.
         Battle.ArrangeGimmicks(1, Battle.Gimmick(GT.TreasureDoor, 40f, 13f, F(1, 4, 33, 11, 4, 4), S(0, 0)));
@@ -560,7 +562,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void TheIceSwordsMagicShootsTheBowsThreeArrowsThatFreezeTheFountainIntoASolidBlockForItsTimeButNotWithoutMp()
     {
-        var se = Gimmicks2.Listen(15, 66);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.Fountain, Gimmicks2.Fountain());
         StartWithSword(621, Constants.TutorialType.IceAction, Battle.Gimmick(GT.Fountain, 33f, 11f, F(1, 1)));
         var fountain = Object.FindObjectOfType<Fountain>();
@@ -606,7 +608,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void XRepairsAMuralWithItsColoursPiecesFreeingWhatItHeldAndBreaksItAgainForThePiecesBack()
     {
-        var se = Gimmicks2.Listen(66);
+        var se = Gimmicks2.Listen();
         Gimmicks2.Register(GT.WallScratch, Gimmicks2.WallScratch());
         // A broken mural (mode 0) of colour 1, 3 x 3 around (34, 12.5), with the stage's Mummy (x 33) and a rock of the
         // stage (WallScratchAffected) in it.
@@ -704,7 +706,7 @@ public class GimmickTests2 : GameTest
     [Fact]
     public void AResultTreasureChipAppearsFliesToItsPanelAndSettlesOrIsPlacedAtOnce()
     {
-        var se = Gimmicks2.Listen(57, 67);
+        var se = Gimmicks2.Listen();
         Battle.Start(1);
         var chip = Gimmicks2.TreasureChip();
         var rect = (RectTransform)chip.Get("m_rect");
