@@ -288,6 +288,53 @@ public class GimmickTests1 : GameTest
     }
 
     [Fact]
+    public void ADropWalkedIntoIsPickedUpAndAnAreaCatWaitsWhereItIsPlacedUntilWokenThenIsDelivered()
+    {
+        // No physics setting of the test's own. An area cat at 33 linked to area 1 over x 35..38 (dropping 521), whose
+        // pounce plays on its animator; a 521 dropped ahead of the player at (27, 11).
+        Gimmicks1.Prepare(new[] { Gimmicks1.Cat(33f, 1) },
+            Battle.Gimmick(Type.CatArea, 36f, 11f, new[] { 35f, 10f, 3f, 4f }, new short[] { 1, 521, 1, 1, 1, 1 }));
+        Battle.EnemyKinds[112]();
+        Gimmicks1.Connect();
+        Gimmicks1.Items(521);
+        var cat = Object.FindObjectOfType<Cat>();
+        Player.setHP(3);
+        DropItemManager.Instance.dropCheck(521, new Vector3(28f, 11.5f, 0f), 0);
+
+        // Both come to rest on the floor (Cat.Init sets the cat moving at (1, 1)) and stay there.
+        EngineHost.Frames(90);
+        var item = ((List<DropItem>)DropItemManager.Instance.Get("m_items")).Single();
+        float catX = cat.transform.position.x, itemX = item.transform.position.x;
+        Assert.InRange(catX, 33f, 33.5f);
+        EngineHost.Frames(60);
+        Assert.Equal(catX, cat.transform.position.x);
+        Assert.Equal(itemX, item.transform.position.x);
+
+        // Walked into from behind, the item is picked up where it lies: its body does not stop the player.
+        RunUntilHeld("RIGHT", () => Player.HPNow == 4);
+        Assert.InRange(Player.transform.position.x, itemX - 1f, itemX + 1f);
+
+        // The cat waits beside the player until woken with UP, then pounces and clings; held on the player, its body
+        // does not shove the player.
+        RunUntilHeld("RIGHT", () => cat.transform.position.x - Player.transform.position.x < 1.8f);
+        EngineHost.Frames(10);
+        Assert.Equal(catX, cat.transform.position.x);
+        Hold("UP");
+        RunUntil(() => Player.GetHugCat() == cat, 300, "the cat clinging");
+        float x = Player.transform.position.x;
+        EngineHost.Frames(30);
+        Assert.Equal(x, Player.transform.position.x, 2);
+
+        // Carried into its area and delivered with UP, for the area's drop.
+        WalkTo(36f);
+        Hold("UP", 5);
+        Assert.True(Gimmicks1.Placed<CatArea>().End);
+        Assert.Null(Player.GetHugCat());
+        Assert.Equal(new short[] { 521 }, Gimmicks1.Dropped());
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
     public void ADamageFloorHurtsThePlayerOnContactAndKillsAnEnemyThatEntersIt()
     {
         // Four poison tiles from x 31, under the Mummy standing at 33.

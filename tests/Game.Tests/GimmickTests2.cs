@@ -329,7 +329,10 @@ public class GimmickTests2 : GameTest
         Assert.True(Gimmicks2.Playing(51));
         RunUntil(() => !Gimmicks2.Playing(51), 400, "the boulder to stop rumbling");
         Assert.Equal(58.5f, ball.transform.position.x, 1);
-        Assert.Equal(Vector2.zero, ball.GetComponent<Rigidbody2D>().velocity);
+        // At rest against the wall (rolling, it reached it turning; the floor's friction spins that down).
+        EngineHost.Frames(60);
+        Assert.Equal(58.5f, ball.transform.position.x, 1);
+        Assert.Equal(0f, ball.GetComponent<Rigidbody2D>().velocity.magnitude, 2);
         Assert.True(ball.gameObject.activeSelf);
         AssertNoScriptErrors();
     }

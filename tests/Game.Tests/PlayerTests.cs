@@ -342,7 +342,7 @@ public class PlayerTests : GameTest
         Assert.Equal(4, Shown(BattleUIManager.Instance.HitPointOperation));
         Assert.True(Player.State.IsDuringDamage());
         Assert.Equal(1, hits.Count);
-        // Pushing on into the Mummy does nothing while invincible (90 frames).
+        // Walking on through the Mummy (enemy bodies pass through the player) does nothing while invincible (90 frames).
         int frames = 0;
         HoldUntil("RIGHT", () => { frames++; return !Player.isInvincibe(); });
         Assert.InRange(frames, 89, 91);
@@ -350,7 +350,7 @@ public class PlayerTests : GameTest
 
         // The end of the invincibility clears the hits the enemy weapons remember, so the Mummy hurts again.
         Assert.Equal(0, hits.Count);
-        Assert.True(HoldUntil("RIGHT", () => Player.HPNow < 4), "the second touch");
+        Assert.True(HoldUntil("LEFT", () => Player.HPNow < 4), "the second touch");
         Assert.Equal(3, Player.HPNow);
         AssertNoScriptErrors();
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: LayerMask, as Unity defines it, with the project's layer table.
+// Stand-in for the Unity engine: LayerMask, as Unity defines it, with the project's layer table and layer collision matrix.
 using System;
 
 namespace UnityEngine
@@ -25,6 +25,14 @@ namespace UnityEngine
             for (int i = 0; i < game.Length; i++) names[8 + i] = game[i];
             return names;
         }
+
+        /// <summary>
+        /// The project's layer collision matrix: the pairs of layers that never meet (Physics2D starts from it). Enemies
+        /// hurt the player through their weapon triggers (src/EnemyWeapon.cs) and a clinging cat is held on the player
+        /// (src/Cat.cs Hug), so enemy bodies pass through it; dropped items are picked up when the player's rect meets
+        /// theirs (src/DropItem.cs pickUpCheck), so the player walks into them.
+        /// </summary>
+        internal static readonly string[][] s_IgnoredCollisions = { new[] { "Enemy", "Player" }, new[] { "Item", "Player" } };
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) { LayerMask mask; mask.m_Mask = intVal; return mask; }

@@ -75,6 +75,7 @@ namespace UnityEngine
             queriesHitTriggers = queriesStartInColliders = callbacksOnDisable = true;
             defaultContactOffset = 0.01f;
             for (int i = 0; i < 32; i++) s_layerCollisionMasks[i] = AllLayers;
+            foreach (var pair in LayerMask.s_IgnoredCollisions) IgnoreLayerCollision(LayerMask.NameToLayer(pair[0]), LayerMask.NameToLayer(pair[1]));
             s_ignoredPairs.Clear();
         }
 

@@ -18,6 +18,8 @@ namespace UnityEngine
         const float k_Skin = 0.001f;
         /// <summary>How deep a body may be inside a one-way platform and still land on it.</summary>
         const float k_OneWaySlack = 0.05f;
+        /// <summary>Friction of the default material, on both sides of every contact (Box2D mixes them as their geometric mean).</summary>
+        const float k_Friction = 0.4f;
 
         internal static readonly List<Collider2D> s_colliders = new List<Collider2D>();
         internal static readonly List<Rigidbody2D> s_bodies = new List<Rigidbody2D>();
@@ -121,6 +123,16 @@ namespace UnityEngine
             float j = -vn / (wa + wb);
             a.m_velocity += n * (j * wa);
             if (b != null) b.m_velocity -= n * (j * wb);
+            // Friction: the sliding along the contact is stopped by at most k_Friction times the push that stopped the approach.
+            // A circle free to turn (a disc: r^2 / inertia = 2 / mass) is set rolling by it instead, and then rolls on.
+            var circle = s.c as CircleCollider2D;
+            float r = circle != null && !a.freezeRotation ? circle.WorldRadius : 0f;
+            var t = Vector2.Perpendicular(n);
+            float vt = Vector2.Dot(a.m_velocity - vb, t) - a.m_angularVelocity * Mathf.Deg2Rad * r;
+            float jt = Mathf.Clamp(-vt / (wa * (r > 0f ? 3f : 1f) + wb), -k_Friction * j, k_Friction * j);
+            a.m_velocity += t * (jt * wa);
+            if (r > 0f) a.m_angularVelocity -= 2f * jt * wa / r * Mathf.Rad2Deg;
+            if (b != null) b.m_velocity -= t * (jt * wb);
         }
 
         static float InvMass(Rigidbody2D rb, Vector2 n)

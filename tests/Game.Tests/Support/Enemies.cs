@@ -106,13 +106,13 @@ public static partial class Battle
     }
 
     /// <summary>
-    /// An enemy prefab with the enemy class T on the root (Rigidbody2D with linear drag 2, which stops knock-backs as the
-    /// floor's friction would: the stand-in's physics has no friction; layer "Enemy"): "Body" (the body box of the given
-    /// size, feet at the pivot), "Model" (Animator with EnemyAnimatorStates, MeshRenderer with a material,
-    /// EnemyAnimation, FlashControl), "DamageCollider" (EnemyDamageCollider: the body-sized trigger tagged "DamageArea"
-    /// that the sword hits), "Weapon" (EnemyWeapon with WeaponCollider, layer "EnemyWeapon": a trigger over the body
-    /// reaching `reach` further ahead, which hits the player's "DamageArea"; left out when withWeapon is false) and
-    /// "ShotPosition" at the body's centre; extras sets the class's own fields and children.
+    /// An enemy prefab with the enemy class T on the root (Rigidbody2D with linear drag 2, which shortens leaps and
+    /// knock-backs; layer "Enemy"): "Body" (the body box of the given size, feet at the pivot), "Model" (Animator with
+    /// EnemyAnimatorStates, MeshRenderer with a material, EnemyAnimation, FlashControl), "DamageCollider"
+    /// (EnemyDamageCollider: the body-sized trigger tagged "DamageArea" that the sword hits), "Weapon" (EnemyWeapon with
+    /// WeaponCollider, layer "EnemyWeapon": a trigger over the body reaching `reach` further ahead, which hits the
+    /// player's "DamageArea"; left out when withWeapon is false) and "ShotPosition" at the body's centre; extras sets
+    /// the class's own fields and children.
     /// </summary>
     public static GameObject EnemyTemplate<T>(string name, Vector2 size, float reach, Action<T, Transform> extras = null, bool withWeapon = true) where T : EnemyBase
     {
@@ -226,15 +226,12 @@ public static partial class Battle
     }
 
     /// <summary>Registers stage 1 (Register), the counted effects (RegisterCountedEffects), the enemy's prefab, the stage scene
-    /// with the extra boxes and the arrangement, and lets enemy and player bodies pass through each other: what
-    /// SpawnEnemy does before the start. A prefab registered afterwards replaces the enemy's.</summary>
+    /// with the extra boxes and the arrangement: what SpawnEnemy does before the start. A prefab registered afterwards
+    /// replaces the enemy's.</summary>
     public static void PrepareEnemyStage(CharaArrangementData chara, params Rect[] stageBoxes)
     {
         Register(1);
         RegisterCountedEffects();
-        // The project's collision matrix as the enemy tests assume it: enemy bodies pass through the player's (contact
-        // damage comes from the enemy's weapon trigger), so a clinging cat does not shove the player along.
-        Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Enemy"), LayerMask.NameToLayer("Player"));
         EnemyKinds[chara.m_id]();
         StageSceneWith(() => { foreach (var r in stageBoxes) ExtraStageBox(r); });
         ArrangeCharas(1, chara);

@@ -314,7 +314,7 @@ public static class Gimmicks2
     {
         using (EngineHost.BuildAssets())
         {
-            var treasure = Root<Treasure>(Constants.GimmickType.Treasure, "Item", "Untagged");
+            var treasure = Root<Treasure>(Constants.GimmickType.Treasure, "Gimmick", "Untagged");
             Battle.Box(treasure.gameObject, new Vector2(0f, 0.5f), Vector2.one, true);
             var effect = SceneBuild.New("GetEffect", treasure.transform, typeof(Animator));
             effect.SetActive(false);
