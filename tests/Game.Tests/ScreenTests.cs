@@ -306,7 +306,7 @@ public class DataWindowTests : ScreenTest
     }
 
     [Fact]
-    public void LoadOfAClearedSaveOpensTheDifficultySelectForTheNextRound()
+    public void LoadOfAClearedSaveOpensTheDifficultySelectForTheNextRoundAndBBacksOutToAWorkingLoadWindow()
     {
         WriteSlot(0, d => { d.m_clearFlag = true; d.SetPlayStageNo(1); });
         BootToTitle();
@@ -315,23 +315,10 @@ public class DataWindowTests : ScreenTest
         Press("A");
         WaitFor("SelectDifficulty");
         Assert.Equal(-1, SaveData.m_slotNumber);
-        Press("A");
-        WaitFor("CharacterSelect");
-        Assert.True(SaveData.m_playSaveData.m_isOrbitingPlay);
-    }
 
-    [Fact]
-    public void BackingOutOfTheDifficultySelectLeavesTheLoadWindowWorking()
-    {
-        WriteSlot(0, d => { d.m_clearFlag = true; d.SetPlayStageNo(1); });
-        BootToTitle();
-        Choose(1);
-        WaitFor("DataWindow");
-        Press("A");
-        WaitFor("SelectDifficulty");
+        // B goes back to the load window, which answers the stick, A and B; B closes it and the Title answers again.
         Press("B");
         WaitFor("DataWindow");
-
         var selector = (GarraLix.VButtonSelector)Object.FindObjectOfType<DataWindow>().Get("m_vButtonSelector");
         var first = selector.GetSelectVButton();
         Press("DOWN");
@@ -346,6 +333,11 @@ public class DataWindowTests : ScreenTest
         Assert.False(DataWindow.IsOpen);
         Press("A");
         WaitFor("DataWindow");
+        Press("A");
+        WaitFor("SelectDifficulty");
+        Press("A");
+        WaitFor("CharacterSelect");
+        Assert.True(SaveData.m_playSaveData.m_isOrbitingPlay);
         AssertNoScriptErrors();
     }
 }
