@@ -502,6 +502,39 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void WithTheArmAJumpTowardALedgeHangsOnItsEdgeAndAClimbsOnTop()
+    {
+        // A ledge to the right: its face at x 32, its top 3 above the floor.
+        StartEmpty(() =>
+        {
+            var ledge = new GameObject("Ledge") { layer = LayerMask.NameToLayer("Stage"), tag = "Stage" };
+            ledge.AddComponent<BoxCollider2D>().size = new Vector2(4f, 3f);
+            ledge.transform.position = new Vector3(34f, 12.5f, 0f);
+        });
+        SaveData.m_playSaveData.SetTutorial((byte)Constants.TutorialType.Cliff);
+        // Without the Arm, A toward the face while holding toward it leaves the player at its foot.
+        Hold("RIGHT", 60);
+        Hold("RIGHT A");
+        Assert.False(HoldUntil("RIGHT", () => Player.State.IsState(PlayerState.State.Hang)));
+        Assert.Equal(11f, Player.transform.position.y, 2);
+
+        Drop(617);
+        RunUntil(() => SaveData.m_playSaveData.m_importantItamFlag[1], 600, "the Arm");
+        Hold("RIGHT A");
+        Assert.True(HoldUntil("RIGHT", () => Player.State.IsState(PlayerState.State.Hang)), "the hang");
+        // Hanging, the player stays at the edge; A climbs onto the top.
+        float y = Player.transform.position.y;
+        EngineHost.Frames(30);
+        Assert.Equal(y, Player.transform.position.y, 2);
+        Press("A");
+        Assert.False(Player.State.IsState(PlayerState.State.Hang));
+        EngineHost.Frames(30);
+        Assert.Equal(14f, Player.transform.position.y, 1);
+        Assert.True(Player.transform.position.x > 32f);
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
     public void TheTutorialsCopyOfThePlayerLeavesTheLivePlayerInCharge()
     {
         Battle.Start(1);

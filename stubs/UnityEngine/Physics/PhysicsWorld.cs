@@ -18,7 +18,7 @@ namespace UnityEngine
         const float k_Skin = 0.001f;
         /// <summary>How deep a body may be inside a one-way platform and still land on it.</summary>
         const float k_OneWaySlack = 0.05f;
-        /// <summary>Friction of the default material, on both sides of every contact (Box2D mixes them as their geometric mean).</summary>
+        /// <summary>Friction of the default material where a body rests on a floor (not against walls or ceilings).</summary>
         const float k_Friction = 0.4f;
 
         internal static readonly List<Collider2D> s_colliders = new List<Collider2D>();
@@ -123,7 +123,8 @@ namespace UnityEngine
             float j = -vn / (wa + wb);
             a.m_velocity += n * (j * wa);
             if (b != null) b.m_velocity -= n * (j * wb);
-            // Friction: the sliding along the contact is stopped by at most k_Friction times the push that stopped the approach.
+            // Friction, where a body rests on the other's top: the sliding is stopped by at most k_Friction times the push that stopped the approach.
+            if (n.y < 0.7f && (b == null || n.y > -0.7f)) return;
             // A circle free to turn (a disc: r^2 / inertia = 2 / mass) is set rolling by it instead, and then rolls on.
             var circle = s.c as CircleCollider2D;
             float r = circle != null && !a.freezeRotation ? circle.WorldRadius : 0f;
