@@ -171,12 +171,11 @@ public class AntHell : GimmickBase, IGimmickArrangement
                     float yOffset = 0.5833333f;
                     BoxCollider2D collider2D = m_hitPlayerCollider2D;
                     Vector2 offset = new Vector2(collider2D.offset.x,collider2D.offset.y + yOffset);
-                    // If raising would go above the surface, the box is left as it is and the jump
-                    // is not counted, so the next jump frame runs this check again.
+                    // If raising would go above the surface, the box is raised only up to the
+                    // surface.
                     if (offset.y > 0f)
                     {
-                        m_playerJump = false;
-                        return;
+                        offset.y = 0f;
                     }
                     m_hitPlayerCollider2D.offset = offset;
                 }
@@ -225,12 +224,15 @@ public class AntHell : GimmickBase, IGimmickArrangement
         else
         {
             m_second = 0f;
-            m_playerAreaImpact = false;
             m_playerJump = false;
-            PlayerController.Instance.AtkSpeed = 1f;
-            PlayerController.Instance.MovePosPowerRate = 1f;
-            PlayerController.Instance.JumpPowerRate = 1f;
-            PlayerController.Instance.EnableJumpTwice = true;
+            if (m_playerAreaImpact)
+            {
+                m_playerAreaImpact = false;
+                PlayerController.Instance.AtkSpeed = 1f;
+                PlayerController.Instance.MovePosPowerRate = 1f;
+                PlayerController.Instance.JumpPowerRate = 1f;
+                PlayerController.Instance.EnableJumpTwice = true;
+            }
         }
 
 

@@ -514,8 +514,9 @@ public class GimmickTests1 : GameTest
     [Fact]
     public void AnAntHellSlowsThePlayerAndSwallowsHimAfterSixSecondsLessEachJump()
     {
-        // Under the player, who drops into it as the stage starts.
-        Gimmicks1.Start(Battle.Gimmick(Type.AntHell, 27f, 11f, new[] { 1f, 1f }, new short[] { 0 }));
+        // Under the player, who drops into it as the stage starts; a second, empty pit on screen doesn't undo the slowdown.
+        Gimmicks1.Start(Battle.Gimmick(Type.AntHell, 27f, 11f, new[] { 1f, 1f }, new short[] { 0 }),
+            Battle.Gimmick(Type.AntHell, 33f, 11f, new[] { 1f, 1f }, new short[] { 0 }));
         RunUntil(() => Player.MovePosPowerRate < 1f, 120, "the first second in the pit");
         float entered = Time.time - 1f;
         Assert.Equal(0.8f, Player.MovePosPowerRate);

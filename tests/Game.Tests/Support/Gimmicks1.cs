@@ -455,7 +455,9 @@ public static class Gimmicks1
             Renderer(root);
             Battle.Box(root, Vector2.zero, new Vector2(4f, 2f), true);
             var floor = Child("HitPlayer", root.transform, "AntHell");
-            Battle.Box(floor, new Vector2(0f, -0.1f), new Vector2(4f, 0.2f));
+            // At rest its offset is zero, as AntHell resets it.
+            floor.transform.localPosition = new Vector3(0f, -0.1f, 0f);
+            Battle.Box(floor, Vector2.zero, new Vector2(4f, 0.2f));
             root.AddComponent<AntHell>().Set("m_sprites", Sprites(2).ToList());
             return root;
         }
