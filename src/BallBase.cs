@@ -228,13 +228,17 @@ public class BallBase : GimmickBase,IGimmickArrangement
     /// </summary>
     public override void restart()
     {
-        //移動量計算用
-        this.m_posBefore = this.transform.position;
-
         //位置調整
         this.transform.position = m_posInit;
         // Restart reactivates the ball, so a ball deactivated by fallCheck comes back.
         this.transform.rotation = m_rotInit;
+
+        //移動量計算用
+        this.m_posBefore = this.transform.localPosition;
+
+        //速度リセット
+        this.m_rigidbody.velocity = Vector2.zero;
+        this.m_rigidbody.angularVelocity = 0f;
 
         //自動移動終了したかどうか
         this.m_endAutoMove = false;
