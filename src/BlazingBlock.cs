@@ -338,6 +338,8 @@ public class BlazingBlock : GimmickDamage, IGimmickArrangement
             m_playerDamageMode = 1;
             m_isBreakCache = false;
             m_hp = 1;
+            m_isNeedDamage = true;
+            gameObject.GetComponent<BoxCollider2D>().enabled = true;
             if (m_beforeChangeTex)
             {
                 GetComponent<SpriteRenderer>().sprite = m_beforeChangeTex;
@@ -348,7 +350,6 @@ public class BlazingBlock : GimmickDamage, IGimmickArrangement
             m_oneEffect.Stop();
 
             // 当たり判定関連
-            m_hitObjColliderSize = transform.Find("HitObj").GetComponent<BoxCollider2D>().size;
             transform.Find("HitObj").GetComponent<BoxCollider2D>().size = new Vector2(m_hitObjColliderSize.x - 0.8f, m_hitObjColliderSize.y - 0.3f);
             transform.Find("HitObj").tag = SingletonMonoBehaviour<BattleDefineManager>.Instance.RidableObject;
         }
