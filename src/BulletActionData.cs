@@ -324,8 +324,8 @@ public class BulletActionData : MonoBehaviour
       this.m_goalPosition = data.m_priorGoalPosition;
       this.m_shotWaitTimeElapsed.SetWaitFrame = (float) this.m_shotWaitFrame;
       this.m_priorStartTimeElapsed.SetWaitFrame = (float) this.m_priorStartTime;
-      // The delete timer is never assigned a wait here. It keeps whatever value it had unless
-      // DeleatFrameNone sets it to 0.
+      // The delete timer waits DeleatFrame frames here. DeleatFrameNone later sets it to 0.
+      this.m_deleatTimeElapsed.SetWaitFrame = (float) this.m_deleatFrame;
       this.m_actionTimeElapsed.SetWaitFrame = (float) this.m_existenceFrame;
       this.m_chageTimeElapsed.SetWaitFrame = (float) this.ChageFrame;
       this.m_damageDelayTimeElapsed.SetWaitFrame = (float) this.DamageDelayFrame;
