@@ -78,8 +78,7 @@ public class ButtonHelp
         }
         else
         {
-            // The same prompt requested again is a no-op. Without this, the +2.75 offset below
-            // would stack on every call.
+            // The same prompt requested again is a no-op.
             if (m_commandType == commandType && m_helpType == helpType) {
                 return;
             }
@@ -90,9 +89,9 @@ public class ButtonHelp
             m_commandType = commandType;
             m_helpType = helpType;
 
-            // The offset is relative, so the prompt rises 2.75 every time the command or help type
-            // changes on an existing object.
-            m_obj.transform.localPosition = new Vector3(m_obj.transform.localPosition.x, m_obj.transform.localPosition.y + 2.75f, m_obj.transform.localPosition.z);
+            // The offset is relative, so it is applied only when the object was just instantiated.
+            if (loadObject != null)
+                m_obj.transform.localPosition = new Vector3(m_obj.transform.localPosition.x, m_obj.transform.localPosition.y + 2.75f, m_obj.transform.localPosition.z);
             m_obj.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
             var buttonHelpImage = m_obj.transform.GetComponent<ButtonHelpImage>();
             switch (commandType)
@@ -185,6 +184,7 @@ public class ButtonHelp
             {
                 var helpStart = m_obj.transform.Find("Help");
                 helpStart.transform.localPosition = new Vector3(0.7f, 0.0f, 0.0f);
+                helpStart.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
                 helpStart.GetComponent<SpriteRenderer>().enabled = true;
                 helpStart.GetComponent<SpriteRenderer>().sprite = buttonHelpImage.m_helpTexs[(int)helpType];
             }
