@@ -196,12 +196,12 @@ public partial class CameraManager {
 		m_eventShakeCameraMoveDistance = moveDistance;
 		m_eventShakeIsScaleDownCameraMoveDistance = isScaleDown;
 
-		m_eventAction = eventShake;
+		m_eventAction = doUpdate ? (System.Action)eventShake : () => {};
 		if ( !doUpdate ) {
 
 			// When doUpdate is false, a coroutine drives the shake once per frame at end of frame
-			// and restores the base position when any event ends. The update loop also calls
-			// eventShake while m_eventState is Shake.
+			// and restores the base position when any event ends. The update loop only runs an
+			// empty action while m_eventState is Shake.
 			StartCoroutine( UpdateShake() );
 		}
 	}
