@@ -329,7 +329,7 @@ public class CharaArrangementDB : ScriptableObject
             }
 
             GarraLix.AB.AssetBundleManager.FindShader(obj);
-            EnemyManager.Instance.AddInit(script);
+            if (script != null) EnemyManager.Instance.AddInit(script);
 
 
             //猫がギミックエリア内にいるかチェック
@@ -345,7 +345,7 @@ public class CharaArrangementDB : ScriptableObject
 
             // The ids collected here are the ones passed to the wall scratch overlap check for
             // this batch only.
-            m_enemyInstanceIds.Add(script.GetInstanceID());
+            if (script != null) m_enemyInstanceIds.Add(script.GetInstanceID());
 
 
         }
