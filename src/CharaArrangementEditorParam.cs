@@ -97,7 +97,7 @@ public class CharaArrangementEditorParam : MonoBehaviour
 
         
 
-        if(transform.eulerAngles.y == 90f)
+        if(Mathf.Approximately(transform.eulerAngles.y, 90f))
         {
             m_data.m_invertedLR = true;
         }
@@ -106,7 +106,7 @@ public class CharaArrangementEditorParam : MonoBehaviour
             m_data.m_invertedLR = false;
         }
 
-        if (transform.eulerAngles.z == 180f)
+        if (Mathf.Approximately(transform.eulerAngles.z, 180f))
         {
             m_data.m_invertedUD = true;
         }

@@ -30,6 +30,7 @@ namespace UnityEngine
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static float Sign(float f) => f >= 0F ? 1F : -1F;
+        public static bool Approximately(float a, float b) => Math.Abs(b - a) < Max(1E-06F * Max(Abs(a), Abs(b)), Epsilon * 8F);
 
         public static float Clamp(float value, float min, float max)
         {
