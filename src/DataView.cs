@@ -165,10 +165,10 @@ public class DataView : MonoBehaviour
         m_useDataParent.SetActive(false);
         m_baseImage.sprite = m_noUseSlotOffImg;
 
-        // Here SlotNumber holds the one-based number, unlike SetUp which stores the zero-based
-        // slot.
-        SlotNumber = slotNumber + 1;
-        m_fileNumber.text = LocalizeManager.Instance.GetText(40003) + SlotNumber;
+        // As in SetUp, SlotNumber holds the zero-based slot; the label shows the one-based
+        // number.
+        SlotNumber = slotNumber;
+        m_fileNumber.text = LocalizeManager.Instance.GetText(40003) + (slotNumber + 1).ToString();
         IsSave = false;
     }
 }
