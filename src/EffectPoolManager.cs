@@ -93,7 +93,10 @@ public class EffectPoolManager
         {
             for (int i = 0;i< m_effectPoolList[keyArray[key]].Count; ++i)
             {
-                GameObject.Destroy(m_effectPoolList[keyArray[key]][i].gameObject);
+                if (m_effectPoolList[keyArray[key]][i] != null)
+                {
+                    GameObject.Destroy(m_effectPoolList[keyArray[key]][i].gameObject);
+                }
             }
         }
         // Emptied after destroying, so no stale references stay in the pool.
