@@ -31,7 +31,7 @@ public class EnemyState
     private State[] m_nowTable;
     private int m_nowActionIndex;
 
-    private int m_reservationNewTableNum;   // テーブル切り替え予約
+    private int m_reservationNewTableNum = -1;   // テーブル切り替え予約
     private bool m_reservationActionSet;
 
     public State NowState
@@ -116,7 +116,7 @@ public class EnemyState
         SetState(m_nowTable[m_nowActionIndex]);
 
         // テーブル変更の予約が入っているならを変更
-        if (m_reservationNewTableNum != 0)
+        if (m_reservationNewTableNum >= 0)
         {
             SwitchTable(m_reservationNewTableNum, m_reservationActionSet);
         }
@@ -172,7 +172,7 @@ public class EnemyState
         m_nowActionIndex = 0;
 
         // テーブル切り替え予約は消す
-        m_reservationNewTableNum = 0;
+        m_reservationNewTableNum = -1;
 
         if (actionSet)
         {
