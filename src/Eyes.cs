@@ -103,8 +103,10 @@ public class Eyes : MonoBehaviour
 
 
         // Keeps tilt within 20 degrees of the rest angle on x and z; y is not limited.
-        angle.x = Mathf.Clamp(angle.x, m_defo.x - 20.0f, m_defo.x + 20.0f);
-        angle.z = Mathf.Clamp(angle.z, m_defo.z - 20.0f, m_defo.z + 20.0f);
+        float defoX = m_defo.x > 180 ? m_defo.x - 360 : m_defo.x;
+        float defoZ = m_defo.z > 180 ? m_defo.z - 360 : m_defo.z;
+        angle.x = Mathf.Clamp(angle.x, defoX - 20.0f, defoX + 20.0f);
+        angle.z = Mathf.Clamp(angle.z, defoZ - 20.0f, defoZ + 20.0f);
         
         angle.x = angle.x < 0 ? angle.x + 360: angle.x;
         angle.y = angle.y < 0 ? angle.y + 360 : angle.y;
@@ -124,7 +126,7 @@ public class Eyes : MonoBehaviour
         if (m_coutTime < 1f)
         {
             m_coutTime += Time.deltaTime;
-            m_transform.eulerAngles = Vector3.Lerp(m_defo, m_closeAngle, m_coutTime);
+            m_transform.localEulerAngles = Vector3.Lerp(m_defo, m_closeAngle, m_coutTime);
         }
     }
     /// <summary>
@@ -135,7 +137,7 @@ public class Eyes : MonoBehaviour
         if (m_coutTime < 1f)
         {
             m_coutTime += Time.deltaTime;
-            m_transform.eulerAngles = Vector3.Lerp(m_closeAngle, m_defo, m_coutTime);
+            m_transform.localEulerAngles = Vector3.Lerp(m_closeAngle, m_defo, m_coutTime);
         }else{
 
             // 追いかける
