@@ -154,7 +154,7 @@ namespace GarraLix.Audio
             // Fires once, after the tracked source stops, then resets so it cannot fire again.
             if (m_seCallbackAudioSource != null && m_seCallbackAudioSource.isPlaying == false)
             {
-                m_seCallback();
+                m_seCallback?.Invoke();
                 m_seCallback = null;
                 m_seCallbackAudioSource = null;
             }
@@ -245,10 +245,6 @@ namespace GarraLix.Audio
         /// <returns></returns>
         public int PlaySe(int seId, Action callback)
         {
-            // The callback is stored before the duplicate check, so even a rejected call replaces
-            // any pending callback.
-            m_seCallback = callback;
-
             //同じフレームですでに再生しているならSEを返さない
             if (m_oneFrameSeId.Contains(seId))
             {
@@ -281,6 +277,9 @@ namespace GarraLix.Audio
                         //SEは１フレーム辺りで同じもの発生を防ぐリストに入れる
                         m_oneFrameSeId.Add(seId);
 
+                        // The callback is stored only once the effect starts, so a rejected call
+                        // keeps any pending callback.
+                        m_seCallback = callback;
                         // Only one callback source is tracked; a new call overwrites the previous
                         // one.
                         m_seCallbackAudioSource = m_se[i];
