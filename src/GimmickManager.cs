@@ -245,14 +245,13 @@ public class GimmickManager : SingletonMonoBehaviour<GimmickManager>
                 if (PLAYER_NEAR_CHECK_SPLIT_NUM < len)
                 {
                     // Splits the list into PLAYER_NEAR_CHECK_SPLIT_NUM slices and checks one slice
-                    // per frame. Example: 25 gimmicks gives plusLen = (int)(2.5 + 0.5) = 3, so
+                    // per frame. Example: 25 gimmicks gives plusLen = ceil(2.5) = 3, so
                     // each frame covers 3 and slices 0..8 cover 0..26, clamped to 25. Slice 9 is
                     // empty.
-                    int plusLen = (int)((float)len / PLAYER_NEAR_CHECK_SPLIT_NUM + 0.5f);
+                    int plusLen = (len + PLAYER_NEAR_CHECK_SPLIT_NUM - 1) / PLAYER_NEAR_CHECK_SPLIT_NUM;
                     // The end index is clamped to len because rounding can make plusLen * 10
-                    // exceed the count. When plusLen rounds down, e.g. 14 gimmicks gives plusLen =
-                    // 1, indices 10..13 are never visited by this loop and keep their last
-                    // NeedUpdate.
+                    // exceed the count. Rounding up means every index falls in some slice,
+                    // e.g. 14 gimmicks gives plusLen = 2 and slices 0..6 cover all of them.
                     for (int i = (m_playerNearCheckSplitCnt + 0) * plusLen, n = Mathf.Clamp((m_playerNearCheckSplitCnt + 1) * plusLen, 0, len); i < n; i++)
                     {
                         m_gimmickArrays[i].NeedUpdate = m_battleManager.isInStagePlayerNear(m_gimmickTransformArrays[i].position);
