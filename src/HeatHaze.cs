@@ -33,8 +33,8 @@ public class HeatHaze : MonoBehaviour
 
     /// <summary>
     /// Static, so every HeatHaze shares it and the last Awake to run sets it. The fade in End
-    /// scales from this saved value, not from the current m_heightScale, and sets it to 0 when the
-    /// fade finishes.
+    /// scales from this saved value, not from the current m_heightScale, and SetUp restores
+    /// m_heightScale from it.
     /// </summary>
     private static  float   m_saveHeightScale   = 0f;
 
@@ -52,10 +52,11 @@ public class HeatHaze : MonoBehaviour
 
     public void SetUp()
     {
-        // Later calls keep the mesh, material and vertex buffers and only restart timing.
-        // m_texAlpha and m_reverse carry over, so the pulse resumes where it stopped.
+        // Later calls keep the mesh, material and vertex buffers and only restart timing and the
+        // wave height. m_texAlpha and m_reverse carry over, so the pulse resumes where it stopped.
         if( m_mesh != null && m_vertices != null )
         {
+            m_heightScale = m_saveHeightScale;
             m_time = 0f;
             m_timeWork = 0f;
             m_playendmode = false;
@@ -179,7 +180,7 @@ public class HeatHaze : MonoBehaviour
             m_timeWork -= Time.deltaTime;
             if( m_timeWork < 0f )
             {
-                m_saveHeightScale = 0f;
+                m_heightScale = 0f;
                 m_workTexAlpha = 0f;
                 m_playendmode = false;
                 m_play = false;
