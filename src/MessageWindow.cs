@@ -247,9 +247,14 @@ public class MessageWindow : SingletonMonoBehaviour<MessageWindow>
                     // AabtnWaitPush
                     if (InputManager.Instance.Just(ButtonType.A))
                     {
-                        // A turns the page; past the last message the window closes, else the next
-                        // message starts from its first character.
-                        m_nowMessageNumber++;
+                        // A turns the page: a message not yet at its end goes on from where the
+                        // page stopped; at its end, past the last message the window closes, else
+                        // the next message starts from its first character.
+                        bool messageEnd = m_wordCount >= m_nowMessage.Length;
+                        if (messageEnd)
+                        {
+                            m_nowMessageNumber++;
+                        }
                         // 続きの文面が存在しない場合終了
                         if (m_nowMessageNumber >= m_stackMessage.Length)
                         {
@@ -263,9 +268,12 @@ public class MessageWindow : SingletonMonoBehaviour<MessageWindow>
                         else
                         {
                             AudioManager.Instance.PlaySe(OK_SE, false);
-                            m_nowMessage = m_stackMessage[m_nowMessageNumber];
+                            if (messageEnd)
+                            {
+                                m_nowMessage = m_stackMessage[m_nowMessageNumber];
 
-                            m_wordCount = 0;
+                                m_wordCount = 0;
+                            }
                         }
                         m_nextButton.SetActive(false);
                         m_builder.Length = 0;
