@@ -104,6 +104,8 @@ public class MiniMap : SingletonMonoBehaviour<MiniMap>
 		}
 		m_isOpen = true;
 		m_floorParent.SetActive(true);
+		//開いた時点のフロアでミニマップを描き直す。
+		MiniMapUpdate(m_playerIndexX, m_playerIndexY);
 	}
 
 	/// <summary>

@@ -105,6 +105,14 @@ public class StageTests : GameTest
         Press("MINUS");
         Assert.False(MiniMap.Instance.IsOpen);
         Assert.False(floors.activeSelf);
+
+        // Two cells to the right (column 3) while closed: opened again, the map centres there, the start cell
+        // (column 1) two tiles to the left in the colour of an entered cell.
+        PlayerController.Instance.SetPositionAndDir(new Vector3(63f, 11f, 0f), -1f);
+        EngineHost.Frames(2);
+        Press("MINUS");
+        tile = floors.transform.GetChild(5 * 10 + 3).GetComponent<OneStageArea>();
+        Assert.Equal(new Color(0f, 0f, 1f, 0.5f), ((Image[])tile.Get("m_dic"))[0].color);
         AssertNoScriptErrors();
     }
 }
