@@ -36,8 +36,11 @@ public class PointAction : MonoBehaviour
 		if (show)
 		{
 			// Stopping first cancels a pending shake-out, so its deactivate callback cannot hide
-			// the item after it is shown again.
-			m_shake.ShakeStop();
+			// the item after it is shown again. A hidden item has none.
+			if (gameObject.activeSelf)
+			{
+				m_shake.ShakeStop();
+			}
 
 			//もし、今表示中だったら当機。
 			if (m_isNowShow)
@@ -46,6 +49,13 @@ public class PointAction : MonoBehaviour
 			}
 
 			gameObject.SetActive(show);
+
+			//Startがまだ呼ばれていない場合に備えて初期化する。
+			if (m_anima == null)
+			{
+				m_anima = GetComponent<UIAnimation>();
+				m_anima.Init();
+			}
 
 			//ステージ上での入手だったら。
 			if (isStage)

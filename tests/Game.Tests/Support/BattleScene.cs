@@ -149,6 +149,8 @@ public static partial class Battle
             point.AddComponent<Animator>();
             point.AddComponent<UIAnimation>();
             point.AddComponent<PointAction>().Set("m_shake", point.AddComponent<UIShake>());
+            // Points above the base of 5 start hidden.
+            point.SetActive(i < 5);
         }
         return gauge.AddComponent<PointOperation>();
     }
