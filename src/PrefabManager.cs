@@ -64,22 +64,22 @@ public class PrefabManager : SingletonMonoBehaviour<PrefabManager>
     }
 
     /// <summary>
-    /// Each check waits only a single frame, not until its flag is set, so the callback can run
-    /// before loading has finished.
+    /// Each check waits frame by frame until its flag is set, so the callback runs only after
+    /// every load has ended.
     /// </summary>
     IEnumerator IsLoad()
     {
-        if (!m_exitEffectPriorityLoad)
+        while (!m_exitEffectPriorityLoad)
         {
             yield return null;
         }
 
-        if (!m_exitBulletLoad)
+        while (!m_exitBulletLoad)
         {
             yield return null;
         }
 
-        if (!m_exitEffectLoad)
+        while (!m_exitEffectLoad)
         {
             yield return null;
         }
