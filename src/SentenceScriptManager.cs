@@ -137,8 +137,7 @@ public class SentenceScriptManager : SingletonMonoBehaviour<SentenceScriptManage
                     m_durationTimer = m_duration;
                     m_tempColor = new Color(1.0f, 1.0f, 1.0f, 0.0f);
                     // The page is shown only after its backgrounds: text starts right away with no
-                    // image change, or after image 0 finishes fading. Mode 2 alone never starts
-                    // the text.
+                    // image change, or once the changed images finish fading.
                     if (backGroundMode == 0)
                     {
                         m_textShowMode = 1;
@@ -161,6 +160,16 @@ public class SentenceScriptManager : SingletonMonoBehaviour<SentenceScriptManage
                 string text = SentenceManager.Instance.GetText(idExCount, "end");
                 if (text == "end")
                 {
+                    if (m_tpt == TextPerformanceType.Fade && m_loadCount > 0)
+                    {
+                        for (int i = m_loadCount; i < m_textObjs.Count; i++)
+                        {
+                            m_textObjs[i].GetComponent<Text>().text = string.Empty;
+                        }
+                        idExCount = 9999;
+                        m_loadCount = TextLineMaxNum;
+                        continue;
+                    }
                     m_startId = 9999;
                     m_end = true;
                     break;
@@ -340,9 +349,6 @@ public class SentenceScriptManager : SingletonMonoBehaviour<SentenceScriptManage
                                 obj.GetComponent<Text>().text = text;
                                 obj.GetComponent<Text>().alignment = TextAnchor.MiddleLeft;
                             }
-                            // Sets the text again to the full line, which replaces the text chosen
-                            // just above even for centred lines.
-                            obj.GetComponent<Text>().text = text;
                             obj.GetComponent<Text>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 
                             obj.transform.localPosition = new Vector3(3.0f, -(720  + TextLengthWidth * m_loadCount), 0);
@@ -421,6 +427,10 @@ public class SentenceScriptManager : SingletonMonoBehaviour<SentenceScriptManage
             {
                 m_secondImageShowMode = 3;
                 m_imageObjs[1].GetComponent<SingleAlphaImage>().Stop();
+                if (m_firstImageShowMode != 2)
+                {
+                    m_textShowMode = 1;
+                }
 
                 if (m_imageObjs[1].color.a <= 0)
                 {
