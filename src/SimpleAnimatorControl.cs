@@ -86,6 +86,7 @@ public class SimpleAnimatorControl : MonoBehaviour
         for (int i = 0; i < m_animes.Count; ++i)
         {
             // 終了  ヤッタゼ!!
+            m_animes[i].enabled = true;
             var info = m_animes[i].GetCurrentAnimatorStateInfo(0);
             m_animes[i].Play(info.fullPathHash, 0, 0);
         }
@@ -100,6 +101,7 @@ public class SimpleAnimatorControl : MonoBehaviour
         for (int i = 0; i < m_animes.Count; ++i)
         {
             // 終了  ヤッタゼ!!
+            m_animes[i].enabled = true;
             var info = m_animes[i].GetCurrentAnimatorStateInfo(0);
             m_animes[i].Play(info.fullPathHash, 0, 0);
         }
