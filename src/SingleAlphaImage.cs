@@ -109,10 +109,10 @@ public class SingleAlphaImage : MonoBehaviour
                             m_rawIamge.color = m_tempColor;
                         }
 
-                        // Lerp clamps t to 1, so the alpha equals the end value exactly once the
-                        // duration has passed.
+                        // Ends once the duration has passed (t 1), as Lerp can miss the end
+                        // value by a rounding step.
                         float endAlpha = m_endAlpha;
-                        if (m_tempColor.a == endAlpha)
+                        if (t >= 1.0f || m_tempColor.a == endAlpha)
                         {
                           m_end = true;
                           if(m_eventReceiver != null && !string.IsNullOrEmpty(m_callWhenFinished))
@@ -137,7 +137,7 @@ public class SingleAlphaImage : MonoBehaviour
                         }
 
                         float endAlpha = (m_reverse) ? m_startAlpha : m_endAlpha;
-                        if (m_tempColor.a == endAlpha)
+                        if (t >= 1.0f || m_tempColor.a == endAlpha)
                           {
                             // Init restarts the timers and resets alpha for the next cycle.
                             Init();
@@ -157,7 +157,7 @@ public class SingleAlphaImage : MonoBehaviour
                         }
 
                         float endAlpha = (m_reverse) ? m_startAlpha : m_endAlpha;
-                        if (m_tempColor.a == endAlpha)
+                        if (t >= 1.0f || m_tempColor.a == endAlpha)
                         {
                             Init();
                             // Direction flips after Init, so the next cycle fades back the other
@@ -233,8 +233,11 @@ public class SingleAlphaImage : MonoBehaviour
       m_startDelay = startDelay;
       // The new parameters stay idle until Play is called.
       m_playStyle = PLAYSTYLE.None;
-      // Needs Init to have found the image first; before that the type is -1 and the RawImage path
-      // is used.
+      // Init is run first when no image has been found yet, so the type and reference are set.
+      if (m_image == null && m_rawIamge == null)
+      {
+        Init();
+      }
       if (m_imageType == 0)
       {
         m_tempColor = m_image.color;
