@@ -76,8 +76,8 @@ public class SingleAlphaSprite : MonoBehaviour
             m_renderer.color = m_tempColor;
 
             float endAlpha = (m_reverse) ? m_startAlpha : m_endAlpha;
-            // Exact equality works because Lerp clamps t and returns the end value at t 1.
-            if (m_tempColor.a == endAlpha)
+            // Ends once t reaches 1, as Lerp can miss the end value by a rounding step.
+            if (t >= 1.0f || m_tempColor.a == endAlpha)
             {
               switch (m_playStyle)
               {
