@@ -85,9 +85,9 @@ public class SingleSpriteAnimation : MonoBehaviour
                             m_end = true;
                             break;
                         case PLAYSTYLE.Loop:
-                            // Loop goes straight back to frame 0, but the index is not advanced,
-                            // so frame 0 is shown twice.
+                            // Loop goes straight back to frame 0 and advances the index.
                             m_renderer.sprite = m_frames[m_frameIndex];
+                            m_frameIndex++;
                             break;
                     }
                 }
