@@ -49,8 +49,8 @@ public class SpriteAnimationSettings : MonoBehaviour
         public int AnimIndex { get { return m_animIndex; } }
 
         /// <summary>
-        /// A setting with fewer than two sprites is skipped, so update returns early because
-        /// setAnimData never ran either if nothing was linked.
+        /// A setting with fewer than two sprites is skipped here and in setAnimData, so update
+        /// returns early.
         /// </summary>
         public void init()
         {
@@ -130,6 +130,11 @@ public class SpriteAnimationSettings : MonoBehaviour
         /// </summary>
         public void setAnimData()
         {
+            if (m_sprites.Length < 2) //動き無しは登録しない
+            {
+                return;
+            }
+
             m_animArrays = m_anims.ToArray();
             // Sorting by ArrayIndex makes the stagger offsets follow a stable order rather than
             // registration order.
