@@ -15,8 +15,8 @@ public class StrongEagle : Eagle
 
     protected override void AssaultInit()
     {
-        // m_doFeint is only ever set true (Init resets it), so only the first dive after Init is a
-        // feint.
+        // m_doFeint toggles on every dive (Init resets it), so the first dive after Init is a
+        // feint and the dives then alternate.
         bool nextStep = !m_doFeint;
         Vector3 nContactPoint = PlayerController.Instance.PlayerCenterPos;
         if (nextStep)
@@ -30,6 +30,7 @@ public class StrongEagle : Eagle
         else
         {
             m_state.SetState(EnemyState.State.Action5);
+            m_doFeint = false;
             nContactPoint.y -= 3;
             m_anima.Atk2Anime(true);
         }
