@@ -250,9 +250,8 @@ public class Pot : GimmickDamage, IGimmickArrangement
         }
 
         //RestartPointの引数から難易度に応じたドロップかどうかを取ってくる
-        if( param.m_sParam.Length > 8 )
+        if( param.m_sParam.Length > 11 )
         {
-            // Reads indices 8 to 11, so any array longer than 8 must have at least 12 entries.
             m_difficultyDropFlag[0] = (param.m_sParam[8]  == 1) ? true : false;
             m_difficultyDropFlag[1] = (param.m_sParam[9]  == 1) ? true : false;
             m_difficultyDropFlag[2] = (param.m_sParam[10] == 1) ? true : false;

@@ -314,11 +314,13 @@ public class SwitchDevice : GimmickDamage, IGimmickArrangement
             HiddenBlock hiddenBlock = new HiddenBlock(setType, pos, scale, rot);
             m_hiddenBlocks.Add(hiddenBlock);
         }
-        // Once m_sParam has more than 3 entries, indices 3 to 6 must also exist for the difficulty
-        // flags.
+        // The difficulty flags at indices 3 to 6 are read only when all four exist.
         if (param.m_sParam.Length > 2)
         {
             m_dropItemId = param.m_sParam[2];
+        }
+        if (param.m_sParam.Length > 6)
+        {
             m_difficultyDropFlag[0] = (param.m_sParam[3] == 1) ? true : false;
             m_difficultyDropFlag[1] = (param.m_sParam[4] == 1) ? true : false;
             m_difficultyDropFlag[2] = (param.m_sParam[5] == 1) ? true : false;

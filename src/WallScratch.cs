@@ -950,7 +950,9 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 
 		if ( param.m_sParam.Length > 3 ) {
 			m_dropItemId = param.m_sParam[3];
+		}
 
+		if ( param.m_sParam.Length > 7 ) {
 			m_difficultyDropFlag[0] = param.m_sParam[4] == 1 ? true : false;
 			m_difficultyDropFlag[1] = param.m_sParam[5] == 1 ? true : false;
 			m_difficultyDropFlag[2] = param.m_sParam[6] == 1 ? true : false;
