@@ -95,6 +95,7 @@ public abstract class TransformAnimationBase : MonoBehaviour
     public void ManualReset()
     {
         m_isStart = false;
+        m_reverseFlag = false;
         m_timer.reset();
     }
 
