@@ -26,7 +26,7 @@ public class TreasureChipAction : MonoBehaviour
 		}
 	}
 
-	void Start()
+	void Awake()
 	{
 		m_image = GetComponent<Image>();
 		m_control = new AnimationController(m_animator);

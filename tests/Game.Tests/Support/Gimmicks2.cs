@@ -384,6 +384,8 @@ public static class Gimmicks2
     {
         var canvas = SceneBuild.New("ResultCanvas", null, typeof(Canvas));
         var chip = SceneBuild.Add<Image>("TreasureCip", canvas.transform).gameObject;
+        // Hidden until Result sets it.
+        chip.SetActive(false);
         chip.AddComponent<Animator>();
         return chip.AddComponent<TreasureChipAction>().Set("m_rect", chip.GetComponent<RectTransform>())
             .Set("m_animator", chip.GetComponent<Animator>()).Set("m_image", chip.GetComponent<Image>());
