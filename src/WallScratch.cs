@@ -540,8 +540,8 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 	}
 
 	/// <summary>
-	/// A negative texture index falls back to sprite 0. The collider is sized to the sprite bounds,
-	/// so any scale change must come before this call.
+	/// A negative texture index falls back to sprite 0. The collider is sized to the sprite's own
+	/// bounds, so the transform's scale applies to it once.
 	/// </summary>
 	private void WallScratchSetUp() {
 		Transform trans = gameObject.transform;
@@ -571,7 +571,7 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 			m_shineSpriteRender.GetComponent<SpriteRenderer>().material.SetTexture( "_EmissionMap", m_edgeTextrue );
 		}
 
-		Vector3 size = trans.transform.GetComponent<SpriteRenderer>().bounds.size;
+		Vector3 size = trans.transform.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		trans.transform.GetComponent<BoxCollider2D>().size = new Vector2( size.x, size.y );
 
 		if ( m_modeType == 1 ) {
@@ -667,7 +667,7 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 			// Climbs at most 5 parents to find the instantiated root, marked by "(Clone)" in its
 			// name, and stops early at the scene root. The root id is the key for deduplication
 			// across all walls.
-			GameObject _object = collision.transform.parent.gameObject;
+			GameObject _object = collision.transform.parent != null ? collision.transform.parent.gameObject : collision.gameObject;
 
 			// 親要素がない場合は子供を親にする
 			if ( collision.gameObject.name.Contains( "(Clone)" ) ) {
@@ -790,7 +790,7 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 			} else {
 				bool castableFlag = false;
 
-				_object = collision.transform.parent.gameObject;
+				_object = collision.transform.parent != null ? collision.transform.parent.gameObject : collision.gameObject;
 
 				// 親要素がない場合は子供を親にする
 				if ( collision.gameObject.name.Contains( "(Clone)" ) ) {
@@ -925,8 +925,8 @@ public class WallScratch : GimmickDamage, IGimmickArrangement {
 
 	/// <summary>
 	/// m_sParam: [0] colour, [1] mode, [2] texture index, [3] drop item id, [4..7] per-difficulty
-	/// drop flags. Fewer than 3 entries reset colour, mode and texture to 0. Index 3 present means
-	/// indices 4 to 7 must exist too. m_fParam [0],[1] set the x and y scale.
+	/// drop flags. Fewer than 3 entries reset colour, mode and texture to 0. Indices 4 to 7 are
+	/// read only when all four exist. m_fParam [0],[1] set the x and y scale.
 	/// </summary>
 	public void SetUp( BaseData.GimmickArrangementData param ) {
 		m_colorType = param.m_sParam[0];
