@@ -648,9 +648,9 @@ public partial class PlayerController : BattleCharaBase
     /// </summary>
     public float getCollisionNoMoveStageDistance(Vector3 pos, Vector3 dir, float maxDistance)
     {
-        // GetRayHitDistance returns the hit fraction of the ray, or 9999 when nothing is hit.
-        float rate = Collision.GetRayHitDistance(pos, dir, maxDistance, "Stage", BattleDefineManager.Instance.StageTag);
-        return Mathf.Min(rate, 1f) * maxDistance;
+        // GetRayHitDistance returns the world distance to the hit, or 9999 when nothing is hit.
+        float distance = Collision.GetRayHitDistance(pos, dir, maxDistance, "Stage", BattleDefineManager.Instance.StageTag);
+        return Mathf.Min(distance, maxDistance);
     }
 
     /// <summary>

@@ -127,9 +127,10 @@ namespace ixnoRia
         /// <param name="disdance">距離</param>
         public static RaycastHit2D[] GetRayHitObject(Vector3 pos, Vector3 vec, float disdance)
         {
-            Physics2D.RaycastNonAlloc(pos, vec, m_hit, disdance);
-            // Returns the shared buffer itself. Entries beyond this call's hit count can still
-            // hold results from earlier calls, and the next ray query overwrites the contents.
+            var hitCount = Physics2D.RaycastNonAlloc(pos, vec, m_hit, disdance);
+            System.Array.Clear(m_hit, hitCount, m_hit.Length - hitCount);
+            // Returns the shared buffer itself. Entries beyond this call's hit count are
+            // cleared, and the next ray query overwrites the contents.
             return m_hit;
         }
         /// <summary>
@@ -163,9 +164,8 @@ namespace ixnoRia
 
             if (hitCount > 0)
             {
-                // Loops over the whole buffer, not just hitCount entries, so stale entries from
-                // earlier calls can also be tested.
-                for (int i = 0; i < m_hit.Length; ++i)
+                // Loops over only the hitCount entries filled by this call.
+                for (int i = 0; i < hitCount; ++i)
                 {
                     if (m_hit[i].collider == null) continue;
                     if (m_hit[i].collider.gameObject == null) continue;
@@ -204,7 +204,7 @@ namespace ixnoRia
 
             if (hitCount > 0)
             {
-                for (int i = 0; i < m_hit.Length; ++i)
+                for (int i = 0; i < hitCount; ++i)
                 {
                     if (m_hit[i].collider == null) continue;
                     if (m_hit[i].collider.gameObject == null) continue;
@@ -239,13 +239,12 @@ namespace ixnoRia
             m_hit.Initialize();
 
             var hitCount = Physics2D.RaycastNonAlloc(pos, rayVec, m_hit, disdance);
-            // Returns 9999 when nothing matches. A hit returns its fraction, which runs from 0 to
-            // 1, not a distance in world units.
+            // Returns 9999 when nothing matches. A hit returns its distance in world units.
             var distance = 9999f;
 
             if (hitCount > 0)
             {
-                for (int i = 0; i < m_hit.Length; ++i)
+                for (int i = 0; i < hitCount; ++i)
                 {
                     if (m_hit[i].collider == null) continue;
                     if (m_hit[i].collider.gameObject == null) continue;
@@ -256,9 +255,9 @@ namespace ixnoRia
                             if (!m_hit[i].collider.gameObject.CompareTag(tagName)) continue;
                         }
 
-                        if (distance > m_hit[i].fraction)
+                        if (distance > m_hit[i].distance)
                         {
-                            return m_hit[i].fraction;
+                            return m_hit[i].distance;
                         }
                     }
                 }
@@ -285,7 +284,7 @@ namespace ixnoRia
 
             if (hitCount > 0)
             {
-                for (int i = 0; i < m_hit.Length; ++i)
+                for (int i = 0; i < hitCount; ++i)
                 {
                     if (m_hit[i].collider == null) continue;
                     if (m_hit[i].collider.gameObject.layer == LayerMask.NameToLayer(layer_name))
@@ -317,8 +316,8 @@ namespace ixnoRia
             var vec = target - pos;
 
             var isRayCheck = RayCheck(pos, vec, dis, layer_name, tagName);
-            // GetRayHitDistance returns a fraction from 0 to 1 or 9999, so this compares it
-            // against a world distance.
+            // GetRayHitDistance returns a world distance or 9999, compared here against the
+            // ray length.
             var isRayHitDisCheck = GetRayHitDistance(pos, vec, dis, layer_name, tagName) <= dis;
 
             bool returnFlag = isRayCheck && isRayHitDisCheck;

@@ -367,14 +367,15 @@ public class EnemyTests : GameTest
         Assert.Equal(1, Battle.SePlays(SE_ID.LION_VOICE_1));
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Start"));
 
-        // The player runs off: it follows, nose up on the way up the bump and down on the way down (26.6°).
+        // The player runs off: it follows, nose up on the way up the bump and down on the way down (26.6°). At the
+        // sharp top, where leaning lifts it out of reach of its 0.5 ground ray, it rocks a while.
         Hold("LEFT", 80);
         var pitches = new HashSet<int>();
         RunUntil(() =>
         {
             pitches.Add(Mathf.RoundToInt(lion.transform.eulerAngles.x));
             return Battle.SePlays(SE_ID.JUMP) == 1;
-        }, 600, "the pounce");
+        }, 900, "the pounce");
         Assert.Equal(new HashSet<int> { 0, 333, 27 }, pitches);
         Assert.True(X(Player) + 5f > X(lion), "within its attack range 5");
 
