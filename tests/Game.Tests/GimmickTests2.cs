@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 using GT = Constants.GimmickType;
 
 /// <summary>
-/// Gimmick jobs (second half): each gimmick placed by GimmickArrangementDB from its prefab on stage 1 (floor top y 11,
+/// More gimmick jobs: each gimmick placed by GimmickArrangementDB from its prefab on stage 1 (floor top y 11,
 /// player at x 27), driven by the player and GimmickManager as in play.
 /// </summary>
 public class GimmickTests2 : GameTest

@@ -1,4 +1,4 @@
-// Gimmick prefabs (first half of the gimmick jobs): what each prefab "Gimmick/Windows/<type>/Prefab/<type>" holds,
+// Gimmick prefabs: what each prefab "Gimmick/Windows/<type>/Prefab/<type>" holds,
 // with the game's own components and their serialized fields, and a stage 1 started with them placed through
 // GimmickArrangementDB.
 //

@@ -1,4 +1,4 @@
-// The gimmick prefabs of the second half of the gimmick jobs, built as the prefab "Gimmick/<Type>/Prefab/<Type>" holds
+// More gimmick prefabs, built as the prefab "Gimmick/Windows/<Type>/Prefab/<Type>" holds
 // them (the game's components, their serialized fields and the children their SetUp finds by name), and what their
 // tests add to stage 1.
 //

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// epilogue) and the prefabs of the Battle bundle (ButtonHelp, EndingEvent): the objects each holds, with the game's
 /// own components and their serialized fields. The menu scenes they open come from Screens.
 /// </summary>
-public static class Screens2
+public static class BattleScreens
 {
     /// <summary>Registers these scenes and prefabs, the menu scenes they open (not the Opening).</summary>
     public static void RegisterAll()
@@ -288,7 +288,7 @@ public abstract class BattleScreenTest : GameTest
 {
     protected BattleScreenTest()
     {
-        Screens2.RegisterAll();
+        BattleScreens.RegisterAll();
     }
 
     /// <summary>The top of the game's scene stack: the scene whose menu takes input.</summary>

@@ -534,7 +534,7 @@ public class EndingTests : BattleScreenTest
     {
         Battle.Boot();
         Battle.Register(1);
-        EngineHost.RegisterAsset("Gimmick/Windows/EndingStatue/Prefab/EndingStatue", Screens2.EndingStatue());
+        EngineHost.RegisterAsset("Gimmick/Windows/EndingStatue/Prefab/EndingStatue", BattleScreens.EndingStatue());
         Battle.ArrangeGimmicks(1, Battle.Gimmick(Constants.GimmickType.EndingStatue, 50f, 11f));
         Battle.ArrangeCharas(1);
         StageConnect.StartConnect(1);
