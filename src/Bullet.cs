@@ -325,18 +325,18 @@ public class Bullet : MonoBehaviour
     /// </summary>
     private void Tracking()
     {
-      Vector3 forward1 = this.m_transform.forward;
+      Vector3 forward = this.m_transform.forward;
       if ((UnityEngine.Object) this.m_target != (UnityEngine.Object) null)
         this.m_targetPos = this.m_target.position;
-      Vector3 forward2 = this.m_targetPos - this.m_transform.position;
-      float num1 = Vector3.Angle(forward1.normalized, forward2.normalized);
-      float num2 = this.m_actionData.AddAngle * Time.deltaTime;
-      Vector3 vector3 = Vector3.Cross(forward1, forward2);
-      int num3 = (double) vector3.z > 0.0 ? 1 : -1;
+      Vector3 toTarget = this.m_targetPos - this.m_transform.position;
+      float angle = Vector3.Angle(forward.normalized, toTarget.normalized);
+      float turn = this.m_actionData.AddAngle * Time.deltaTime;
+      Vector3 cross = Vector3.Cross(forward, toTarget);
+      int side = (double) cross.z > 0.0 ? 1 : -1;
       // A 2 degree dead zone keeps the bullet from oscillating around the target direction when it
       // is nearly aligned.
-      if ((double) num1 >= 2.0)
-        this.m_transform.Rotate(Vector3.forward * num2 * (float) num3, Space.World);
+      if ((double) angle >= 2.0)
+        this.m_transform.Rotate(Vector3.forward * turn * (float) side, Space.World);
       this.m_transform.position += this.m_transform.forward * this.m_actionData.Speed * Time.deltaTime;
       if (!this.m_actionData.IsActTimeEnd() && !this.IsCameraOutStop())
         return;
