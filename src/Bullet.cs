@@ -88,7 +88,7 @@ public class Bullet : MonoBehaviour
     public void Init(BulletManager.Data data, Transform target)
     {
       this.m_target = target;
-      this.Init(data, (UnityEngine.Object) target == (UnityEngine.Object) null ? Vector3.zero : target.position);
+      this.Init(data, target == null ? Vector3.zero : target.position);
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public class Bullet : MonoBehaviour
       // Init sets, such as the attribute, the speed and the shot angle.
       this.m_actionData.Init(data);
       this.m_hitEnemyList = new List<GameObject>();
-      if ((UnityEngine.Object) this.m_collider == (UnityEngine.Object) null)
+      if (this.m_collider == null)
         this.m_collider = this.GetComponent<ColliderControl>();
       this.m_count = 0.0f;
       this.m_isHit = false;
@@ -132,7 +132,7 @@ public class Bullet : MonoBehaviour
         case BulletActionData.ActionType.MovingToDirection:
           // ShotAngle is in degrees, converted to radians. For example 90 gives (0, 1, 0),
           // straight up, and 180 gives (-1, 0, 0).
-          this.m_moveVec = new Vector3(Mathf.Cos(this.m_actionData.ShotAngle * ((float) Math.PI / 180f)), Mathf.Sin(this.m_actionData.ShotAngle * ((float) Math.PI / 180f)), 0.0f);
+          this.m_moveVec = new Vector3(Mathf.Cos(this.m_actionData.ShotAngle * Mathf.Deg2Rad), Mathf.Sin(this.m_actionData.ShotAngle * Mathf.Deg2Rad), 0.0f);
           break;
         case BulletActionData.ActionType.Tracking:
           this.m_targetPos = targetPosition;
@@ -300,7 +300,7 @@ public class Bullet : MonoBehaviour
         {
           // Lerp factor 4*m_count reaches the goal at 0.25 s. Updates continue until m_count
           // exceeds 1, but the position is clamped at the goal.
-          if ((double) this.m_count > 1.0)
+          if (this.m_count > 1f)
             return;
           this.m_count += Time.deltaTime;
           this.transform.position = Vector3.Lerp(this.m_actionData.StartPosition, this.m_actionData.GoalPosition, 4f * this.m_count);
@@ -326,17 +326,17 @@ public class Bullet : MonoBehaviour
     private void Tracking()
     {
       Vector3 forward = this.m_transform.forward;
-      if ((UnityEngine.Object) this.m_target != (UnityEngine.Object) null)
+      if (this.m_target != null)
         this.m_targetPos = this.m_target.position;
       Vector3 toTarget = this.m_targetPos - this.m_transform.position;
       float angle = Vector3.Angle(forward.normalized, toTarget.normalized);
       float turn = this.m_actionData.AddAngle * Time.deltaTime;
       Vector3 cross = Vector3.Cross(forward, toTarget);
-      int side = (double) cross.z > 0.0 ? 1 : -1;
+      int side = cross.z > 0.0f ? 1 : -1;
       // A 2 degree dead zone keeps the bullet from oscillating around the target direction when it
       // is nearly aligned.
-      if ((double) angle >= 2.0)
-        this.m_transform.Rotate(Vector3.forward * turn * (float) side, Space.World);
+      if (angle >= 2f)
+        this.m_transform.Rotate(Vector3.forward * turn * side, Space.World);
       this.m_transform.position += this.m_transform.forward * this.m_actionData.Speed * Time.deltaTime;
       if (!this.m_actionData.IsActTimeEnd() && !this.IsCameraOutStop())
         return;
@@ -377,7 +377,7 @@ public class Bullet : MonoBehaviour
         if (this.m_actionData.IsDamageGive())
           this.m_collider.ChangeCollider(true);
         float addScale = this.m_actionData.AddScale;
-        if ((double) addScale <= 0.0)
+        if (addScale <= 0.0f)
           return;
         Vector3 localScale = this.m_transform.localScale;
         // Scale grows by AddScale every frame, not every second, so the growth rate depends on
@@ -603,7 +603,7 @@ public class Bullet : MonoBehaviour
       this.StopChageSE();
       this.StopMoveSE();
       this.m_useEffect.Deleat();
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
     }
 
     public void Discard()
@@ -611,7 +611,7 @@ public class Bullet : MonoBehaviour
       this.StopChageSE();
       this.StopMoveSE();
       this.m_useEffect.Deleat();
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
     }
 
     public void ToDisappearanceOperating()
@@ -627,7 +627,7 @@ public class Bullet : MonoBehaviour
 
     private void RidableColliderActive(bool active)
     {
-      if (!((UnityEngine.Object) this.m_ridableCollider != (UnityEngine.Object) null))
+      if (!(this.m_ridableCollider != null))
         return;
       this.m_ridableCollider.gameObject.SetActive(active);
     }
@@ -641,7 +641,7 @@ public class Bullet : MonoBehaviour
       if (this.m_actionData.IsInvincible)
         return false;
       if (attackData.m_attributeType == Constants.AttributeType.Fire)
-        SingletonMonoBehaviour<EffectManager>.Instance.Create(1074, Vector3.zero, Quaternion.identity, (Transform) null, false, 0, true).SetSize(1.5f, ParticleSystemScalingMode.Local);
+        SingletonMonoBehaviour<EffectManager>.Instance.Create(1074, Vector3.zero, Quaternion.identity, null, false, 0, true).SetSize(1.5f, ParticleSystemScalingMode.Local);
       this.Disappear();
       return true;
     }
