@@ -311,24 +311,24 @@ public class BulletActionData : MonoBehaviour
     {
       // The out-of-camera rate is clamped to a minimum of 2. For example 1.5 becomes 2.0, so the
       // removal range is at least twice a floor's size.
-      this.m_cameraOutRangeRate = (double) this.m_cameraOutRangeRate < 2.0 ? 2f : this.m_cameraOutRangeRate;
+      this.m_cameraOutRangeRate = this.m_cameraOutRangeRate < 2f ? 2f : this.m_cameraOutRangeRate;
       // These additions accumulate on the serialized value. Calling Init twice on the same
       // instance adds the offsets twice.
       this.m_priorStartTime += data.m_addPriorStartFrame;
       this.m_shotWaitFrame += data.m_addShotWaitFrame;
       // A shot speed of 0 keeps the prefab's own speed.
-      this.m_speed = (double) data.m_speed != 0.0 ? data.m_speed : this.m_speed;
+      this.m_speed = data.m_speed != 0.0f ? data.m_speed : this.m_speed;
       this.m_following = data.m_following;
       this.m_shotAngle = data.m_angle;
       this.m_startPosition = data.m_priorStartPosition;
       this.m_goalPosition = data.m_priorGoalPosition;
-      this.m_shotWaitTimeElapsed.SetWaitFrame = (float) this.m_shotWaitFrame;
-      this.m_priorStartTimeElapsed.SetWaitFrame = (float) this.m_priorStartTime;
+      this.m_shotWaitTimeElapsed.SetWaitFrame = this.m_shotWaitFrame;
+      this.m_priorStartTimeElapsed.SetWaitFrame = this.m_priorStartTime;
       // The delete timer waits DeleatFrame frames here. DeleatFrameNone later sets it to 0.
-      this.m_deleatTimeElapsed.SetWaitFrame = (float) this.m_deleatFrame;
-      this.m_actionTimeElapsed.SetWaitFrame = (float) this.m_existenceFrame;
-      this.m_chageTimeElapsed.SetWaitFrame = (float) this.ChageFrame;
-      this.m_damageDelayTimeElapsed.SetWaitFrame = (float) this.DamageDelayFrame;
+      this.m_deleatTimeElapsed.SetWaitFrame = this.m_deleatFrame;
+      this.m_actionTimeElapsed.SetWaitFrame = this.m_existenceFrame;
+      this.m_chageTimeElapsed.SetWaitFrame = this.ChageFrame;
+      this.m_damageDelayTimeElapsed.SetWaitFrame = this.DamageDelayFrame;
       this.m_actionStop = false;
       this.m_hitAction = data.m_hitAction;
       this.m_ownerId = data.m_ownerId;
@@ -397,7 +397,7 @@ public class BulletActionData : MonoBehaviour
       if (this.m_hitAction == null)
         return;
       this.m_hitAction();
-      this.m_hitAction = (Action) null;
+      this.m_hitAction = null;
     }
 
     public void SetHitAction(Action hitAction)
