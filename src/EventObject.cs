@@ -336,15 +336,13 @@ public class EventObject
         float xmax = data.m_posX + halfWidth;
         float xmin = data.m_posX - halfWidth;
 
-        // The names are swapped: py holds x and is tested against the x range, px holds y against
-        // the y range.
-        float py = PlayerController.Instance.transform.position.x;
-        float px = PlayerController.Instance.transform.position.y;
+        float px = PlayerController.Instance.transform.position.x;
+        float py = PlayerController.Instance.transform.position.y;
 
-        if (py <= xmax
-            && py >= xmin
-            && px <= ymax
-            && px >= ymin)
+        if (px <= xmax
+            && px >= xmin
+            && py <= ymax
+            && py >= ymin)
         {
             return true;
         }
