@@ -303,7 +303,7 @@ public class Sphinx : EnemyBase
 
                 Vector3 pos2 = PlayerController.Instance.PlayerCenterPos;
                 Vector3 pos1 = PlayerController.Instance.PlayerCenterPos;
-                Vector3 rna  = m_lanceEffectPoint[m_nowLanceShotIndex].eulerAngles;
+                Vector3 rot  = m_lanceEffectPoint[m_nowLanceShotIndex].eulerAngles;
 
                 // Every lance aims 0.75 of a floor above the player's center.
                 pos2.y += StageFloorDB.FLOOR_ONE_HEIGHT * 0.75f;
@@ -320,14 +320,14 @@ public class Sphinx : EnemyBase
                     pos1.x += StageFloorDB.FLOOR_ONE_WIDTH;
                     pos1.y   += StageFloorDB.FLOOR_ONE_HEIGHT * 2;
                     pos2.x   += StageFloorDB.FLOOR_ONE_WIDTH / 2 - 2;
-                    rna.x    -= 20;
+                    rot.x    -= 20;
                 }
                 else if( m_nowLanceShotIndex == 2 )
                 {
                     pos1.x -= StageFloorDB.FLOOR_ONE_WIDTH;
                     pos1.y   += StageFloorDB.FLOOR_ONE_HEIGHT * 2;
                     pos2.x   -= StageFloorDB.FLOOR_ONE_WIDTH / 2 + 2;
-                    rna.x    -= 20;
+                    rot.x    -= 20;
                 }
 
                 data.m_priorStartPosition = pos1;
@@ -335,7 +335,7 @@ public class Sphinx : EnemyBase
 
                 SingletonMonoBehaviour<BulletManager>.Instance.Create
                     ( 9113, data, data.m_priorStartPosition, 
-                      Quaternion.Euler( rna ), m_target );
+                      Quaternion.Euler( rot ), m_target );
 
                 m_nowLanceShotNum++;
                 m_nowLanceShotIndex++;
