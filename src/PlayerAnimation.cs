@@ -539,16 +539,16 @@ public class PlayerAnimation : MonoBehaviour
     /// </summary>
     public bool IsNowMagicalAnimation()
     {
-        bool mfalg = false;
+        bool isMagical = false;
         if (IsChargeAttack1()||
             IsSpearWait()||
             IsSpearAttack()||
             IsBowWait()||
             IsBowAttack())
         {
-            mfalg = true;
+            isMagical = true;
         }
-        return mfalg;
+        return isMagical;
     }
 
 }
