@@ -51,7 +51,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
     [SerializeField] private SimpleAnimatorControl m_animeControlDamage = null;
     [SerializeField] private SimpleAnimatorControl m_animeControlBreak = null;
 
-    private int m_isHpCache = -1;
+    private int m_hpCache = -1;
 
     #region development
     void Start()
@@ -335,7 +335,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
     /// </summary>
     public override void passRestartPoint()
     {
-        m_isHpCache = m_hp;
+        m_hpCache = m_hp;
     }
 
     public override void restart()
@@ -343,11 +343,11 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
         // The block was broken after the checkpoint while it still had HP at the checkpoint:
         // rebuild it with its collider and sprite turned back on. Clearing the cache means a
         // second restart without a new checkpoint skips this branch.
-        if (m_hp <= 0 && m_isHpCache > 0)
+        if (m_hp <= 0 && m_hpCache > 0)
         {
             reset();
-            m_hp = m_isHpCache;
-            m_isHpCache = -1;
+            m_hp = m_hpCache;
+            m_hpCache = -1;
             m_blockMode = 0;
             GetComponent<BoxCollider2D>().enabled = true;
             GetComponent<SpriteRenderer>().enabled=true;
@@ -373,10 +373,10 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
                 break;
             }
         }
-        else if(m_hp != m_isHpCache ) {
-            if (m_isHpCache != -1)
+        else if(m_hp != m_hpCache ) {
+            if (m_hpCache != -1)
             {
-                m_hp = m_isHpCache;
+                m_hp = m_hpCache;
             }
             switch (m_blockType)
             {
