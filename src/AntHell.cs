@@ -105,9 +105,8 @@ public class AntHell : GimmickBase, IGimmickArrangement
                     float yOffset = 0.5833333f / (1f / Time.deltaTime);
                     BoxCollider2D collider2D = m_hitPlayerCollider2D;
 
-                    // This limit matches AntHellDepth, 3.5, which is six steps of 0.5833333, one
-                    // for each second up to EndSecondTime.
-                    if (collider2D.offset.y <= -3.5f)
+                    // Six steps of 0.5833333, one for each second up to EndSecondTime.
+                    if (collider2D.offset.y <= -AntHellDepth)
                     {
                         return;
                     }
@@ -204,9 +203,9 @@ public class AntHell : GimmickBase, IGimmickArrangement
             {
                 if (!PlayerController.Instance.isDead())
                 {
-                    // The 6f written here is replaced by 0 a few lines later. The effective reset
-                    // puts every player rate back to 1 and the hit box back to offset zero.
-                    m_second = 6f; //殺す
+                    // The EndSecondTime written here is replaced by 0 a few lines later. The effective
+                    // reset puts every player rate back to 1 and the hit box back to offset zero.
+                    m_second = EndSecondTime; //殺す
                     PlayerController.Instance.fall2();
                     m_isInArea = false;
                     m_playerJump = false;
