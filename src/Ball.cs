@@ -899,7 +899,7 @@ public class Ball : BallBase
         SingletonMonoBehaviour<CameraManager>.Instance.AddCameraOffset = new Vector2(0f, -this.m_cicleCollider.radius * 2f * this.transform.lossyScale.y);
 
 		//ウマ移動音再生
-		this.m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
+		this.m_seIndex = GameParameter.playSe(GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
 	}
 
     /// <summary>
@@ -941,7 +941,7 @@ public class Ball : BallBase
         this.startControl(dir, movePower);
 
         //ウマ移動音再生
-        this.m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
+        this.m_seIndex = GameParameter.playSe(GarraLix.Audio.SE_ID.ROLL_BALL_SMALL, true);
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ public class FallSun : MonoBehaviour
             SingletonMonoBehaviour<CameraManager>.Instance.TargetCamara.transform.position.y,
             transform.position.z);
 
-        m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
+        m_seIndex = GameParameter.playSe(GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
 
         SingletonMonoBehaviour<ScreenPostEffect>.Instance.Play(ScreenPostEffect.Type.Dim, false, 30);
 
@@ -60,7 +60,7 @@ public class FallSun : MonoBehaviour
             camera.transform.position.y,
             transform.position.z);
 
-        m_seIndex = GameParameter.playSe((int)GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
+        m_seIndex = GameParameter.playSe(GarraLix.Audio.SE_ID.MAGICAL_GOD, false);
 
         m_eff = EffectManager.Instance.Create(Constants.EffectID.StageTutorial3Up, transform.position, Quaternion.identity, null, false, 0, false);
         gameObject.SetActive(true);
@@ -114,7 +114,7 @@ public class FallSun : MonoBehaviour
             bool isDamage = SingletonMonoBehaviour<EnemyManager>.Instance.DamageInCamera(m_attackInfo.AttackData);
             if (isDamage)
             {
-                GameParameter.playSe((int)GarraLix.Audio.SE_ID.HIT_2, false);
+                GameParameter.playSe(GarraLix.Audio.SE_ID.HIT_2, false);
             }
 
             m_isFall = true;

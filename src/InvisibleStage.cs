@@ -102,7 +102,7 @@ public class InvisibleStage : GimmickBase {
 			if(PlayerController.Instance.CollisionRect(m_rect) == true)
 			{
 				m_firstTimeSEPlay = true;
-				GameParameter.playSe( (int)GarraLix.Audio.SE_ID.APPEARANCE, false );
+				GameParameter.playSe( GarraLix.Audio.SE_ID.APPEARANCE, false );
 			}
 		}
 	}

@@ -268,23 +268,23 @@ public class StageConnect
     // only stop the current BGM.
     if (stageNo >= 1 && stageNo <= 8)
     {
-      AudioManager.Instance.PlayBgm((int)BGM_ID.STAGE_1);
+      AudioManager.Instance.PlayBgm(BGM_ID.STAGE_1);
     }
     else if (stageNo >= 9 && stageNo <= 16)
     {
-      AudioManager.Instance.PlayBgm((int)BGM_ID.STAGE_2);
+      AudioManager.Instance.PlayBgm(BGM_ID.STAGE_2);
     }
     else if (stageNo >= 17 && stageNo <= 24)
     {
-      AudioManager.Instance.PlayBgm((int)BGM_ID.STAGE_3);
+      AudioManager.Instance.PlayBgm(BGM_ID.STAGE_3);
     }
     else if (stageNo >= 25 && stageNo <= 32)
     {
-      AudioManager.Instance.PlayBgm((int)BGM_ID.STAGE_4);
+      AudioManager.Instance.PlayBgm(BGM_ID.STAGE_4);
     }
     else if (stageNo >= 33 && stageNo <= 40)
     {
-      AudioManager.Instance.PlayBgm((int)BGM_ID.STAGE_5);
+      AudioManager.Instance.PlayBgm(BGM_ID.STAGE_5);
     }
   }
 }
