@@ -52,7 +52,7 @@ public class GameOver : MonoBehaviour
         Tutorial.TutorialDataDelete();
 
         RippleEffect.Instance.PlayEnd();
-        GameParameter.playSe(61);
+        GameParameter.playSe(SE_ID.JINGLE_ON_DIED);
     }
 
     private void Update()

@@ -53,7 +53,7 @@ public class GateAction : MonoBehaviour
             {
                 SingletonMonoBehaviour<AudioManager>.Instance.StopSe(m_openSe);
             }
-            m_openSe = SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(55);
+            m_openSe = SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SE_ID.ROOM_DOOR_IS_OPEN);
         }
         else
         {

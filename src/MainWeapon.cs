@@ -257,7 +257,7 @@ public class MainWeapon : WeaponBase
         refreshCollision();
 
         m_hitStageCollision = null;
-        GameParameter.playSe(7);
+        GameParameter.playSe(SE_ID.PLAYER_ATTACK);
     }
 
     public virtual void attackCharge()
@@ -283,7 +283,7 @@ public class MainWeapon : WeaponBase
                     // player.
                     Quaternion rot = Quaternion.Euler(0, PlayerController.Instance.getDirNormalize() > 0 ? 90 : -90, 0);
                     BulletManager.Instance.Create(9505, bulletData, PlayerController.Instance.transform.position, rot);
-                    GameParameter.playSe(16);
+                    GameParameter.playSe(SE_ID.MAGICAL_FIRE);
                 }
                 break;
             case Constants.AttributeType.God:

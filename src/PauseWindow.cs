@@ -81,7 +81,7 @@ public class PauseWindow : MonoBehaviour
     void Start()
     {
         GameParameter.pauseSeAll();
-        GameParameter.playSe(6);
+        GameParameter.playSe(SE_ID.POSE);
 
         // Indexes 0 to 3 are leg, arm, body, head; the array needs at least four entries.
         bool[] flags = GarraLix.SaveData.m_playSaveData.m_importantItamFlag;
@@ -168,7 +168,7 @@ public class PauseWindow : MonoBehaviour
             else if (InputManager.Instance.Just(ButtonType.B) ||
                 InputManager.Instance.Just(ButtonType.PLUS)) //暫定仕様
             {
-                AudioManager.Instance.PlaySe(3, false);
+                AudioManager.Instance.PlaySe(SE_ID.CANCEL, false);
                 Close();
             }
         }
@@ -239,7 +239,7 @@ public class PauseWindow : MonoBehaviour
             }
             else if (InputManager.Instance.Just(ButtonType.B))
             {
-                AudioManager.Instance.PlaySe(3, false);
+                AudioManager.Instance.PlaySe(SE_ID.CANCEL, false);
                 Close();
             }
         }

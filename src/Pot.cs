@@ -112,7 +112,7 @@ public class Pot : GimmickDamage, IGimmickArrangement
             breakGimmick();
 
             // se
-            GarraLix.Audio.AudioManager.Instance.PlaySe(101, false);
+            GarraLix.Audio.AudioManager.Instance.PlaySe(GarraLix.Audio.SE_ID.VASE_DESTRUCTION_2, false);
             // Every polygon collider is disabled so the broken pot can no longer be hit or stood
             // on.
             PolygonCollider2D[] pc2ds = transform.GetComponents<PolygonCollider2D>();
@@ -148,7 +148,7 @@ public class Pot : GimmickDamage, IGimmickArrangement
         SingletonMonoBehaviour<DropItemManager>.Instance.dropCheck(this);
 
         //se
-        GameParameter.playSe(50, false);
+        GameParameter.playSe(GarraLix.Audio.SE_ID.VASE_DESTRUCTION, false);
     }
 
     public override void update()

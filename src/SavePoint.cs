@@ -43,7 +43,7 @@ public class SavePoint : GimmickBase, IGimmickArrangement {
             }
 			if (SingletonMonoBehaviour<InputManager>.Instance.Just(ButtonType.A))
 			{
-				SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(2);
+				SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SE_ID.DETERMINATION);
 				// Battle stops only if the window actually opened; the callback restarts it when
 				// the window closes.
 				if (DataWindow.SaveOpen(SavePointId, () => SingletonMonoBehaviour<BattleManager>.Instance.restartAll()))

@@ -149,7 +149,7 @@ public class StageGate : GimmickBase, IGimmickArrangement {
 
                             PlayerController.Instance.GoalEventPreparation();
                             // The walk-in coroutine runs first; the callback then plays the door
-                            // sounds, hides the player and opens results after sound 78 ends.
+                            // sounds, hides the player and opens results once the jingle ends.
                             SingletonMonoBehaviour<EventInvoker>.Instance.AddCoroutineParallel
                                 (
                                 // 開幕待機
@@ -168,7 +168,7 @@ public class StageGate : GimmickBase, IGimmickArrangement {
                                     });
 
                                     // リザルトに行く
-                                    SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(78, () =>
+                                    SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SE_ID.STAGE_CLEAR_WHEN_USE_JINGLE, () =>
                                     {
                                         Result.Open();
                                     });

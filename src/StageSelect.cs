@@ -71,7 +71,7 @@ public class StageSelect : MonoBehaviour
 		// frame only.
 		if (m_firstMode)
 		{
-			AudioManager.Instance.PlaySe(2);
+			AudioManager.Instance.PlaySe(SE_ID.DETERMINATION);
 			m_stageButton[0].NextStage();
 			m_firstMode = false;
 		}

@@ -112,7 +112,7 @@ public class Title : MonoBehaviour
 		Fade.Instance.Exit();
 
 		AudioManager.Instance.StopSeAll();
-		AudioManager.Instance.PlayBgm(1);
+		AudioManager.Instance.PlayBgm(BGM_ID.TITLE);
 		GameMain.Instance.SetCameraActive(true);
 
 		SaveData.NotCarryOverDataInitialize();

@@ -141,7 +141,7 @@ public class UnderWorldGate : GimmickBase, IGimmickArrangement
 						{
 							PlayerController.Instance.Player.SetActive(false);
 						});
-						SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(78, () =>
+						SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SE_ID.STAGE_CLEAR_WHEN_USE_JINGLE, () =>
 						{
 							Result.Open(false);
 						});
