@@ -203,8 +203,9 @@ public class AntHell : GimmickBase, IGimmickArrangement
             {
                 if (!PlayerController.Instance.isDead())
                 {
-                    // The EndSecondTime written here is replaced by 0 a few lines later. The effective
-                    // reset puts every player rate back to 1 and the hit box back to offset zero.
+                    // The EndSecondTime written here is replaced by 0 a few lines later. The
+                    // effective reset puts every player rate back to 1 and the hit box back to
+                    // offset zero.
                     m_second = EndSecondTime; //殺す
                     PlayerController.Instance.fall2();
                     m_isInArea = false;

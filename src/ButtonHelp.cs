@@ -91,7 +91,9 @@ public class ButtonHelp
 
             // The offset is relative, so it is applied only when the object was just instantiated.
             if (loadObject != null)
+            {
                 m_obj.transform.localPosition = new Vector3(m_obj.transform.localPosition.x, m_obj.transform.localPosition.y + 2.75f, m_obj.transform.localPosition.z);
+            }
             m_obj.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
             var buttonHelpImage = m_obj.transform.GetComponent<ButtonHelpImage>();
             switch (commandType)
