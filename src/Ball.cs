@@ -181,9 +181,9 @@ public class Ball : BallBase
             {
                 //コンタクト辞書に新規登録
                 this.m_contacts.Add(collision.collider, new ContactPoint2D[8]);
-                //可変登録
-                this.m_contactNums.Add(collision.collider, collision.GetContacts(this.m_contacts[collision.collider]));
             }
+            //可変登録
+            this.m_contactNums[collision.collider] = collision.GetContacts(this.m_contacts[collision.collider]);
         }
     }
 
