@@ -304,13 +304,13 @@ public class BallBase : GimmickBase,IGimmickArrangement
         {
             //積分して円形の回転量=直線での回転を求める
             float integral = Vector3.Distance(this.transform.localPosition, this.m_posBefore);
-            // This is half the circumference. Moving this far turns the ball by PI * 180 degrees.
+            // This is half the circumference. Moving this far turns the ball by 180 degrees.
             float loopPower = this.m_cicleCollider.radius * Mathf.PI;
 
-            // The rotation step is distance / (radius * PI) * PI * 180 degrees. For example,
-            // radius 0.5 and a move of 0.5 gives 0.5 / 1.571 * 565.5 ≈ 180 degrees. The sign is
+            // The rotation step is distance / (radius * PI) * 180 degrees. For example,
+            // radius 0.5 and a move of 0.5 gives 0.5 / 1.571 * 180 ≈ 57.3 degrees. The sign is
             // negative when moving right, so the ball turns clockwise.
-            this.m_cicleCollider.transform.Rotate(new Vector3(0f, 0f, (0f < posX ? -1f : 1f) * integral / loopPower * Mathf.PI * 180f));
+            this.m_cicleCollider.transform.Rotate(new Vector3(0f, 0f, (0f < posX ? -1f : 1f) * integral / loopPower * 180f));
         }
 
         //影の回転計算用

@@ -305,9 +305,18 @@ public class GimmickTests2 : GameTest
         var ball = Object.FindObjectOfType<Ball>();
         Assert.False(ball.m_ballHit.IsHit());
 
-        // Walked into, it goes ahead at the walking pace with its rolling sound (SE 81) on a loop.
-        Hold("RIGHT", 60);
+        // Walked into, it goes ahead at the walking pace with its rolling sound (SE 81) on a loop, turning by the
+        // distance over its radius (0.75).
+        var sphere = ball.transform.Find("Sphere");
+        float startX = ball.transform.position.x, turned = 0f;
+        for (int i = 0; i < 60; i++)
+        {
+            float z = sphere.localEulerAngles.z;
+            Hold("RIGHT");
+            turned += Mathf.DeltaAngle(z, sphere.localEulerAngles.z);
+        }
         Assert.True(ball.IsPush);
+        Assert.Equal(-(ball.transform.position.x - startX) / 0.75f * Mathf.Rad2Deg, turned, 0);
         Assert.InRange(ball.transform.position.x, 32f, 34f);
         Assert.InRange(ball.transform.position.x - Player.transform.position.x, 1.05f, 1.3f);
         Assert.Equal(1, Gimmicks2.Plays(se, 81));
