@@ -1679,8 +1679,8 @@ public abstract class EnemyBase : BattleEnemy
         m_anima.Controller.StopSpeed();
         // Physics is turned off while dissolving so the body stays where it broke. The earlier
         // simulated value is restored afterwards, because a revive reuses this object.
-        bool simulated = m_rigibody.simulated;
-        m_rigibody.simulated = false;
+        bool simulated = m_rigibody != null && m_rigibody.simulated;
+        if (m_rigibody != null) { m_rigibody.simulated = false; }
         m_flash.Dissolve(60);
         m_time.SetWaitFrame = 60.0f;
         while (!m_time.FrameOutCheck())
@@ -1690,7 +1690,7 @@ public abstract class EnemyBase : BattleEnemy
 
         yield return wait;
         m_anima.Controller.UndoSpeed();
-        m_rigibody.simulated = simulated;
+        if (m_rigibody != null) { m_rigibody.simulated = simulated; }
 
         if (!m_isRevive && !m_isBoss)
         {

@@ -51,18 +51,18 @@ public class FlashControl : MonoBehaviour
         if (m_render.Length <= 0)
         {
             m_render = GetComponentsInChildren<Renderer>();
-
-            for (int i = 0; i < m_render.Length; i++)
-            {
-                for (int j = 0; j < m_render[i].materials.Length; j++)
-                {
-                    m_materialList.Add(m_render[i].materials[j]);
-                }
-            }
-            // m_saveWColor is indexed in step with m_materialList.
-            m_saveWColor = new Color[m_materialList.Count];
-
         }
+
+        for (int i = 0; i < m_render.Length; i++)
+        {
+            for (int j = 0; j < m_render[i].materials.Length; j++)
+            {
+                m_materialList.Add(m_render[i].materials[j]);
+            }
+        }
+        // m_saveWColor is indexed in step with m_materialList.
+        m_saveWColor = new Color[m_materialList.Count];
+
         ResetAlpha();
 
         // The _WColor captured here is the base that every white or red flash clamps to and

@@ -77,6 +77,22 @@ public class EnemyTests : GameTest
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void AnEnemyWhoseFlashNamesItsRendererFlashesWhenHurt()
+    {
+        Battle.PrepareEnemyStage(Battle.EnemyEntry(101, 31f));
+        // The model's renderer named on its FlashControl, instead of left for it to find.
+        Battle.RegisterEnemyTemplate<Mummy>(101, new Vector2(0.8f, 1.8f), 0.8f,
+            (e, t) => t.GetComponentInChildren<FlashControl>().Set("m_render", new Renderer[] { t.GetComponentInChildren<MeshRenderer>() }));
+        Battle.StartEnemyStage();
+        var mummy = Battle.SpawnedEnemy<Mummy>();
+        SwingAt(mummy);
+
+        Assert.Equal(2, mummy.HPNow);
+        Assert.NotEqual(0f, WhiteColor(mummy).r);
+        AssertNoScriptErrors();
+    }
+
     [Theory]
     [InlineData(101, 31f, Constants.AttributeType.Fire, 1)]    // Mummy: fire x2
     [InlineData(115, 28.6f, Constants.AttributeType.Ice, 4)]   // Ice Magician: ice x0, immune
@@ -209,6 +225,22 @@ public class EnemyTests : GameTest
         magician.PetrificationCancellation();
         RunUntil(() => Battle.LiveBullets(9011).Count == 1, 40, "the shot after the release");
         Assert.True(magician.GetComponentInChildren<EnemyDamageCollider>().GetComponent<Collider2D>().enabled);
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
+    public void AWallBreakKillsAnEnemyWithoutARigidbodyAndHidesIt()
+    {
+        Battle.PrepareEnemyStage(Battle.EnemyEntry(101, 33f));
+        // No rigidbody named on the enemy, as HitStop and the death's knockback allow.
+        Battle.RegisterEnemyTemplate<Mummy>(101, new Vector2(0.8f, 1.8f), 0.8f, (e, t) => e.Set("m_rigibody", null));
+        Battle.StartEnemyStage();
+        var mummy = Battle.SpawnedEnemy<Mummy>();
+
+        // As WallScratch does when its mural breaks over the enemy: it dissolves (60 frames) and is hidden to revive.
+        mummy.BreakDamage();
+        Assert.True(mummy.isDead());
+        RunUntil(() => !mummy.gameObject.activeSelf, 90, "the enemy hidden");
         AssertNoScriptErrors();
     }
 
