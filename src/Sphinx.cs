@@ -216,11 +216,11 @@ public class Sphinx : EnemyBase
 
             m_time.SetWaitFrame = m_hieroAttackInterval;
             m_state.NextStep();
-            PreHieroglyph();
             
             PlaySE( SE_ID.SPHINX_EYE_LIGHT, false);
 
             SetShotPoint( Constants.EventActionType.BossEffect1, m_hieroGlyphNum );
+            PreHieroglyph();
         }
         else if( m_state.m_stepNum == 1 )
         {

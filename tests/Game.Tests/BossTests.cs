@@ -203,8 +203,10 @@ public class BossTests : GameTest
         var sphinx = Battle.StartBoss<Sphinx>(Battle.SphinxPrefab(new[] { SphinxAct.Attack, SphinxAct.Summon }, new[] { SphinxAct.BitAttack }, new[] { SphinxAct.Beam }, 60f), 45f, 11f, SphinxRoom);
         var enemies = (List<EnemyBase>)EnemyManager.Instance.Get("m_aliveEnemyList");
 
-        // Phase 1: hieroglyph shots 9103 at the points, and the summon: a Mummy at the summon point (effect 1102), one
-        // at a time however often it calls.
+        // Phase 1: hieroglyph shots 9103 at the points, the first one too warned of (effect 1126) before it flies, and
+        // the summon: a Mummy at the summon point (effect 1102), one at a time however often it calls.
+        RunUntil(() => EffectManager.Instance.GetComponentsInChildren<Effect>().Any(e => e.name == "1126"), 60, "the first warning");
+        Assert.Equal(0, Battle.Fired(9103));
         RunUntil(() => Battle.Fired(9103) > 0, 60, "the hieroglyphs");
         RunUntil(() => enemies.OfType<Mummy>().Any(), 100, "the summon");
         var mummy = enemies.OfType<Mummy>().Single();
