@@ -373,7 +373,7 @@ public class BreakableBlock : GimmickDamage, IGimmickArrangement
                 break;
             }
         }
-        else if(m_hp != m_hpCache ) {
+        else if(m_hp > 0 && m_hp != m_hpCache ) {
             if (m_hpCache != -1)
             {
                 m_hp = m_hpCache;
@@ -469,6 +469,7 @@ public class BurnableBlock : GimmickDamage, IGimmickArrangement
             // is dropped and the block stays.
             if (m_anim.isEnd())
             { // 終了
+                m_isEffectStart = false;
                 burnedBreakChaeck();
                 return;
             }
@@ -554,15 +555,17 @@ public class BurnableBlock : GimmickDamage, IGimmickArrangement
     
     public override void restart()
     {
-        // Only a block that was broken at the checkpoint is rebuilt. One burned after the last
-        // checkpoint is not brought back here.
-        if (m_isBreakCache)
+        // Only a block burned after the last checkpoint is rebuilt, with its collider and sprite
+        // turned back on. One already burned at the checkpoint stays burned.
+        if (m_blockMode == 1 && !m_isBreakCache)
         {
             reset();
             m_hp = 1;
             m_blockMode = 0;
             m_isEffectStart = false;
             m_isBreakCache = false;
+            GetComponent<BoxCollider2D>().enabled = true;
+            GetComponent<SpriteRenderer>().enabled=true;
             GetComponent<SpriteRenderer>().sprite = m_tex;
             m_oneEffect.Stop();
         }
